@@ -205,7 +205,7 @@ public abstract class Bullet : DamageSource, IPoolable, IPausable
     
     private void ReturnToPoolOffScreenEventTriggered() => ReturnToPool(false);
     
-    public void ReturnToPool(bool isOnScreen)
+    public void ReturnToPool(bool isOnScreen = true)
     {
         if (!_isConfigured)
         {

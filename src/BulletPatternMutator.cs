@@ -140,8 +140,8 @@ public class BulletPatternMutator
         if (difficultyMultiplier < DIFFICULTY_THRESHOLD_FOR_MUTATIONS)
             return;
 
-        // Only Normal and Piercing bullets can become Homing.
-        if (bulletType == BulletType.Normal || bulletType == BulletType.Piercing)
+        // Only Standard and Piercing bullets can become Homing.
+        if (bulletType == BulletType.Standard || bulletType == BulletType.Piercing)
         {
             if (CanApplyHomingConversion())
             {
@@ -182,7 +182,7 @@ public class BulletPatternMutator
 
         // Homing conversion applies only in Survival levels and only after 30 seconds have
         // elapsed.
-        if (LevelManager.Instance.CurrentLevelWinCondition != WinCondition.Survival)
+        if (LevelManager.Instance.CurrentLevelWinCondition != LevelWinCondition.Survive)
             return false;
 
         float elapsedTime = LevelTimer.Instance.TotalTimeElapsedSeconds;

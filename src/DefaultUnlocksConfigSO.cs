@@ -8,6 +8,10 @@ using UnityEngine;
 [CreateAssetMenu(fileName = "DefaultUnlocks", menuName = "Achievements/Default Unlocks Config")]
 public class DefaultUnlocksConfigSO : ScriptableObject
 {
+    /// <summary>
+    /// Planet region entries are matched against each region's PlanetRegion enum value, not its
+    /// array position. The other lists are plain array indices.
+    /// </summary>
     [Header("Planet Regions")]
     [Tooltip("Planet region indexes unlocked by default")]
     [SerializeField] private List<int> defaultPlanetRegions = new List<int> { -1, 0, 1 };

@@ -46,7 +46,7 @@ public static class DifficultyScaler
     /// <summary>
     /// The result is at least 1 whatever the base. A base of 0.5 at multiplier 1 returns 1.
     /// </summary>
-    public static float Scale(float baseValue)
+    public static float Scale(this float baseValue)
     {
         // This is a hack to account for a weird quirk. It keeps speeds from being 0 in harder modes
         // which resulted in bullets appearing frozen.
@@ -88,7 +88,7 @@ public static class DifficultyScaler
     /// <param name="hardThreshold">At or above which the difficulty is "hard".</param>
     /// <param name="moreDifficultOptionIsTrue">If true, the "more difficult" option corresponds to true; if false, to false.</param>
     /// <returns>Adjusted boolean based on difficulty.</returns>
-    public static bool Scale(bool value, float easyThreshold = 0.5f, float hardThreshold = 1.4f, bool moreDifficultOptionIsTrue = true)
+    public static bool Scale(this bool value, float easyThreshold = 0.5f, float hardThreshold = 1.4f, bool moreDifficultOptionIsTrue = true)
     {
         // Enable difficulty only
         if (moreDifficultOptionIsTrue)

@@ -205,7 +205,7 @@ public class GameManager : MonoBehaviour
 
     }
 
-    public void SetRuleset(IRulesetData newRuleset, RulesetManager rulesetManager)
+    public void SetRuleset(IRulesetData newRuleset, RulesetManager rulesetManager = null)
     {
         // The ruleset is assigned even when null, and a null rulesetManager skips only the
         // last-used bookkeeping.

@@ -544,7 +544,7 @@ public class PlayerMovement : MonoBehaviour
 	{
 		// In competitive mode every other player counts as an opponent. Otherwise only players on
 		// a different team do.
-		if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.Competitive
+		if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.NoTeamsCompete
 			|| PlayerManager.Instance.GetPlayerTeamName(otherPlayer.PlayerNumber) != PlayerManager.Instance.GetPlayerTeamName(PlayerNumber)) // Different Team!
 		{
 			TriggerInvincibilityHelper(InvincibilityReason.FullyChargedDashIntoOpponent);

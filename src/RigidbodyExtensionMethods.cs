@@ -25,7 +25,7 @@ public static class RigidbodyExtensionMethods
         }
     }
 
-    public static void RotateInDirectionOfMovementInstant(this Rigidbody2D rigidbody, bool offsetBy90)
+    public static void RotateInDirectionOfMovementInstant(this Rigidbody2D rigidbody, bool offsetBy90 = true)
     {
         if (rigidbody.linearVelocity.magnitude > 0)
         {

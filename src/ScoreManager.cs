@@ -327,7 +327,7 @@ public class ScoreManager : MonoBehaviour
         }
         
         List<int> indexesOfMax;
-        if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.Off)
+        if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.NoTeamsCompete)
         {
             indexesOfMax = _playerRoundDefeatedNonPlayerHealthCurrentPointsEarned.IndexesOfMax();
         }
@@ -339,7 +339,7 @@ public class ScoreManager : MonoBehaviour
         if (indexesOfMax.Count == 1)
         {
             OnRoundDefeatedNonPlayerHealthPointsTotalReached?.
-                Invoke(PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.Off ?
+                Invoke(PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.NoTeamsCompete ?
                     indexesOfMax[0] : 
                     PlayerManager.Instance.GetFirstPlayerOnTeam((PlayerTeam)indexesOfMax[0]));
         }
@@ -366,7 +366,7 @@ public class ScoreManager : MonoBehaviour
                 // wins.
                 if (LevelManager.Instance.CurrentLevelWinCondition == LevelWinCondition.DefeatNonPlayerHealths)
                 {
-                    if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.Off)
+                    if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.NoTeamsCompete)
                     {
                         if (indexesOfMax.Contains(_playerWhoScoredMostRecentPoint))
                         {
@@ -388,7 +388,7 @@ public class ScoreManager : MonoBehaviour
                     //go by score
                     float earliestScoreTime = float.MaxValue;
                     List<int> playersWithEarliestScoreTime = new List<int>();
-                    if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.Off)
+                    if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.NoTeamsCompete)
                     {
                         foreach (var index in indexesOfMax)
                         {

@@ -50,7 +50,7 @@ public class StopwatchInstance : MonoBehaviour {
         _isCountingDown = targetTimeCountDown > 0;
     }
 
-    public void StartStopwatch(bool resetToZero, long targetTimeCountDown = -1, bool useNewTargetValue = false) {
+    public void StartStopwatch(bool resetToZero = false, long targetTimeCountDown = -1, bool useNewTargetValue = false) {
         if (resetToZero) {
             _stopwatch.Restart();
         } else {

@@ -111,7 +111,7 @@ public class SurviveModeSpawnerRelay : MonoBehaviour
   private void Start()
   {
     // Only active in Survive mode
-    if (LevelManager.Instance.CurrentLevelWinCondition == WinCondition.Survive)
+    if (LevelManager.Instance.CurrentLevelWinCondition == LevelWinCondition.Survive)
     {
       _isActive = true;
       _levelStartTime = Time.time;

@@ -1,0 +1,9 @@
+public enum BulletType
+{
+    Standard,
+    Piercing,
+    Homing,
+    Bouncing,
+    Sticky,
+    Fragile,
+}

@@ -1,0 +1,8 @@
+public enum ControlAction
+{
+    Submit,
+    Cancel,
+    Pause,
+    RightBumper,
+    LeftStick,
+}

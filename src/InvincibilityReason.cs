@@ -1,0 +1,8 @@
+public enum InvincibilityReason
+{
+    TookDamage,
+    Reviving,
+    ScoredPointWhileDashing,
+    FullyChargedDashIntoOpponent,
+    PowerUpRelated,
+}

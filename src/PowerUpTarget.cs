@@ -1,0 +1,7 @@
+public enum PowerUpTarget
+{
+    Self,
+    OneOpponent,
+    AllOpponents,
+    Everyone,
+}

@@ -1,0 +1,8 @@
+public enum SpawnLocationType
+{
+    CenterStage,
+    OffscreenLeft,
+    OffscreenRight,
+    OffscreenTop,
+    OffscreenBottom,
+}

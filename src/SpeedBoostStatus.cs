@@ -1,0 +1,6 @@
+public enum SpeedBoostStatus
+{
+    Normal,
+    Fast,
+    Slow,
+}

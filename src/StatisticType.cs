@@ -1,0 +1,12 @@
+public enum StatisticType
+{
+    TotalRoundsPlayed,
+    TotalRoundsWon,
+    RoundsWonWithoutPowerUps,
+    TotalEnemiesDefeated,
+    TotalPointsEarned,
+    SpaceLevelsCompleted,
+    TundraLevelsCompleted,
+    FactoryLevelsCompleted,
+    LavaLevelsCompleted,
+}

@@ -1,0 +1,9 @@
+public enum UnlockableType
+{
+    PlanetRegion,
+    PlayerShape,
+    PlayerColor,
+    PlayerFaceSet,
+    PlayerEyes,
+    PlayerHat,
+}

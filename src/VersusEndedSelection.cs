@@ -1,0 +1,5 @@
+public enum VersusEndedSelection
+{
+    playAgain,
+    returnToMainMenu,
+}
