@@ -456,7 +456,7 @@ public class NonPlayerObject : MonoBehaviour, IToggleable, IPoolable
         {
             if (tookDamage)
             {
-                VisualsHandler.TriggerTakeDamageEffects(registerForInvincibilityVisuals: true, disableCollider: false);
+                VisualsHandler.TriggerTakeDamageEffects(true, false);
             }
 
             VisualsHandler.CheckIfLowHealthHitEffectShouldTrigger(currentHealth, maxHealth, tookDamage);

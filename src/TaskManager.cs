@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -69,39 +70,59 @@ public class TaskManager : MonoBehaviour
             // The first step runs on the next frame, never inside the call that started the task.
             yield return null;
 
+            // Nested coroutines are stepped here rather than handed to the engine, so stopping or
+            // pausing the task takes effect at their steps too.
+            Stack<IEnumerator> coroutines = new Stack<IEnumerator>();
+            if (_coroutine != null)
+            {
+                coroutines.Push(_coroutine);
+            }
+
             while (_running)
             {
                 if (_paused)
                 {
                     yield return null;
+                    continue;
                 }
-                else if (_coroutine != null && _coroutine.MoveNext())
+
+                if (coroutines.Count == 0)
                 {
-                    object current = _coroutine.Current;
-                    // A yielded task is waited for until it ends; anything else is handed to the
-                    // engine's coroutine runner.
-                    if (current is Task task)
+                    _running = false;
+                    break;
+                }
+
+                IEnumerator coroutine = coroutines.Peek();
+                if (!coroutine.MoveNext())
+                {
+                    coroutines.Pop();
+                    continue;
+                }
+
+                object current = coroutine.Current;
+                if (current is IEnumerator nested)
+                {
+                    coroutines.Push(nested);
+                }
+                else if (current is Task task)
+                {
+                    // A yielded task is waited for until it ends.
+                    while (task.Running)
                     {
-                        while (task.Running)
-                        {
-                            yield return null;
-                        }
+                        yield return null;
                     }
-                    else if (current is TaskState taskState)
+                }
+                else if (current is TaskState taskState)
+                {
+                    while (taskState.Running)
                     {
-                        while (taskState.Running)
-                        {
-                            yield return null;
-                        }
-                    }
-                    else
-                    {
-                        yield return current;
+                        yield return null;
                     }
                 }
                 else
                 {
-                    _running = false;
+                    // null, waits, Coroutine and AsyncOperation go to the engine's runner.
+                    yield return current;
                 }
             }
 

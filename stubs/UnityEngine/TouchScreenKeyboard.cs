@@ -1,0 +1,20 @@
+// Stand-in for UnityEngine.TouchScreenKeyboard (Unity engine): no on-screen keyboard on this desktop stand-in, so isSupported is false.
+namespace UnityEngine
+{
+    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress, NintendoNetworkAccount, Social, Search, DecimalPad, OneTimeCode }
+
+    public class TouchScreenKeyboard
+    {
+        public enum Status { Visible, Done, Canceled, LostFocus }
+
+        public static bool isSupported => false;
+
+        public string text { get; set; }
+        public Status status { get; private set; }
+
+        TouchScreenKeyboard(string text) { this.text = text; status = Status.Visible; }
+
+        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder) =>
+            new TouchScreenKeyboard(text);
+    }
+}
