@@ -38,6 +38,7 @@ public static class Program
     public static void Boot()
     {
         SceneManager.SceneBuilder = Scenes.Build;
+        Data.Create();
         SceneManager.LoadSceneNow("MainMenu");
         Engine.RunSeconds(1f);
     }

@@ -24,8 +24,9 @@ namespace UnityEngine
             sceneValue = Engine.SceneForNewObjects;
             isAsset = Engine.BuildingAsset;
             Engine.Register(this);
-            AddComponentInternal(typeof(Transform), false);
-            foreach (Type t in components) AddComponent(t);
+            Type transformType = Array.Find(components, t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
+            AddComponentInternal(transformType, false);
+            foreach (Type t in components) if (t != transformType) AddComponent(t);
         }
 
         internal GameObject(string name, Type transformType)
