@@ -68,7 +68,7 @@ public partial class Data
             LevelRegions.Add(Asset<LevelRegionSO>("Region" + p, "_levels",
                 Levels[p].Select(c => Set(new LevelInfo(), "_levelWinCondition", c)).ToArray()));
 
-        string[] shapes = Enum.GetNames(typeof(PlayerShape)).Skip(1).ToArray();
+        string[] shapes = Enum.GetNames(typeof(PlayerShape)); // index = PlayerShape value, None (0) never unlocked
         Shapes = Asset<PlayerShapeDataSO>("Shapes", "assetDataArray", Entries<ShapeAndSpriteData>(shapes.Length, i => new object[]
             { "Name", shapes[i], "Sprite", BlankSprite(shapes[i]), "ShapeStats", Asset<ShapeStats>(shapes[i] + "Stats") }));
         Color[] colors = { Color.white, Color.red, Color.blue, Color.green, Color.yellow, Color.magenta };
@@ -81,7 +81,7 @@ public partial class Data
             HatsPerShape.Add(Asset<PlayerShapeDataSO>("Hats" + s, "assetDataArray", Entries<ShapeAndSpriteData>(3, i => new object[] { "Name", "Hat" + i, "Sprite", BlankSprite("Hat" + i) })));
         }
         DemoUnlocks = Asset<DefaultUnlocksConfigSO>("DemoUnlocks", "defaultPlanetRegions", new List<int> { 0, 1 }, "defaultShapes", new List<int> { 1, 2, 3 },
-            "defaultColors", new List<int> { 1, 2, 3, 4 }, "defaultFaceSets", new List<int> { 0, 1 }, "defaultEyes", new List<int> { 0, 1 }, "defaultHats", new List<int> { 0, 1 });
+            "defaultColors", new List<int> { 1, 2, 3, 4 }, "defaultFaceSets", new List<int> { 1, 2 }, "defaultEyes", new List<int> { 1, 2 }, "defaultHats", new List<int> { 0, 1 });
         DefaultUnlocks = Asset<DefaultUnlocksConfigSO>("DefaultUnlocks", "defaultPlanetRegions", new List<int> { 0, 1, 2 }, "defaultShapes", new List<int> { 1, 2, 3, 4 },
             "defaultColors", new List<int> { 1, 2, 3, 4, 5 }, "defaultFaceSets", new List<int> { 0, 1, 2 }, "defaultEyes", new List<int> { 0, 1, 2 }, "defaultHats", new List<int> { 0, 1, 2 });
 
@@ -94,11 +94,12 @@ public partial class Data
         }).ToArray());
 
         Achievements.Add(Asset<AchievementDefinition>("FirstWin", "achievementID", "FIRST_WIN", "achievementName", "First win", "description", "Win a versus match.",
-            "category", AchievementCategory.Competitive, "displayOrder", 1, "unlockName", "Hat"));
+            "category", AchievementCategory.Competitive, "displayOrder", 1, "unlockName", "Hat", "unlockType", UnlockableType.PlayerHat, "unlockIndex", 2));
         Achievements.Add(Asset<AchievementDefinition>("Survivor", "achievementID", "SURVIVOR", "achievementName", "Survivor", "description", "Survive ten endless waves.",
-            "category", AchievementCategory.Challenge, "displayOrder", 1, "type", AchievementType.ProgressBased, "targetValue", 10, "unlockName", "Colour"));
+            "category", AchievementCategory.Challenge, "displayOrder", 1, "type", AchievementType.ProgressBased, "targetValue", 10, "unlockName", "Colour", "unlockType", UnlockableType.PlayerColor, "unlockIndex", 5));
         Achievements.Add(Asset<AchievementDefinition>("Tourist", "achievementID", "TOURIST", "achievementName", "Tourist", "description", "Play every planet.",
-            "category", AchievementCategory.Completion, "displayOrder", 1, "unlockName", "Planet"));
+            "category", AchievementCategory.Completion, "displayOrder", 1, "unlockName", "Planet", "unlockType", UnlockableType.PlanetRegion, "unlockIndex", 2));
+        foreach (AchievementDefinition a in Achievements) a.achievementIcon = BlankSprite(a.name + "Icon");
 
         int music = Enum.GetValues(typeof(MusicName)).Length;
         MusicReferences = new AssetReference[music];

@@ -26,13 +26,29 @@ public partial class Data
 
         foreach (BulletType type in Enum.GetValues(typeof(BulletType)))
         {
+            // Bouncing, sticky and fragile bullets ride a body and react to collisions (PhysicsBulletCollisionEvents).
+            bool physics = type == BulletType.Bouncing || type == BulletType.Sticky || type == BulletType.Fragile;
             GameObject bullet = Obj(type + "Bullet");
-            bullet.AddComponent<CircleCollider2D>().radius = 0.25f;
-            bullet.GetComponent<CircleCollider2D>().isTrigger = true;
-            Obj("Visibility", bullet.transform).AddComponent<VisibilityNotifier>();
-            var homing = bullet.AddComponent<NonPhysicsBulletHomingHelper>();
-            Add<NonPhysicsBullet>(bullet, "_homingHelper", homing, "_spriteRenderer", bullet.AddComponent<SpriteRenderer>(), "_damageAmount", 1,
-                "_canApplyKnockback", true, "_knockbackForce", 10f);
+            var collider = bullet.AddComponent<CircleCollider2D>();
+            collider.radius = 0.25f;
+            collider.isTrigger = !physics;
+            // OnBecameInvisible reaches the notifier through the renderer beside it.
+            GameObject sprite = Obj("Sprite", bullet.transform);
+            sprite.AddComponent<VisibilityNotifier>();
+            SpriteRenderer renderer = sprite.AddComponent<SpriteRenderer>();
+            if (physics)
+            {
+                Rigidbody2D body = bullet.AddComponent<Rigidbody2D>();
+                body.gravityScale = 0;
+                if (type == BulletType.Bouncing) collider.sharedMaterial = new PhysicsMaterial2D("Bouncy") { bounciness = 1, friction = 0 };
+                var events = bullet.AddComponent<PhysicsBulletCollisionEvents>();
+                Set(events, "_bullet", Add<PhysicsBullet>(bullet, "_rigidbody", body, "_physicsCollisionEvents", events, "_spriteRenderer", renderer));
+            }
+            else
+            {
+                var homing = bullet.AddComponent<NonPhysicsBulletHomingHelper>();
+                Set(homing, "_bullet", Add<NonPhysicsBullet>(bullet, "_homingHelper", homing, "_spriteRenderer", renderer));
+            }
             BulletPrefabs[type] = bullet;
         }
 
@@ -44,10 +60,11 @@ public partial class Data
             "backgroundImage", AchievementSlotPrefab.GetComponent<Image>(), "button", AchievementSlotPrefab.GetComponent<Button>(),
             "progressIndicator", progress, "progressBar", progress.AddComponent<Slider>());
 
+        // Children in the order the selection menu reads them: the label button (its text is the name), edit, delete.
         RulesetEntryPrefab = UI("RulesetEntry");
-        Add<RulesetEntryUI>(RulesetEntryPrefab, "rulesetNameText", Scenes.Text("Ruleset name", RulesetEntryPrefab.transform),
-            "selectButton", Scenes.Button("Select", RulesetEntryPrefab.transform, null), "editButton", Scenes.Button("Edit", RulesetEntryPrefab.transform, null),
-            "deleteButton", Scenes.Button("Delete", RulesetEntryPrefab.transform, null));
+        Button select = Scenes.Button("Ruleset", RulesetEntryPrefab.transform, null);
+        Add<RulesetEntryUI>(RulesetEntryPrefab, "rulesetNameText", select.GetComponentInChildren<TMP_Text>(true), "selectButton", select,
+            "editButton", Scenes.Button("Edit", RulesetEntryPrefab.transform, null), "deleteButton", Scenes.Button("Delete", RulesetEntryPrefab.transform, null));
 
         PlayerPrefab = Obj("Player");
         PlayerPrefab.AddComponent<UnityEngine.InputSystem.PlayerInput>();

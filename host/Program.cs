@@ -17,6 +17,8 @@ using UnityEngine.SceneManagement;
 public static class Program
 {
     static readonly Dictionary<int, InputDevice> Devices = new Dictionary<int, InputDevice>();
+    /// <summary>Game time each input line runs, longer than a menu's fade.</summary>
+    const float Settle = 0.3f;
 
     public static int Main(string[] args)
     {
@@ -37,6 +39,7 @@ public static class Program
     /// <summary>Loads the first scene and runs frames until the main menu has faded in.</summary>
     public static void Boot()
     {
+        Devices.Clear();
         SceneManager.SceneBuilder = Scenes.Build;
         Data.Create();
         SceneManager.LoadSceneNow("MainMenu");
@@ -56,19 +59,23 @@ public static class Program
     {
         switch (w[0])
         {
-            case "join": StandInInput.Tap(Device(int.Parse(w[1])), "Submit"); Engine.RunSeconds(0.1f); break;
-            case "press": StandInInput.Tap(Device(int.Parse(w[1])), w[2]); Engine.RunSeconds(0.1f); break;
-            case "hold": StandInInput.Hold(Device(int.Parse(w[1])), w[2], F(w[3])); Engine.RunSeconds(F(w[3]) + 0.1f); break;
-            case "move": StandInInput.SetStick(Device(int.Parse(w[1])), "Navigate", new Vector2(F(w[2]), F(w[3]))); Engine.RunSeconds(0.1f); break;
-            case "disconnect": StandInInput.Disconnect(Device(int.Parse(w[1]))); Engine.RunSeconds(0.1f); break;
-            case "reconnect": StandInInput.Reconnect(Device(int.Parse(w[1]))); Engine.RunSeconds(0.1f); break;
-            case "focus": Application.SetFocus(w[1] == "on"); Engine.RunSeconds(0.1f); break;
+            case "join": StandInInput.Tap(Device(int.Parse(w[1])), "Submit"); Engine.RunSeconds(Settle); break;
+            case "press": StandInInput.Tap(Device(int.Parse(w[1])), w[2]); Engine.RunSeconds(Settle); break;
+            case "hold": StandInInput.Hold(Device(int.Parse(w[1])), w[2], F(w[3])); Engine.RunSeconds(F(w[3]) + Settle); break;
+            case "move": StandInInput.SetStick(Device(int.Parse(w[1])), "Navigate", new Vector2(F(w[2]), F(w[3]))); Engine.RunSeconds(Settle); break;
+            case "disconnect": StandInInput.Disconnect(Device(int.Parse(w[1]))); Engine.RunSeconds(Settle); break;
+            case "reconnect": StandInInput.Reconnect(Device(int.Parse(w[1]))); Engine.RunSeconds(Settle); break;
+            case "focus": Application.SetFocus(w[1] == "on"); Engine.RunSeconds(Settle); break;
             case "wait": Engine.RunSeconds(F(w[1])); break;
             case "screen": Console.WriteLine(Screen()); break;
             case "quit": Application.Quit(); break;
             default: Console.WriteLine("? join N | press N Action | hold N Action s | move N x y | disconnect N | reconnect N | focus on|off | wait s | screen | quit"); break;
         }
     }
+
+    static string Value(GameObject go) =>
+        go.TryGetComponent(out UnityEngine.UI.Slider s) ? " = " + s.value.ToString("0.##", CultureInfo.InvariantCulture)
+        : go.TryGetComponent(out UnityEngine.UI.Toggle t) ? " = " + (t.isOn ? "on" : "off") : "";
 
     /// <summary>The visible texts, and the selected element of each event system.</summary>
     public static string Screen()
@@ -77,7 +84,7 @@ public static class Program
         foreach (TMP_Text t in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
             if (t.enabled && !string.IsNullOrWhiteSpace(t.text)) lines.Add("  " + t.name + ": " + t.text.Replace("\n", " / "));
         foreach (EventSystem es in UnityEngine.Object.FindObjectsOfType<EventSystem>())
-            if (es.currentSelectedGameObject != null) lines.Add("  selected (" + es.name + "): " + es.currentSelectedGameObject.name);
+            if (es.currentSelectedGameObject != null) lines.Add("  selected (" + es.name + "): " + es.currentSelectedGameObject.name + Value(es.currentSelectedGameObject));
         return string.Join("\n", lines);
     }
 }

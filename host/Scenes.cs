@@ -103,6 +103,7 @@ public static partial class Scenes
         GameObject gm = Obj("GameManager");
         GameObject eventSystem = Obj("EventSystem", gm.transform);
         eventSystem.AddComponent<MultiplayerEventSystem>();
+        eventSystem.AddComponent<UISelectionSoundTracker>();
         Add<InputSystemUIInputModule>(eventSystem).actionsAsset = uiActions;
         GameObject pools = Obj("Pools", gm.transform);
         GameObject powerUpPool = Obj("PowerUpPoolManager", gm.transform);
@@ -132,7 +133,7 @@ public static partial class Scenes
         // PlayerManager joins players through the PlayerInputManager beside it
         GameObject pm = Obj("PlayerManager");
         Add<PlayerInputManager>(pm, "m_PlayerPrefab", data.PlayerPrefab, "m_MaxPlayerCount", 4, "m_AllowJoining", false);
-        Add<ControlIconDatabase>(pm);
+        Add<ControlIconDatabase>(pm, "spriteAtlas", data.ControlIcons);
         pm.AddComponent<PlayerManager>();
 
         Add<RulesetManager>(Obj("RulesetManager"), "predefinedRulesets", data.Rulesets);
@@ -161,7 +162,7 @@ public static partial class Scenes
         Obj("SteamAchievementWrapper").AddComponent<SteamAchievementWrapper>();
         GameObject toastPanel = UI("AchievementToast", overlay.transform);
         Add<AchievementNotificationUI>(UI("AchievementNotificationUI", overlay.transform), "notificationPanel", toastPanel,
-            "achievementIcon", toastPanel.AddComponent<Image>(), "achievementNameText", Text("ToastName", toastPanel.transform),
+            "achievementIcon", UI("ToastIcon", toastPanel.transform).AddComponent<Image>(), "achievementNameText", Text("ToastName", toastPanel.transform),
             "unlockRewardText", Text("ToastReward", toastPanel.transform), "canvasGroup", toastPanel.AddComponent<CanvasGroup>());
 
         MainMenuUI(data);
@@ -207,7 +208,7 @@ public static partial class Scenes
         Text("Credits", credits.transform, "Credits");
         Button creditsBack = Button("Back", credits.transform, manager.CloseMenu);
         Set(credits, "_defaultSelectedButton", creditsBack.gameObject);
-        Button("Credits", settings.transform, manager.OnCreditsButtonClickedFromSettings);
+        Button("Credits", settings.transform, settings.OnCreditsButtonClicked);
         Vertical(settings.transform);
 
         var (selection, confirmDeletion) = RulesetSelectionMenu(t, data);
@@ -282,7 +283,7 @@ public static partial class Scenes
         grid.AddComponent<GridLayoutGroup>();
         GameObject detail = UI("Detail", m);
         GameObject progress = UI("Progress", detail.transform);
-        Button back = Button("Back", m, null);
+        Button back = Button("Back", m, menu.CloseMenu);
         Set(menu, "achievementMenuPanel", menu.gameObject, "achievementGridContainer", grid.transform, "achievementSlotPrefab", data.AchievementSlotPrefab,
             "backButton", back, "syncSteamButton", Button("Sync Steam", m, null), "scrollRect", UI("Scroll", m).AddComponent<ScrollRect>(),
             "detailPanel", detail, "detailIcon", detail.AddComponent<Image>(), "detailNameText", Text("Achievement name", detail.transform),
@@ -298,7 +299,7 @@ public static partial class Scenes
         Transform m = menu.transform;
         GameObject content = UI("Rulesets", m);
         Button create = Button("Create ruleset", m, menu.OnCreateRulesetClicked);
-        Button back = Button("Back", m, null);
+        Button back = Button("Back", m, t.GetComponentInChildren<MainMenuUIManager>().CloseMenu);
         var confirm = Menu<MenuController>("ConfirmDeletionMenu", t);
         Button yes = Button("Delete", confirm.transform, () => menu.OnConfirmDeletionChoice(true));
         Button("Keep", confirm.transform, () => menu.OnConfirmDeletionChoice(false));
@@ -316,15 +317,16 @@ public static partial class Scenes
         Transform m = menu.transform;
         GameObject name = UI("Name", m);
         var field = name.AddComponent<TMP_InputField>();
-        name.AddComponent<UniversalControllerKeyboard>();
-        Set(name.GetComponent<UniversalControllerKeyboard>(), "inputField", field);
-        Slider rounds = Slider("Rounds", m, 1, 10, true, _ => menu.OnRoundsChanged());
+        Set(name.AddComponent<UniversalControllerKeyboard>(), "inputField", field);
+        // Rounds snap to fives (a new ruleset starts at 20); difficulty is shown 0..10, 5 being the internal 1.0.
+        Slider rounds = Slider("Rounds", m, 1, 50, true, _ => menu.OnRoundsChanged());
+        Toggle randomPlanets = Toggle("Random planet order", m, null), randomLevels = Toggle("Random level order", m, null);
         GameObject planet = UI("Starting planet", m);
         var planetSelector = Add<LeftRightSelectableElement>(planet, "_leftArrow", UI("Left", planet.transform).AddComponent<Image>(),
             "_rightArrow", UI("Right", planet.transform).AddComponent<Image>(), "_textMesh", Text("Planet Text", planet.transform));
-        Slider difficulty = Slider("Difficulty", m, 0.5f, 1.5f, false, _ => menu.OnDifficultyChanged());
+        Slider difficulty = Slider("Difficulty", m, 0, 10, true, _ => menu.OnDifficultyChanged());
         Set(menu, "nameField", field, "roundsSlider", rounds, "roundsValueText", Text("Rounds value", m),
-            "_randomizePlanetOrderToggle", Toggle("Random planet order", m, null), "_randomizeLevelOrderToggle", Toggle("Random level order", m, null),
+            "_randomizePlanetOrderToggle", randomPlanets, "_randomizeLevelOrderToggle", randomLevels,
             "_startingPlanetLeftRightSelectableElement", planetSelector, "_planetRegionNameDataSO", data.Planets,
             "difficultySlider", difficulty, "difficultyValueText", Text("Difficulty value", m),
             "powerupsToggle", Toggle("Power-ups", m, null), "allowSkipLevelToggle", Toggle("Allow skip level", m, null),

@@ -63,7 +63,13 @@ namespace UnityEngine
                 if (!c.destroyed && c.gameObject.activeInHierarchy && c is Behaviour b && b.EnabledRaw) Call(c, "OnEnable");
         }
 
-        static int ExecutionOrder(Component c) => c.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static readonly Dictionary<Type, int> _orders = new Dictionary<Type, int>();
+        static int ExecutionOrder(Component c)
+        {
+            Type t = c.GetType();
+            if (!_orders.TryGetValue(t, out int order)) _orders[t] = order = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
+        }
 
         internal static void ComponentAdded(Component c)
         {
@@ -234,32 +240,33 @@ namespace UnityEngine
 
             foreach (MonoBehaviour mb in LiveBehaviours())
                 if (!mb.started && mb.isActiveAndEnabled && mb.awoken) { mb.started = true; Call(mb, "Start"); }
+            List<MonoBehaviour> live = LiveBehaviours();
 
             _fixedAccumulator += Time.deltaTime;
             while (Time.timeScale > 0f && _fixedAccumulator >= Time.fixedDeltaTime)
             {
                 _fixedAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedTimeStep = true;
-                foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.isActiveAndEnabled && mb.started) Call(mb, "FixedUpdate");
+                foreach (MonoBehaviour mb in live) if (!mb.destroyed && mb.isActiveAndEnabled && mb.started) Call(mb, "FixedUpdate");
                 FixedStepped?.Invoke();
                 Time.fixedTime += Time.fixedDeltaTime;
-                foreach (MonoBehaviour mb in LiveBehaviours()) foreach (Coroutine co in mb.coroutines.ToArray()) co.Resume(Coroutine.Phase.Fixed);
+                foreach (MonoBehaviour mb in live) foreach (Coroutine co in mb.coroutines.ToArray()) co.Resume(Coroutine.Phase.Fixed);
                 Time.inFixedTimeStep = false;
             }
 
-            foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.isActiveAndEnabled && mb.started) Call(mb, "Update");
-            foreach (MonoBehaviour mb in LiveBehaviours())
+            foreach (MonoBehaviour mb in live) if (!mb.destroyed && mb.isActiveAndEnabled && mb.started) Call(mb, "Update");
+            foreach (MonoBehaviour mb in live)
             {
                 foreach (Coroutine co in mb.coroutines.ToArray()) co.Resume(Coroutine.Phase.Update);
                 foreach (Invocation inv in mb.invocations.ToArray())
                 {
-                    if (inv.Due > Time.time) continue;
+                    if (inv.Due > Time.time || mb.destroyed) continue;
                     if (inv.Repeat >= 0) inv.Due += Mathf.Max(inv.Repeat, 0.0001f); else mb.invocations.Remove(inv);
                     Call(mb, inv.Method);
                 }
             }
-            foreach (MonoBehaviour mb in LiveBehaviours()) if (mb.isActiveAndEnabled && mb.started) Call(mb, "LateUpdate");
-            foreach (MonoBehaviour mb in LiveBehaviours()) foreach (Coroutine co in mb.coroutines.ToArray()) co.Resume(Coroutine.Phase.EndOfFrame);
+            foreach (MonoBehaviour mb in live) if (!mb.destroyed && mb.isActiveAndEnabled && mb.started) Call(mb, "LateUpdate");
+            foreach (MonoBehaviour mb in live) foreach (Coroutine co in mb.coroutines.ToArray()) co.Resume(Coroutine.Phase.EndOfFrame);
             FrameEnded?.Invoke();
 
             foreach (var d in _delayedDestroys.ToArray())

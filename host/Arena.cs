@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Pathfinding;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using static Make;
+
+/// <summary>
+/// The arena's assets: bullet sprites per type and planet, one power-up per type, terrain tiles, a pooled minion,
+/// and the attract/repel field the power-ups switch on each character.
+/// </summary>
+public partial class Data
+{
+    public List<BulletTypeSprites> BulletSprites = new List<BulletTypeSprites>();
+    public List<PowerUpData> PowerUps = new List<PowerUpData>();
+    public TerrainTile IceTile, MudTile;
+    public GameObject MinionPrefab;
+
+    partial void ArenaPrefabs()
+    {
+        foreach (BulletType type in Enum.GetValues(typeof(BulletType)))
+            BulletSprites.Add(Asset<BulletTypeSprites>(type + "Sprites", "_bulletType", type, "regionSprites", Enum.GetValues(typeof(PlanetRegionName))
+                .Cast<PlanetRegionName>().Select(r => new RegionSpriteMapping { region = r, sprite = BlankSprite(type + " " + r) }).ToList()));
+        foreach (PowerUpType type in Enum.GetValues(typeof(PowerUpType)))
+        {
+            PowerUpTarget target = type switch
+            {
+                PowerUpType.SlowDown => PowerUpTarget.OneOpponent, PowerUpType.InvertControls => PowerUpTarget.AllOpponents,
+                PowerUpType.Shrink => PowerUpTarget.Everyone, _ => PowerUpTarget.Self,
+            };
+            PowerUps.Add(Asset<PowerUpData>(type.ToString(), "type", type, "target", target, "duration", 6f, "maxStacks", 2));
+        }
+        IceTile = Asset<TerrainTile>("Ice", "placementPriority", 1, "speedMultiplier", 1.5f, "linearDragMultiplier", 0.2f);
+        MudTile = Asset<TerrainTile>("Mud", "placementPriority", 2, "speedMultiplier", 0.5f, "linearDragMultiplier", 3f);
+
+        MinionPrefab = Scenes.Enemy("Minion", null, Vector2.zero, 2, false);
+        MinionPrefab.AddComponent<NonPlayerObjectMovement>();
+
+        for (int s = 1; s < Shapes.Data.Length; s++)
+        {
+            GameObject field = Obj("AttractRepulsor", ShapePrefabs.GetPlayerShapePrefab((PlayerShape)s).transform);
+            field.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic; // its own body: bullets in the field don't touch the player
+            Scenes.AttractRepulsor(field, 3f, true);
+        }
+    }
+}
+
+/// <summary>
+/// What each level holds for the arena jobs: every level has the bullet effects and sprites and a power-up spawner;
+/// the first level of each planet (the one a match starts on) has the rest: turrets, terrain and difficulty-only
+/// objects on Space, a boss, a dash switch, an attractor and enemies of each movement on Tundra.
+/// </summary>
+public static partial class Scenes
+{
+    static partial void ArenaContent(string sceneName, Transform root)
+    {
+        Data data = Data.Current;
+        GameObject effects = Obj("Bullet effects", root);
+        Add<BulletDestroyedEffectManager>(effects, "_bulletImpactEffect", Obj("Impact", effects.transform).AddComponent<ParticleSystem>(),
+            "_explosionEffect", Obj("Explosion", effects.transform).AddComponent<ParticleSystem>(), "_playerLayer", (LayerMask)LayerMask.GetMask("Player"));
+        Add<BulletTypeSpritesManager>(effects, "bulletVariants", data.BulletSprites, "_backupDefaultSprite", Data.BlankSprite("Bullet"));
+        PowerUps(root, data);
+        if (sceneName == "Space1") Space(root, data);
+        if (sceneName == "Tundra1") Tundra(root, data);
+    }
+
+    static void PowerUps(Transform root, Data data)
+    {
+        GameObject go = Obj("Power-ups", root);
+        Vector2 min = new Vector2(-7, -4), max = new Vector2(7, 4);
+        Add<PowerUpBoundsDefiner>(go, "boundsMin", min, "boundsMax", max);
+        var area = Obj("Power-up area", go.transform).AddComponent<BoxCollider2D>();
+        area.size = max - min;
+        var spawnables = data.PowerUps.Select(p => new GenericSpawner<PowerUpData>.WeightedSpawnable<PowerUpData> { item = p }).ToArray();
+        var region = Set(new GenericSpawner<PowerUpData>.SpawnRegion<PowerUpData> { regionCollider = area },
+            "_spawnableObjects", spawnables, "_singlePlayerSpawnableObjects", spawnables);
+        Add<PowerUpSpawner>(go, "_timeBetweenSpawnsSeconds", 4f, "_spawnedObjectLifetime", 10f, "_spawnRegions",
+            new List<GenericSpawner<PowerUpData>.SpawnRegion<PowerUpData>> { region }, "movementProbability", 0.5f);
+    }
+
+    // ---------- Space: turrets for every bullet type, terrain, difficulty-only objects ----------
+
+    static void Space(Transform root, Data data)
+    {
+        Turret<BurstDirectionSpawner>("Burst turret", root, new Vector2(0, 4.2f), BulletType.Standard, 2500, "_isExplosive", true,
+            "startingAngle", 270f, "bulletsPerBurst", 3, "spreadAngle", 60f, "_enableCadenceScaling", true);
+        Turret<CircularSpawner>("Ring turret", root, new Vector2(-7.5f, 4), BulletType.Bouncing, 4000, "_bulletCount", 4, "_bulletSpeed", 4f,
+            "_timeSecondsBeforeSelfDestruct", 6f, "_scaleSpeed", true, "_scaleLifetime", true);
+        Turret<SpreadSpawner>("Sweep turret", root, new Vector2(7.5f, 4), BulletType.Piercing, 700, "_minAngle", 180f, "_maxAngle", 270f,
+            "_stepAngle", 15f, "_spreadTravelDirection", SpreadTravelDirection.Pingpong);
+        Turret<TargettingSpawner>("Sniper turret", root, new Vector2(0, -4.2f), BulletType.Homing, 2000, "detectionRadius", 9f,
+            "wallLayer", (LayerMask)LayerMask.GetMask("Wall"), "_timeSecondsBeforeSelfDestruct", 5f);
+        Turret<BurstDirectionSpawner>("Sticky turret", root, new Vector2(-7.5f, -4), BulletType.Sticky, 3000, "startingAngle", 30f, "bulletsPerBurst", 1);
+        Turret<SpreadSpawner>("Fragile turret", root, new Vector2(7.5f, -4), BulletType.Fragile, 2500, "_minAngle", 90f, "_maxAngle", 180f, "_stepAngle", 30f);
+
+        // Only at a ruleset multiplier of 1.2 or more; the spawn point's turret only while difficulty is at most 1.0.
+        Add<EnableGameObjectOnlyForCertainDifficulty>(Turret<CircularSpawner>("Hard turret", root, new Vector2(-4, 4.2f), BulletType.Standard, 3000).gameObject,
+            "_difficulty", 1.2f);
+        GameObject spawnPoint = Obj("Easy spawn point", root);
+        spawnPoint.transform.position = new Vector3(4, 4.2f, 0);
+        Add<DifficultyConditionalSpawning>(spawnPoint, "_conditionType", DifficultyConditionalSpawning.ConditionType.OnlyIfBelowOrEqual);
+        Turret<BurstDirectionSpawner>("Easy turret", spawnPoint.transform, new Vector2(4, 4.2f), BulletType.Standard, 3000, "startingAngle", 270f, "bulletsPerBurst", 1);
+
+        // Ice spreads from the tile layer by priority around the mud it starts on; the skater rolls over both.
+        Tilemap ground = Ground(root);
+        ground.SetTile(ground.WorldToCell(new Vector3(-4, -2)), data.MudTile);
+        GameObject layer = Enemy("Tile layer", root, new Vector2(-4, -2), 0, false);
+        Add<TerrainPlacementComponent>(layer, "availableTiles", new[] { data.IceTile }, "placementIntervalMin", 1f, "placementIntervalMax", 2f,
+            "minTilesToPlace", 2, "maxTilesToPlace", 3, "placementParticleEffect", Obj("Tile puff", layer.transform).AddComponent<ParticleSystem>());
+        GameObject skater = Enemy("Skater", root, new Vector2(-1, -2), 0, false);
+        Add<NonPlayerObjectMovement>(skater, "_forceMultiplier", 2f, "_startingDirectionAngle", 180f);
+        Add<NonPlayerObjectTileEffectHelper>(skater, "_rigidbody", skater.GetComponent<Rigidbody2D>());
+    }
+
+    /// <summary>The level's ground tilemap (GridTilemapHolder), made when the level has none.</summary>
+    static Tilemap Ground(Transform root)
+    {
+        GridTilemapHolder holder = UnityEngine.Object.FindAnyObjectByType<GridTilemapHolder>();
+        if (holder != null) return holder.GroundTilemapForSpecialEffects;
+        GameObject grid = Obj("Grid", root);
+        grid.AddComponent<Grid>();
+        Tilemap tilemap = Obj("Ground", grid.transform).AddComponent<Tilemap>();
+        Add<GridTilemapHolder>(grid, "GroundTilemapForSpecialEffects", tilemap);
+        return tilemap;
+    }
+
+    // ---------- Tundra: a boss with its switch, an attractor, enemies of each movement and a minion spawner ----------
+
+    static void Tundra(Transform root, Data data)
+    {
+        GameObject boss = Enemy("Boss", root, new Vector2(0, 2.5f), 0, false);
+        boss.GetComponent<CircleCollider2D>().radius = 0.8f;
+        var burst = Turret<BurstDirectionSpawner>("Boss burst", boss.transform, new Vector2(0, 2.5f), BulletType.Standard, 1000);
+        var ring = Turret<CircularSpawner>("Boss ring", boss.transform, new Vector2(0, 2.5f), BulletType.Bouncing, 1000);
+        var spread = Turret<SpreadSpawner>("Boss spread", boss.transform, new Vector2(0, 2.5f), BulletType.Piercing, 1000);
+        Type pattern = typeof(MultiSpawnerController).GetNestedType("MultiSpawnerPattern", System.Reflection.BindingFlags.NonPublic);
+        Type collection = typeof(MultiSpawnerController).GetNestedType("MultiSpawnerPatternSequenceCollection", System.Reflection.BindingFlags.NonPublic);
+        Type kind = typeof(MultiSpawnerController).GetNestedType("MultiSpawnerTypeOfSpawnerToUseForPattern", System.Reflection.BindingFlags.NonPublic);
+        object Sequence(params int[] kinds)
+        {
+            Array patterns = Array.CreateInstance(pattern, kinds.Length);
+            for (int i = 0; i < kinds.Length; i++) patterns.SetValue(Set(Activator.CreateInstance(pattern, true), "_spawnerType", Enum.ToObject(kind, kinds[i])), i);
+            return Set(Activator.CreateInstance(collection, true), "_weightOdds", 1f, "_multiSpawnerPatterns", patterns);
+        }
+        Array sequences = Array.CreateInstance(collection, 2);
+        sequences.SetValue(Sequence(0, 1), 0); // burst then ring
+        sequences.SetValue(Sequence(2), 1);    // a sweep
+        Add<MultiSpawnerController>(boss, "_burstDirectionSpawner", burst, "_circularSpawner", ring, "_spreadSpawner", spread,
+            "_burstDirectionFirePatternParams", new[] { Set(new BurstDirectionExternalFireParams(), "_bulletType", BulletType.Standard, "_startingAngle", 270f) },
+            "_circularFirePatternParams", new[] { Set(new CircularExternalFireParams(), "_bulletType", BulletType.Bouncing, "_bulletCount", 8) },
+            "_spreadFirePatternParams", new[] { Set(new SpreadExternalFireParams(), "_bulletType", BulletType.Piercing, "_bulletsToShoot", 2,
+                "_numBulletsPatternShootsBeforeEnding", 4, "_fireIntervalMs", 400f) },
+            "_patternSequenceCollections", sequences);
+
+        // A full dash into the switch turns the boss off and the guard turret on, and back.
+        GameObject guard = Turret<BurstDirectionSpawner>("Guard turret", root, new Vector2(-7.5f, 0), BulletType.Standard, 2000, "startingAngle", 0f).gameObject;
+        GameObject dashSwitch = Obj("Boss switch", root);
+        dashSwitch.transform.position = new Vector3(0, -3.5f, 0);
+        dashSwitch.AddComponent<BoxCollider2D>().isTrigger = true;
+        dashSwitch.AddComponent<SpriteRenderer>();
+        dashSwitch.AddComponent<Animator>();
+        Add<OnOffDashSwitch>(dashSwitch, "_defaultIsOn", true, "_onWhenSwitchOn", new[] { boss }, "_onWhenSwitchOff", new[] { guard });
+
+        GameObject attractor = Obj("Attractor", root);
+        attractor.transform.position = new Vector3(5, 0, 0);
+        attractor.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        AttractRepulsor(attractor, 2.5f, true);
+
+        GameObject bouncer = Enemy("Bouncer", root, new Vector2(-5, 1), 2, true);
+        Add<NonPlayerObjectMovement>(bouncer, "_forceMultiplier", 4f, "_startingDirectionAngle", 45f);
+        Transform[] points = { Point("Patrol A", root, new Vector2(-6, -2)), Point("Patrol B", root, new Vector2(-2, -2)) };
+        Add<ChasePlayerMovement>(Mover("Chaser", root, new Vector2(5, 3.5f)), "patrolPoints", points);
+        Add<PatrolMovement>(Mover("Patroller", root, new Vector2(-6, -2)), "_waypoints", points);
+        Add<PathFollower>(Mover("Path follower", root, new Vector2(6, -2)), "pathPoints", new[] { new Vector2(6, -2), new Vector2(6, -4), new Vector2(3, -4) },
+            "speed", 2f, "movementType", PathFollower.MovementType.Loop);
+        int i = 0;
+        foreach (RandomMovementController.MovementBehaviorType behaviour in Enum.GetValues(typeof(RandomMovementController.MovementBehaviorType)))
+            Add<RandomMovementController>(Mover(behaviour + " mob", root, new Vector2(-6 + 2 * i++, 0.5f)), "behaviorType", behaviour,
+                "speedRange", new Vector2(2, 3), "enableRandomStopping", false);
+
+        GameObject spawner = Obj("Minion spawner", root);
+        var area = Obj("Minion area", spawner.transform).AddComponent<BoxCollider2D>();
+        area.transform.position = new Vector3(0, -1, 0);
+        area.size = new Vector2(10, 4);
+        var minion = Set(new NonPlayerObjectSpawningCustomData(), "_maxHealth", 1, "_playerPointsScoredForDefeatingThisHealth", 2, "_forceMultiplier", 3f);
+        var spawnables = new[] { new GenericSpawner<NonPlayerObjectSpawningCustomData>.WeightedSpawnable<NonPlayerObjectSpawningCustomData> { item = minion } };
+        Add<NonPlayerObjectSpawner>(spawner, "_nonPlayerObjectPool", Set(Pool("Minion pool", spawner.transform, data.MinionPrefab), "_initialSize", 2),
+            "_timeBetweenSpawnsSeconds", 5f, "_spawnedObjectLifetime", 12f, "_maxSpawnables", 2, "_spawnRegions",
+            new List<GenericSpawner<NonPlayerObjectSpawningCustomData>.SpawnRegion<NonPlayerObjectSpawningCustomData>>
+                { Set(new GenericSpawner<NonPlayerObjectSpawningCustomData>.SpawnRegion<NonPlayerObjectSpawningCustomData> { regionCollider = area }, "_spawnableObjects", spawnables) });
+    }
+
+    // ---------- makers ----------
+
+    /// <summary>A non-player object: body, collider, damage, a sprite child carrying the shared material, and health when maxHealth > 0.</summary>
+    public static GameObject Enemy(string name, Transform parent, Vector2 at, int maxHealth, bool respawn)
+    {
+        GameObject go = Obj(name, parent);
+        go.transform.position = at;
+        GameObject sprite = Obj("Sprite", go.transform);
+        sprite.AddComponent<SpriteRenderer>().sprite = Data.BlankSprite(name);
+        Add<SharedMaterialManager>(sprite, "_baseMaterial", Data.Current.SpriteMaterial);
+        go.AddComponent<Rigidbody2D>().gravityScale = 0;
+        go.AddComponent<CircleCollider2D>().radius = 0.4f;
+        go.AddComponent<DamageSource>();
+        if (maxHealth > 0) Add<NonPlayerHealth>(go, "_maxHealth", maxHealth, "_respawnAfterDefeat", respawn, "_respawnCooldownTime", 3f);
+        go.AddComponent<NonPlayerObject>();
+        return go;
+    }
+
+    /// <summary>A turret: a non-player object without body or health, firing its bullet type every interval (ms).</summary>
+    public static T Turret<T>(string name, Transform parent, Vector2 at, BulletType type, float intervalMs, params object[] fields) where T : Component
+    {
+        GameObject go = Obj(name, parent);
+        go.transform.position = at;
+        GameObject sprite = Obj("Sprite", go.transform);
+        sprite.AddComponent<SpriteRenderer>().sprite = Data.BlankSprite(name);
+        Add<SharedMaterialManager>(sprite, "_baseMaterial", Data.Current.SpriteMaterial);
+        go.AddComponent<CircleCollider2D>().radius = 0.4f;
+        return Set(Add<T>(go, "_bulletType", type, "_fireIntervalMs", intervalMs), fields);
+    }
+
+    /// <summary>A body that finds its way (Seeker) and hurts on touch.</summary>
+    static GameObject Mover(string name, Transform parent, Vector2 at)
+    {
+        GameObject go = Obj(name, parent);
+        go.transform.position = at;
+        go.AddComponent<Rigidbody2D>().gravityScale = 0;
+        go.AddComponent<CircleCollider2D>().radius = 0.4f;
+        go.AddComponent<SpriteRenderer>().sprite = Data.BlankSprite(name);
+        go.AddComponent<Seeker>();
+        go.AddComponent<DamageSource>();
+        return go;
+    }
+
+    static Transform Point(string name, Transform parent, Vector2 at)
+    {
+        Transform t = Obj(name, parent).transform;
+        t.position = at;
+        return t;
+    }
+
+    /// <summary>A trigger field that pulls (or pushes) the bullets inside it.</summary>
+    public static AttractRepulsor AttractRepulsor(GameObject go, float radius, bool attracting)
+    {
+        var field = go.AddComponent<CircleCollider2D>();
+        field.radius = radius;
+        field.isTrigger = true;
+        return Add<AttractRepulsor>(go, "_isAttracting", attracting, "_absorbParticles", Obj("Absorb", go.transform).AddComponent<ParticleSystem>(),
+            "_repelParticles", Obj("Repel", go.transform).AddComponent<ParticleSystem>());
+    }
+}

@@ -1,0 +1,230 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using E7.Introloop;
+using Mole.AudioManagement;
+using Steamworks;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The saved data behind the menus: versus rulesets, achievements, unlocks; and the music and sounds.</summary>
+public class SavedDataTests : TestGame
+{
+    Gamepad pad;
+
+    public SavedDataTests()
+    {
+        // RulesetPersistence reads persistentDataPath once per process (static fields), so every test empties that folder.
+        string folder = (string)typeof(RulesetPersistence).GetField("SaveFolder", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+    }
+
+    void Start()
+    {
+        Boot();
+        pad = InputSystem.AddDevice<Gamepad>();
+    }
+
+    void Press(string action)
+    {
+        StandInInput.Tap(pad, action);
+        Engine.RunSeconds(0.3f);
+    }
+
+    void Move(float x, float y, int times = 1)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            StandInInput.SetStick(pad, "Navigate", new Vector2(x, y));
+            Engine.RunSeconds(0.1f);
+            StandInInput.SetStick(pad, "Navigate", Vector2.zero);
+            Engine.RunSeconds(0.1f);
+        }
+    }
+
+    static GameObject Selected => EventSystem.current.currentSelectedGameObject;
+    static string Label(GameObject go) => go.GetComponentInChildren<TMP_Text>().text;
+    static string Text(string name) => GameObject.Find(name).GetComponent<TMP_Text>().text;
+    static string[] Rows() => GameObject.Find("Rulesets").transform.Cast<Transform>().Select(r => Label(r.gameObject)).ToArray();
+    static bool LobbyOpen => GameObject.Find("PlayerJoinManager") != null;
+
+    static void SaveCustom(string name) =>
+        RulesetPersistence.SaveRuleset(new SerializableRuleset { rulesetName = name, roundsToPlay = 5, gameDifficultyMultiplier = 1f, LastUsed = new DateTime(2020, 1, 1) });
+
+    [Fact]
+    public void J05_a_ruleset_created_without_a_typed_name_is_saved_as_custom_1_chosen_and_opens_the_lobby()
+    {
+        Start();
+        Press("Submit");
+        Assert.Equal(new[] { "Classic", "Quick" }, Rows());
+        Press("Submit");
+        Assert.Equal("Name", Selected.name);
+        Press("Submit"); // the controller keyboard: the stand-in Steam has no overlay and there is no touch keyboard, so nothing is typed
+        Move(0, -1);
+        Move(1, 0);
+        Move(0, -1, 3);
+        Move(1, 0);
+        Move(0, -1);
+        Move(1, 0, 2);
+        Assert.Equal("First to win 25 Rounds", Text("Rounds value"));
+        Assert.Equal("Tundra", Text("Planet Text"));
+        Assert.Equal("Difficulty (7)", Text("Difficulty value"));
+        Move(0, -1, 3);
+        Assert.Equal("Save", Selected.name);
+        Press("Submit");
+
+        SerializableRuleset saved = Assert.Single(RulesetPersistence.LoadAll());
+        Assert.Equal(("custom 1", 25, 1, 1.2f, true), (saved.rulesetName, saved.roundsToPlay, saved.planetRegionNameDataSOIntSelected, saved.gameDifficultyMultiplier, saved.powerupsEnabled));
+        Assert.Equal("custom 1", GameManager.Instance.CurrentRuleset.RulesetName);
+        Assert.True(LobbyOpen);
+    }
+
+    [Fact]
+    public void J05_renaming_a_custom_ruleset_to_a_taken_name_replaces_its_entry_under_a_numbered_name()
+    {
+        SaveCustom("arena");
+        Start();
+        Press("Submit");
+        Assert.Equal(new[] { "arena", "Classic", "Quick" }, Rows());
+        Move(0, -1);
+        Move(1, 0);
+        Assert.Equal("Edit", Selected.name);
+        Press("Submit");
+        var name = GameObject.Find("Name").GetComponent<TMP_InputField>();
+        Assert.Equal("arena", name.text);
+        name.text = "Quick "; // as typed on a physical keyboard
+        Move(0, -1, 8);
+        Press("Submit");
+
+        SerializableRuleset saved = Assert.Single(RulesetPersistence.LoadAll());
+        Assert.Equal(("quick.1", 5), (saved.rulesetName, saved.roundsToPlay));
+    }
+
+    [Fact]
+    public void J05_delete_asks_first_and_choosing_a_predefined_ruleset_stamps_its_use_and_opens_the_lobby()
+    {
+        SaveCustom("arena");
+        Start();
+        Press("Submit");
+        Move(0, -1);
+        Move(-1, 0);
+        Assert.Equal("Delete", Selected.name);
+        Press("Submit");
+        Assert.Equal("arena", Text("Ruleset to delete"));
+        Press("Submit");
+        Assert.Empty(RulesetPersistence.LoadAll());
+        Assert.Equal(new[] { "Classic", "Quick" }, Rows());
+
+        Move(0, -1);
+        Assert.Equal("Quick", Label(Selected));
+        Press("Submit");
+        Assert.Equal("Quick", GameManager.Instance.CurrentRuleset.RulesetName);
+        Assert.Contains("\"Quick\"", File.ReadAllText(Path.Combine(DataDir, "CustomRulesets", "ruleset_mru.json")));
+        Assert.True(LobbyOpen);
+    }
+
+    static void SaveAchievements()
+    {
+        var save = new UnlockSaveData();
+        save.achievements.Add(new AchievementSaveData("TOURIST") { isUnlocked = true });
+        save.achievements.Add(new AchievementSaveData("SURVIVOR") { currentProgress = 4 });
+        Assert.True(AchievementPersistence.SaveUnlockData(save));
+    }
+
+    [Fact]
+    public void J22_the_achievement_menu_shows_the_saved_state_sorted_and_the_demo_keeps_steam_sync_off()
+    {
+        SaveAchievements();
+        Start();
+        // In the demo the main menu's Achievements button opens the store page, so the menu is opened through its manager.
+        var menu = UnityEngine.Object.FindObjectOfType<AchievementMenuUI>(true);
+        UnityEngine.Object.FindObjectOfType<MainMenuUIManager>().OpenMenu(menu);
+        Engine.RunSeconds(0.3f);
+
+        AchievementSlotUI[] slots = menu.GetComponentsInChildren<AchievementSlotUI>();
+        Assert.Equal(new[] { "TOURIST", "SURVIVOR", "FIRST_WIN" }, slots.Select(s => s.Achievement.achievementID));
+        Assert.Equal(new[] { "TouristIcon", "Locked", "Locked" }, slots.Select(s => s.transform.Find("Icon").GetComponent<Image>().sprite.name));
+        Assert.Equal(("Tourist", "Unlocked: Planet"), (Text("Achievement name"), Text("Achievement reward")));
+        Move(1, 0);
+        Assert.Equal(("Survivor", "Reward: Colour", "4 / 10"), (Text("Achievement name"), Text("Achievement reward"), Text("Achievement progress")));
+        Assert.Equal(0.4f, GameObject.Find("Progress bar").GetComponent<Slider>().value, 3);
+
+        Assert.Null(GameObject.Find("Sync Steam"));
+        Assert.True(SteamAchievementWrapper.Instance.IsSteamAvailable());
+        SteamAchievementWrapper.Instance.UnlockSteamAchievement("TOURIST");
+        Engine.RunSeconds(0.1f);
+        Assert.Empty(SteamUserStats.Achievements);
+    }
+
+    [Fact]
+    public void J22_unlock_toasts_show_one_at_a_time_in_order()
+    {
+        Start();
+        var toasts = UnityEngine.Object.FindObjectOfType<AchievementNotificationUI>();
+        toasts.QueueNotification(new AchievementNotificationData { achievementName = "Tourist", unlockRewardName = "Planet" });
+        toasts.QueueNotification(new AchievementNotificationData { achievementName = "Survivor", unlockRewardName = "Colour" });
+        Engine.RunSeconds(1f);
+        Assert.Equal(("Tourist", "Unlocked: Planet"), (Text("ToastName"), Text("ToastReward")));
+        Engine.RunSeconds(6.5f);
+        Assert.Equal("Survivor", Text("ToastName"));
+        Engine.RunSeconds(7f);
+        Assert.Null(GameObject.Find("AchievementToast"));
+        var played = UnityEngine.Object.FindObjectOfType<SoundManager>().GetComponent<AudioSource>().Played;
+        Assert.Equal(2, played.Count(p => p.clip.name == nameof(SoundType.AchievementUnlocked) && p.volume == 1f));
+    }
+
+    [Fact]
+    public void J23_demo_unlocks_ignore_saved_achievement_rewards_and_menus_offer_only_unlocked_planets()
+    {
+        SaveAchievements(); // TOURIST's reward is the Factory planet
+        Start();
+        Assert.False(UnlockManager.Instance.IsItemUnlocked(UnlockableType.PlanetRegion, (int)PlanetRegionName.Factory));
+        Press("Submit");
+        Press("Submit");
+        Move(0, -1, 4);
+        Assert.Equal("Space", Text("Planet Text"));
+        Move(1, 0);
+        Assert.Equal("Tundra", Text("Planet Text"));
+        Move(1, 0);
+        Assert.Equal("Space", Text("Planet Text"));
+    }
+
+    [Fact]
+    public void J24_menu_music_crossfades_to_the_planet_then_drum_roll_and_victory_and_sounds_play_at_their_volume()
+    {
+        Start();
+        IntroloopPlayer[] players = UnityEngine.Object.FindObjectOfType<MusicLoopingManager>().GetComponentsInChildren<IntroloopPlayer>();
+        IntroloopPlayer Playing(string music) => players.FirstOrDefault(p => p.PlayingAudio != null && p.PlayingAudio.name == music);
+        Assert.NotNull(Playing("mainMenu"));
+
+        Press("Submit");
+        Move(0, -1, 2);
+        Press("Submit");
+        Assert.Equal("Quick", GameManager.Instance.CurrentRuleset.RulesetName); // starts on Tundra
+        PlayerJoinManager.GameStartTriggered(); // what the lobby countdown raises
+        Until(() => Playing("P1_Tundra") != null, 1f, "Tundra music");
+        Engine.RunSeconds(0.05f);
+        Assert.InRange(Playing("mainMenu")?.FadeVolume ?? 0f, 0.1f, 0.9f); // the menu music fades out as the planet's fades in
+        Assert.InRange(Playing("P1_Tundra").FadeVolume, 0.1f, 0.9f);
+        Engine.RunSeconds(0.3f);
+        Assert.Null(Playing("mainMenu"));
+
+        MusicLoopingManager.Instance.PlayMusicBasedOnEnum(MusicName.drumRoll, 0.5f);
+        Until(() => Playing("drumRoll") != null, 1f, "drum roll");
+        MusicLoopingManager.Instance.PlayMusicBasedOnEnum(MusicName.victory, 0.3f);
+        Until(() => Playing("victory")?.FadeVolume == 1f, 1f, "victory");
+        Assert.Null(Playing("drumRoll"));
+
+        var played = UnityEngine.Object.FindObjectOfType<SoundManager>().GetComponent<AudioSource>().Played;
+        foreach (SoundType type in Enum.GetValues(typeof(SoundType)))
+        {
+            SoundManager.PlaySound(type, 0.5f);
+            Assert.Equal((type.ToString(), 0.5f), (played.Last().clip.name, played.Last().volume));
+        }
+    }
+}
