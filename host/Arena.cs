@@ -56,10 +56,16 @@ public static partial class Scenes
     static partial void ArenaContent(string sceneName, Transform root)
     {
         Data data = Data.Current;
-        GameObject effects = Obj("Bullet effects", root);
-        Add<BulletDestroyedEffectManager>(effects, "_bulletImpactEffect", Obj("Impact", effects.transform).AddComponent<ParticleSystem>(),
-            "_explosionEffect", Obj("Explosion", effects.transform).AddComponent<ParticleSystem>(), "_playerLayer", (LayerMask)LayerMask.GetMask("Player"));
-        Add<BulletTypeSpritesManager>(effects, "bulletVariants", data.BulletSprites, "_backupDefaultSprite", Data.BlankSprite("Bullet"));
+        Add<BulletTypeSpritesManager>(Obj("Bullet sprites", root), "bulletVariants", data.BulletSprites, "_backupDefaultSprite", Data.BlankSprite("Bullet"));
+        // Walls round the camera's view (the Wall layer the turrets' aim looks through): bullets bounce and stick on them.
+        foreach (var (at, size) in new[] { (new Vector2(0, 10.5f), new Vector2(36, 1)), (new Vector2(0, -8.5f), new Vector2(36, 1)),
+                     (new Vector2(-17.5f, 1), new Vector2(1, 20)), (new Vector2(17.5f, 1), new Vector2(1, 20)) })
+        {
+            GameObject wall = Obj("Wall", root);
+            wall.layer = LayerMask.NameToLayer("Wall");
+            wall.transform.position = at;
+            wall.AddComponent<BoxCollider2D>().size = size;
+        }
         PowerUps(root, data);
         if (sceneName == "Space1") Space(root, data);
         if (sceneName == "Tundra1") Tundra(root, data);
@@ -68,7 +74,7 @@ public static partial class Scenes
     static void PowerUps(Transform root, Data data)
     {
         GameObject go = Obj("Power-ups", root);
-        Vector2 min = new Vector2(-7, -4), max = new Vector2(7, 4);
+        Vector2 min = new Vector2(-15, -7), max = new Vector2(15, 9);
         Add<PowerUpBoundsDefiner>(go, "boundsMin", min, "boundsMax", max);
         var area = Obj("Power-up area", go.transform).AddComponent<BoxCollider2D>();
         area.size = max - min;
@@ -83,57 +89,47 @@ public static partial class Scenes
 
     static void Space(Transform root, Data data)
     {
-        Turret<BurstDirectionSpawner>("Burst turret", root, new Vector2(0, 4.2f), BulletType.Standard, 2500, "_isExplosive", true,
+        Turret<BurstDirectionSpawner>("Burst turret", root, new Vector2(-10, 9.5f), BulletType.Standard, 2500, "_isExplosive", true,
             "startingAngle", 270f, "bulletsPerBurst", 3, "spreadAngle", 60f, "_enableCadenceScaling", true);
-        Turret<CircularSpawner>("Ring turret", root, new Vector2(-7.5f, 4), BulletType.Bouncing, 4000, "_bulletCount", 4, "_bulletSpeed", 4f,
+        Turret<CircularSpawner>("Ring turret", root, new Vector2(-16, 9), BulletType.Bouncing, 4000, "_bulletCount", 4, "_bulletSpeed", 4f,
             "_timeSecondsBeforeSelfDestruct", 6f, "_scaleSpeed", true, "_scaleLifetime", true);
-        Turret<SpreadSpawner>("Sweep turret", root, new Vector2(7.5f, 4), BulletType.Piercing, 700, "_minAngle", 180f, "_maxAngle", 270f,
+        Turret<SpreadSpawner>("Sweep turret", root, new Vector2(16, 9), BulletType.Piercing, 700, "_minAngle", 180f, "_maxAngle", 270f,
             "_stepAngle", 15f, "_spreadTravelDirection", SpreadTravelDirection.Pingpong);
-        Turret<TargettingSpawner>("Sniper turret", root, new Vector2(0, -4.2f), BulletType.Homing, 2000, "detectionRadius", 9f,
+        Turret<TargettingSpawner>("Sniper turret", root, new Vector2(10, -7), BulletType.Homing, 2000, "detectionRadius", 9f,
             "wallLayer", (LayerMask)LayerMask.GetMask("Wall"), "_timeSecondsBeforeSelfDestruct", 5f);
-        Turret<BurstDirectionSpawner>("Sticky turret", root, new Vector2(-7.5f, -4), BulletType.Sticky, 3000, "startingAngle", 30f, "bulletsPerBurst", 1);
-        Turret<SpreadSpawner>("Fragile turret", root, new Vector2(7.5f, -4), BulletType.Fragile, 2500, "_minAngle", 90f, "_maxAngle", 180f, "_stepAngle", 30f);
+        Turret<BurstDirectionSpawner>("Sticky turret", root, new Vector2(-16, -7), BulletType.Sticky, 3000, "startingAngle", 30f, "bulletsPerBurst", 1);
+        Turret<SpreadSpawner>("Fragile turret", root, new Vector2(16, -7), BulletType.Fragile, 2500, "_minAngle", 90f, "_maxAngle", 180f, "_stepAngle", 30f);
 
         // Only at a ruleset multiplier of 1.2 or more; the spawn point's turret only while difficulty is at most 1.0.
-        Add<EnableGameObjectOnlyForCertainDifficulty>(Turret<CircularSpawner>("Hard turret", root, new Vector2(-4, 4.2f), BulletType.Standard, 3000).gameObject,
+        Add<EnableGameObjectOnlyForCertainDifficulty>(Turret<CircularSpawner>("Hard turret", root, new Vector2(10, 9.5f), BulletType.Standard, 3000).gameObject,
             "_difficulty", 1.2f);
         GameObject spawnPoint = Obj("Easy spawn point", root);
-        spawnPoint.transform.position = new Vector3(4, 4.2f, 0);
+        spawnPoint.transform.position = new Vector3(-10, -7, 0);
         Add<DifficultyConditionalSpawning>(spawnPoint, "_conditionType", DifficultyConditionalSpawning.ConditionType.OnlyIfBelowOrEqual);
-        Turret<BurstDirectionSpawner>("Easy turret", spawnPoint.transform, new Vector2(4, 4.2f), BulletType.Standard, 3000, "startingAngle", 270f, "bulletsPerBurst", 1);
+        Turret<BurstDirectionSpawner>("Easy turret", spawnPoint.transform, new Vector2(-10, -7), BulletType.Standard, 3000, "startingAngle", 90f, "bulletsPerBurst", 1);
 
         // Ice spreads from the tile layer by priority around the mud it starts on; the skater rolls over both.
-        Tilemap ground = Ground(root);
-        ground.SetTile(ground.WorldToCell(new Vector3(-4, -2)), data.MudTile);
-        GameObject layer = Enemy("Tile layer", root, new Vector2(-4, -2), 0, false);
+        Tilemap ground = root.GetComponentInChildren<GridTilemapHolder>().GroundTilemapForSpecialEffects;
+        ground.SetTile(ground.WorldToCell(new Vector3(-10, 3)), data.MudTile);
+        GameObject layer = Enemy("Tile layer", root, new Vector2(-10, 3), 0, false);
         Add<TerrainPlacementComponent>(layer, "availableTiles", new[] { data.IceTile }, "placementIntervalMin", 1f, "placementIntervalMax", 2f,
             "minTilesToPlace", 2, "maxTilesToPlace", 3, "placementParticleEffect", Obj("Tile puff", layer.transform).AddComponent<ParticleSystem>());
-        GameObject skater = Enemy("Skater", root, new Vector2(-1, -2), 0, false);
+        GameObject skater = Enemy("Skater", root, new Vector2(-7, 3), 0, false);
         Add<NonPlayerObjectMovement>(skater, "_forceMultiplier", 2f, "_startingDirectionAngle", 180f);
         Add<NonPlayerObjectTileEffectHelper>(skater, "_rigidbody", skater.GetComponent<Rigidbody2D>());
-    }
-
-    /// <summary>The level's ground tilemap (GridTilemapHolder), made when the level has none.</summary>
-    static Tilemap Ground(Transform root)
-    {
-        GridTilemapHolder holder = UnityEngine.Object.FindAnyObjectByType<GridTilemapHolder>();
-        if (holder != null) return holder.GroundTilemapForSpecialEffects;
-        GameObject grid = Obj("Grid", root);
-        grid.AddComponent<Grid>();
-        Tilemap tilemap = Obj("Ground", grid.transform).AddComponent<Tilemap>();
-        Add<GridTilemapHolder>(grid, "GroundTilemapForSpecialEffects", tilemap);
-        return tilemap;
     }
 
     // ---------- Tundra: a boss with its switch, an attractor, enemies of each movement and a minion spawner ----------
 
     static void Tundra(Transform root, Data data)
     {
-        GameObject boss = Enemy("Boss", root, new Vector2(0, 2.5f), 0, false);
+        var controller = Enemy<MultiSpawnerController>("Boss", root, new Vector2(0, 5.5f), 0, false);
+        GameObject boss = controller.gameObject;
+        boss.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
         boss.GetComponent<CircleCollider2D>().radius = 0.8f;
-        var burst = Turret<BurstDirectionSpawner>("Boss burst", boss.transform, new Vector2(0, 2.5f), BulletType.Standard, 1000);
-        var ring = Turret<CircularSpawner>("Boss ring", boss.transform, new Vector2(0, 2.5f), BulletType.Bouncing, 1000);
-        var spread = Turret<SpreadSpawner>("Boss spread", boss.transform, new Vector2(0, 2.5f), BulletType.Piercing, 1000);
+        var burst = Turret<BurstDirectionSpawner>("Boss burst", boss.transform, new Vector2(0, 5.5f), BulletType.Standard, 1000);
+        var ring = Turret<CircularSpawner>("Boss ring", boss.transform, new Vector2(0, 5.5f), BulletType.Bouncing, 1000);
+        var spread = Turret<SpreadSpawner>("Boss spread", boss.transform, new Vector2(0, 5.5f), BulletType.Piercing, 1000);
         Type pattern = typeof(MultiSpawnerController).GetNestedType("MultiSpawnerPattern", System.Reflection.BindingFlags.NonPublic);
         Type collection = typeof(MultiSpawnerController).GetNestedType("MultiSpawnerPatternSequenceCollection", System.Reflection.BindingFlags.NonPublic);
         Type kind = typeof(MultiSpawnerController).GetNestedType("MultiSpawnerTypeOfSpawnerToUseForPattern", System.Reflection.BindingFlags.NonPublic);
@@ -146,7 +142,7 @@ public static partial class Scenes
         Array sequences = Array.CreateInstance(collection, 2);
         sequences.SetValue(Sequence(0, 1), 0); // burst then ring
         sequences.SetValue(Sequence(2), 1);    // a sweep
-        Add<MultiSpawnerController>(boss, "_burstDirectionSpawner", burst, "_circularSpawner", ring, "_spreadSpawner", spread,
+        Set(controller, "_burstDirectionSpawner", burst, "_circularSpawner", ring, "_spreadSpawner", spread,
             "_burstDirectionFirePatternParams", new[] { Set(new BurstDirectionExternalFireParams(), "_bulletType", BulletType.Standard, "_startingAngle", 270f) },
             "_circularFirePatternParams", new[] { Set(new CircularExternalFireParams(), "_bulletType", BulletType.Bouncing, "_bulletCount", 8) },
             "_spreadFirePatternParams", new[] { Set(new SpreadExternalFireParams(), "_bulletType", BulletType.Piercing, "_bulletsToShoot", 2,
@@ -154,35 +150,35 @@ public static partial class Scenes
             "_patternSequenceCollections", sequences);
 
         // A full dash into the switch turns the boss off and the guard turret on, and back.
-        GameObject guard = Turret<BurstDirectionSpawner>("Guard turret", root, new Vector2(-7.5f, 0), BulletType.Standard, 2000, "startingAngle", 0f).gameObject;
+        GameObject guard = Turret<BurstDirectionSpawner>("Guard turret", root, new Vector2(-16, 1), BulletType.Standard, 2000, "startingAngle", 0f).gameObject;
         GameObject dashSwitch = Obj("Boss switch", root);
-        dashSwitch.transform.position = new Vector3(0, -3.5f, 0);
+        dashSwitch.transform.position = new Vector3(0, -6, 0);
         dashSwitch.AddComponent<BoxCollider2D>().isTrigger = true;
         dashSwitch.AddComponent<SpriteRenderer>();
         dashSwitch.AddComponent<Animator>();
         Add<OnOffDashSwitch>(dashSwitch, "_defaultIsOn", true, "_onWhenSwitchOn", new[] { boss }, "_onWhenSwitchOff", new[] { guard });
 
         GameObject attractor = Obj("Attractor", root);
-        attractor.transform.position = new Vector3(5, 0, 0);
+        attractor.transform.position = new Vector3(10, 5, 0);
         attractor.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
         AttractRepulsor(attractor, 2.5f, true);
 
-        GameObject bouncer = Enemy("Bouncer", root, new Vector2(-5, 1), 2, true);
+        GameObject bouncer = Enemy("Bouncer", root, new Vector2(-10, 3), 2, true);
         Add<NonPlayerObjectMovement>(bouncer, "_forceMultiplier", 4f, "_startingDirectionAngle", 45f);
-        Transform[] points = { Point("Patrol A", root, new Vector2(-6, -2)), Point("Patrol B", root, new Vector2(-2, -2)) };
-        Add<ChasePlayerMovement>(Mover("Chaser", root, new Vector2(5, 3.5f)), "patrolPoints", points);
-        Add<PatrolMovement>(Mover("Patroller", root, new Vector2(-6, -2)), "_waypoints", points);
-        Add<PathFollower>(Mover("Path follower", root, new Vector2(6, -2)), "pathPoints", new[] { new Vector2(6, -2), new Vector2(6, -4), new Vector2(3, -4) },
+        Transform[] points = { Point("Patrol A", root, new Vector2(-14, -5)), Point("Patrol B", root, new Vector2(-9, -5)) };
+        Add<ChasePlayerMovement>(Mover("Chaser", root, new Vector2(12, 8)), "patrolPoints", points);
+        Add<PatrolMovement>(Mover("Patroller", root, new Vector2(-14, -5)), "_waypoints", points);
+        Add<PathFollower>(Mover("Path follower", root, new Vector2(12, -3)), "pathPoints", new[] { new Vector2(12, -3), new Vector2(12, -6), new Vector2(8, -6) },
             "speed", 2f, "movementType", PathFollower.MovementType.Loop);
         int i = 0;
         foreach (RandomMovementController.MovementBehaviorType behaviour in Enum.GetValues(typeof(RandomMovementController.MovementBehaviorType)))
-            Add<RandomMovementController>(Mover(behaviour + " mob", root, new Vector2(-6 + 2 * i++, 0.5f)), "behaviorType", behaviour,
+            Add<RandomMovementController>(Mover(behaviour + " mob", root, new Vector2(-16 + 2 * i++, -2)), "behaviorType", behaviour,
                 "speedRange", new Vector2(2, 3), "enableRandomStopping", false);
 
         GameObject spawner = Obj("Minion spawner", root);
         var area = Obj("Minion area", spawner.transform).AddComponent<BoxCollider2D>();
-        area.transform.position = new Vector3(0, -1, 0);
-        area.size = new Vector2(10, 4);
+        area.transform.position = new Vector3(8, 0, 0);
+        area.size = new Vector2(8, 4);
         var minion = Set(new NonPlayerObjectSpawningCustomData(), "_maxHealth", 1, "_playerPointsScoredForDefeatingThisHealth", 2, "_forceMultiplier", 3f);
         var spawnables = new[] { new GenericSpawner<NonPlayerObjectSpawningCustomData>.WeightedSpawnable<NonPlayerObjectSpawningCustomData> { item = minion } };
         Add<NonPlayerObjectSpawner>(spawner, "_nonPlayerObjectPool", Set(Pool("Minion pool", spawner.transform, data.MinionPrefab), "_initialSize", 2),
@@ -194,7 +190,9 @@ public static partial class Scenes
     // ---------- makers ----------
 
     /// <summary>A non-player object: body, collider, damage, a sprite child carrying the shared material, and health when maxHealth > 0.</summary>
-    public static GameObject Enemy(string name, Transform parent, Vector2 at, int maxHealth, bool respawn)
+    public static GameObject Enemy(string name, Transform parent, Vector2 at, int maxHealth, bool respawn) => Enemy<NonPlayerObject>(name, parent, at, maxHealth, respawn).gameObject;
+
+    public static T Enemy<T>(string name, Transform parent, Vector2 at, int maxHealth, bool respawn) where T : NonPlayerObject
     {
         GameObject go = Obj(name, parent);
         go.transform.position = at;
@@ -205,8 +203,7 @@ public static partial class Scenes
         go.AddComponent<CircleCollider2D>().radius = 0.4f;
         go.AddComponent<DamageSource>();
         if (maxHealth > 0) Add<NonPlayerHealth>(go, "_maxHealth", maxHealth, "_respawnAfterDefeat", respawn, "_respawnCooldownTime", 3f);
-        go.AddComponent<NonPlayerObject>();
-        return go;
+        return go.AddComponent<T>();
     }
 
     /// <summary>A turret: a non-player object without body or health, firing its bullet type every interval (ms).</summary>

@@ -151,7 +151,7 @@ public static partial class Scenes
         for (int i = 0; i < 4; i++)
         {
             GameObject teamSwitch = Obj("Team switch P" + (i + 1), world.transform);
-            teamSwitch.transform.position = new Vector3(-6 + 4 * i, -2.5f, 0);
+            teamSwitch.transform.position = new Vector3(-6 + 4 * i, -5, 0);
             teamSwitch.AddComponent<BoxCollider2D>().isTrigger = true;
             teamSwitch.AddComponent<SpriteRenderer>();
             teamSwitch.AddComponent<Animator>();

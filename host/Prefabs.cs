@@ -70,7 +70,9 @@ public partial class Data
         PlayerPrefab.AddComponent<UnityEngine.InputSystem.PlayerInput>();
         PlayerPrefab.AddComponent<PlayerContainer>();
         PlayerContent();
+        ArenaPrefabs();
     }
 
     partial void PlayerContent();
+    partial void ArenaPrefabs();
 }

@@ -25,11 +25,13 @@ public static partial class Scenes
     }
 
     static partial void BuildLevel(string name, ref bool built);
+    static partial void LevelHud(Transform canvas, Data data);
 
     static void BuildOther(string name)
     {
         bool built = false;
         BuildLevel(name, ref built);
+        BuildModeScene(name, ref built);
         if (!built) Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
     }
 
@@ -129,6 +131,7 @@ public static partial class Scenes
             "_roundEndedTextWithHolder", TextWithHolder("RoundEnded", lmCanvas.transform),
             "_roundEndedTextWithHolderFeedback", UI("RoundEndedFeedback", lmCanvas.transform).AddComponent<MoreMountains.Feedbacks.MMF_Player>(),
             "_roundEndedScoreText", TextWithHolder("RoundEndedScore", lmCanvas.transform));
+        LevelHud(lmCanvas.transform, data);
 
         // PlayerManager joins players through the PlayerInputManager beside it
         GameObject pm = Obj("PlayerManager");

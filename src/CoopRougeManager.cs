@@ -71,6 +71,12 @@ public class CoopRougeManager : MonoBehaviour
         float maxTimerSecondsCurrentLevel = 20f;
 
 
+        // The final round of the planet brings the bosses.
+        foreach (var item in _finalRoundBossHealthSources)
+        {
+            item.gameObject.SetActive(LevelManager.Instance.IsFinalCoopRoundOnPlanet);
+        }
+
         // The event fires before the first yield, so listeners run in the same frame
         // StartCoroutine was called.
         OnFinishedInitializingNextRound?.Invoke(firstRoundInNewScene, _randomTilemapSelector.GetRandomTilemap(), levelWinCondition, maxTimerSecondsCurrentLevel);

@@ -232,8 +232,8 @@ public class GameManager : MonoBehaviour
     // Rogue ruleset
     void SetRulesetBasedOnPlayerCharacterForRougeMode(int playerNumber, CharacterFaceSet characterFaceSet)
     {
-        // Only player 0's face set chooses the ruleset, and only in full coop.
-        if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.FullCoop && playerNumber == 0)
+        // Only player 0's face set chooses the ruleset, and only in full coop and endless.
+        if (PlayerManager.Instance.PlayerTeamMode is PlayerTeamMode.FullCoop or PlayerTeamMode.Endless && playerNumber == 0)
         {
             SetRuleset(characterFaceSet.rougeRuleset, null);
         }

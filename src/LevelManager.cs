@@ -276,9 +276,9 @@ public class LevelManager : MonoBehaviour
                 return;
             }
 
-            // Other team modes get their level setup and start cue from CoopRougeManager through
+            // FullCoop gets its level setup and start cue from CoopRougeManager through
             // UpdateSceneSettingsCoopRougeMode rather than from the scene load.
-            if (PlayerManager.Instance.IsPlayingVersusTeamMode)
+            if (PlayerManager.Instance.PlayerTeamMode != PlayerTeamMode.FullCoop)
             {
                 UpdateSceneSpecificReferencesVersusMode();
                 ShowLevelIntroText();
@@ -485,7 +485,9 @@ public class LevelManager : MonoBehaviour
         Debug.Log($"===== PrepTransitionToNextLevel() called ===== TeamMode: {PlayerManager.Instance.PlayerTeamMode}");
 
         // FullCoop stays on the same scene between rounds and hands control to coop listeners
-        // instead of loading a level; the planet-change flag forces the normal scene-loading path.
+        // instead of loading a level; the planet-change flag, set at game start and after a
+        // planet's final round, forces the normal scene-loading path.
+        _versusRougeTransitionToNewPlanet = PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.FullCoop && IsFinalCoopRoundOnPlanet;
         if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.FullCoop && !_versusRougeTransitionToNewPlanet)
         {
             Debug.Log($"FullCoop mode detected - using coop round transition (NOT calling LoadNextLevel!)");
@@ -587,9 +589,9 @@ public class LevelManager : MonoBehaviour
         {
             _currentLevelIndex++;
 
-            // After the last level of a planet, the next planet in the play order is used,
-            // wrapping to the first so play never runs out of levels.
-            if (_currentLevelIndex >= _levelIndicesInCurrentRegion.Count)
+            // After the last level of a planet, or a co-op planet's final round, the next planet in
+            // the play order is used, wrapping to the first so play never runs out of levels.
+            if (_currentLevelIndex >= _levelIndicesInCurrentRegion.Count || (_versusRougeTransitionToNewPlanet && _currentLevelIndex > 0))
             {
                 // Mark this planet as played
                 _playedPlanets.Add(_currentRegion);
@@ -674,6 +676,10 @@ public class LevelManager : MonoBehaviour
         _readyGoTextWithHolder.ToggleActiveState(false);
     }
 
+    /// <summary>
+    /// Co-op plays RoundsToPlay rounds on a planet, the last with the boss: every multiple of it.
+    /// </summary>
+    public bool IsFinalCoopRoundOnPlanet => _roundsPlayed % GameManager.Instance.CurrentRuleset.RoundsToPlay == 0;
     public bool IsReplayingCurrentLevel { get { return _isReplayingCurrentLevel; } }
     public LevelWinCondition CurrentLevelWinCondition
     {

@@ -481,8 +481,8 @@ public class PlayerManager : MonoBehaviour {
     }
 
     private void UpdatePlayerTeamNumber(int playerNumber, int newTeamIndex) {
-        // In FullCoop every player shares one team, so switch hits are ignored.
-        if (_playerTeamMode == PlayerTeamMode.FullCoop) { return; }
+        // In FullCoop and Endless every player shares one team, so switch hits are ignored.
+        if (_playerTeamMode is PlayerTeamMode.FullCoop or PlayerTeamMode.Endless) { return; }
 
         _playerData.TryGetValue(playerNumber, out PlayerData playerData);
         if (playerData != null) {

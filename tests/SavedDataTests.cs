@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using E7.Introloop;
 using Mole.AudioManagement;
 using Steamworks;
@@ -16,13 +15,6 @@ using Xunit;
 public class SavedDataTests : TestGame
 {
     Gamepad pad;
-
-    public SavedDataTests()
-    {
-        // RulesetPersistence reads persistentDataPath once per process (static fields), so every test empties that folder.
-        string folder = (string)typeof(RulesetPersistence).GetField("SaveFolder", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
-    }
 
     void Start()
     {
@@ -214,6 +206,7 @@ public class SavedDataTests : TestGame
         Engine.RunSeconds(0.3f);
         Assert.Null(Playing("mainMenu"));
 
+        // The versus end's calls (VersusEndedManager.CoreProcessing); the match that leads there is J09's.
         MusicLoopingManager.Instance.PlayMusicBasedOnEnum(MusicName.drumRoll, 0.5f);
         Until(() => Playing("drumRoll") != null, 1f, "drum roll");
         MusicLoopingManager.Instance.PlayMusicBasedOnEnum(MusicName.victory, 0.3f);

@@ -6,15 +6,17 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test boots the game as the start program does, on a fresh engine and its own persistent-data folder.
+/// Each test boots the game as the start program does, on a fresh engine and an emptied persistent-data folder
+/// (one folder per test process, since the game keeps paths under it in static fields).
 /// </summary>
 public abstract class TestGame : IDisposable
 {
-    protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+    protected static readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-tests", Environment.ProcessId.ToString());
 
     protected TestGame()
     {
         Engine.Reset();
+        if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
         Application.SetPersistentDataPath(DataDir);
     }
 
@@ -28,6 +30,5 @@ public abstract class TestGame : IDisposable
     public void Dispose()
     {
         Engine.Reset();
-        try { Directory.Delete(DataDir, true); } catch (IOException) { }
     }
 }

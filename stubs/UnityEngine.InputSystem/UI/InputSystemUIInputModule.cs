@@ -69,6 +69,10 @@ namespace UnityEngine.InputSystem.UI
             Vector2 movement = move != null ? move.ReadValue<Vector2>() : Vector2.zero;
             bool usedSelectionChange = false;
 
+            // Like Unity's MultiplayerEventSystem, a player's system navigates only inside its playerRoot.
+            GameObject root = (system as MultiplayerEventSystem)?.playerRoot, selected = system.currentSelectedGameObject;
+            if (root != null && selected != null && !selected.transform.IsChildOf(root.transform)) movement = Vector2.zero;
+
             if (!Mathf.Approximately(movement.x, 0f) || !Mathf.Approximately(movement.y, 0f))
             {
                 float time = Time.unscaledTime;

@@ -1,0 +1,147 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.Tilemaps;
+using Xunit;
+
+/// <summary>Co-op and endless started from the main menu's buttons through the lobby, as players would.</summary>
+public class ModesTests : TestGame
+{
+    readonly Gamepad[] pads = new Gamepad[2];
+
+    void Tap(int player, string control) { StandInInput.Tap(pads[player - 1], control); Engine.RunSeconds(0.3f); }
+    void Stick(int player, float x, float y, float seconds = 0.1f) { StandInInput.SetStick(pads[player - 1], "Navigate", new Vector2(x, y)); Engine.RunSeconds(seconds); }
+    void Nav(int player, string steps)
+    {
+        foreach (char s in steps) { Stick(player, s == 'R' ? 1 : 0, s == 'D' ? -1 : 0); Stick(player, 0, 0, 0.1f); }
+    }
+    static string Scene => SceneManager.GetActiveScene().name;
+    static string Text(string name) => GameObject.Find(name)?.GetComponent<TMP_Text>().text;
+    static PlayerMovement Player(int index) => PlayerManager.Instance.GetPlayerMovementAtIndex(index);
+
+    /// <summary>Boots and presses the main menu button that many steps below Versus (1 Co-op, 2 Endless).</summary>
+    void OpenLobby(int button)
+    {
+        Boot();
+        for (int i = 0; i < pads.Length; i++) pads[i] = InputSystem.AddDevice<Gamepad>();
+        Nav(1, new string('D', button));
+        Tap(1, "Submit");
+    }
+
+    /// <summary>Joins and confirms shape, colour (that many steps right) and face set (that many steps right of the first unlocked).</summary>
+    void Join(int player, string colour, string faceSet)
+    {
+        Tap(player, "Submit");
+        Nav(player, "D");
+        Tap(player, "Submit");
+        Nav(player, colour + "D");
+        Tap(player, "Submit");
+        Nav(player, "DD" + faceSet + "D");
+        Tap(player, "Submit");
+    }
+
+    /// <summary>Walks the joined players up into the ready region and runs until the level's round is on, with its turrets switched off.</summary>
+    void ReadyAndPlay(string level, int players)
+    {
+        for (int p = 1; p <= players; p++) StandInInput.SetStick(pads[p - 1], "Navigate", Vector2.up);
+        Engine.RunSeconds(0.4f);
+        for (int p = 1; p <= players; p++) StandInInput.SetStick(pads[p - 1], "Navigate", Vector2.zero);
+        Until(() => Scene == level, 15f, level);
+        foreach (Transform c in GameObject.Find(level).transform)
+            if (c.GetComponentInChildren<BulletSpawner>(true) != null) c.gameObject.SetActive(false);
+        Until(() => LevelManager.Instance.RoundInProgress, 5f, "Go!");
+    }
+
+    static void Defeat(int player) => Player(player).GetComponent<PlayerHealth>().TakeDamage(1);
+
+    [Fact]
+    public void J15_coop_plays_rounds_on_a_planet_by_player_ones_ruleset_then_the_boss_round_then_the_next_planet()
+    {
+        OpenLobby(1);
+        Join(1, "", "R"); // Faces2: the Classic ruleset, three rounds a planet from Space
+        Join(2, "R", ""); // Faces1: Quick, which only player 1's choice may set
+        ReadyAndPlay("Space1", 2);
+        Assert.Same(Data.Current.Rulesets[0], GameManager.Instance.CurrentRuleset);
+        Tilemap[] layouts = Object.FindObjectOfType<RandomTilemapSelector>().GetComponentsInChildren<Tilemap>();
+        GameObject boss = GameObject.Find("Space1").transform.Find("Co-op boss").gameObject;
+
+        for (int round = 1; round <= 3; round++)
+        {
+            Assert.Equal(LevelWinCondition.EarnMostPointsTimed, LevelManager.Instance.CurrentLevelWinCondition);
+            Assert.Contains(LevelManager.Instance.ActiveTilemap, layouts);
+            Assert.Equal(round == 3, boss.activeSelf);
+            Assert.True(Player(0).CanMove && Player(1).CanMove);
+            Defeat(1);
+            Engine.RunSeconds(2.5f); // longer than a revive: a defeated co-op player stays out of the round
+            Assert.True(LevelManager.Instance.RoundInProgress && Player(0).CanMove && !Player(1).CanMove);
+            Defeat(0);
+            if (round < 3) Until(() => !LevelManager.Instance.RoundInProgress, 1f, "round end");
+            if (round < 3) Until(() => LevelManager.Instance.RoundInProgress, 6f, "next round");
+            Assert.Equal("Space1", Scene);
+        }
+        Until(() => Scene == "Tundra1", 10f, "next planet");
+        Until(() => LevelManager.Instance.RoundInProgress, 5f, "Go!");
+        Assert.False(GameObject.Find("Tundra1").transform.Find("Co-op boss").gameObject.activeSelf);
+    }
+
+    /// <summary>A fresh records manager, as at a new boot of the game; its save path is fixed for the process, so its folder is made.</summary>
+    static string FreshRecords()
+    {
+        System.Type records = typeof(SinglePlayerRecordsManager);
+        records.GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        string path = (string)records.GetField("SaveFilePath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.Delete(path);
+        return path;
+    }
+
+    [Fact]
+    public void J16_endless_waves_come_in_and_a_solo_best_time_is_saved_read_back_and_not_saved_for_a_skipped_round()
+    {
+        string file = FreshRecords();
+        OpenLobby(2);
+        Join(1, "", "R");
+        ReadyAndPlay("Space1", 1);
+        Engine.RunSeconds(5f);
+        string[] spawned = Object.FindObjectsOfType<BulletSpawner>().Select(s => s.name).ToArray();
+        Assert.Contains("Centre spawner(Clone)", spawned);
+        Assert.Single(spawned, n => n.EndsWith("side spawner(Clone)") || new[] { "Left", "Right", "Top", "Bottom" }.Any(side => n == side + " spawner(Clone)"));
+        Defeat(0);
+        Until(() => Text("RoundEnded Text")?.EndsWith("NEW RECORD!") == true, 1f, "new record");
+        float best = SinglePlayerRecordsManager.GetRecord(PlanetRegionName.Space, 0).bestTime;
+        Assert.InRange(best, 5f, 5.5f);
+        string saved = File.ReadAllText(file);
+
+        Engine.Reset();
+        FreshRecords();
+        File.WriteAllText(file, saved);
+        OpenLobby(2);
+        Assert.Equal(best, SinglePlayerRecordsManager.GetRecord(PlanetRegionName.Space, 0).bestTime);
+        Join(1, "", "R");
+        ReadyAndPlay("Space1", 1);
+        Tap(1, "Pause");
+        Nav(1, "DDD");
+        Tap(1, "Submit");
+        Tap(1, "Submit");
+        Until(() => !LevelManager.Instance.RoundInProgress, 1f, "skipped");
+        Assert.DoesNotContain("NEW RECORD", Text("RoundEnded Text"));
+        Assert.Equal(saved, File.ReadAllText(file));
+    }
+
+    [Fact]
+    public void Endless_keeps_its_team_mode_once_a_character_spawns_so_leaving_the_lobby_goes_back_to_the_main_menu()
+    {
+        OpenLobby(2);
+        Tap(1, "Submit");
+        Tap(1, "SecondaryAction");
+        Assert.Equal(PlayerTeamMode.Endless, PlayerManager.Instance.PlayerTeamMode);
+        StandInInput.Hold(pads[0], "Cancel", 1.2f);
+        Engine.RunSeconds(1.5f);
+        Assert.NotNull(GameObject.Find("MainMenu"));
+        Assert.Null(GameObject.Find("VersusRulesetSelectionMenu"));
+    }
+}
