@@ -12,13 +12,13 @@ using static Make;
 /// </summary>
 public static partial class Scenes
 {
-    /// <summary>Spawn points of the levels and the versus end: players 1 and 2 side by side, 3 and 4 below them.</summary>
-    static readonly Vector2[] SpawnPositions = { new Vector2(-5, 0), new Vector2(5, 0), new Vector2(-5, -4), new Vector2(5, -4) };
+    /// <summary>Spawn points of the levels and the versus end, on one line: players 1 and 2 inside, 3 and 4 outside.</summary>
+    static readonly Vector2[] SpawnPositions = { new Vector2(-5, 0), new Vector2(5, 0), new Vector2(-9, 0), new Vector2(9, 0) };
 
     static List<SpawnPoint> SpawnPoints()
     {
         var points = new List<SpawnPoint>();
-        foreach (Vector2 p in SpawnPositions) points.Add(new SpawnPoint(p, 90f));
+        foreach (Vector2 p in SpawnPositions) points.Add(new SpawnPoint(p, 0f)); // facing up
         return points;
     }
 
@@ -44,8 +44,9 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// One arena serves every win condition: two targets above players 1 and 2 (the ones to defeat, worth a point each), a score
-    /// region in the middle, spikes and an acid pool that hurt players, and a pit that defeats what falls in.
+    /// One arena serves every win condition: two targets above players 1 and 2 (the ones to defeat, worth a point each) with a pit
+    /// beyond the first that defeats what falls in, a dummy between them that pays for damage, a score region between the players,
+    /// spikes below player 2 and acid below player 1.
     /// </summary>
     static void Level(string name, Data data)
     {
@@ -59,10 +60,11 @@ public static partial class Scenes
             "_useDefaultCameraSettings", false, "_maxTimerSeconds", 10f, "_specificHealthSourcesToDefeatForRoundToEnd", targets,
             "_pointsNeededToWin", 3, "_minPointsAllowed", 2, "_maxPointsAllowed", 5, "_spawnPoints", SpawnPoints());
 
-        Add<ScoreChangeOverTimeRegion>(Area("Score zone", root, new Vector2(0, 0), new Vector2(2, 2)), "_timeIntervalBetweenScoreChanges", 1f);
-        Add<DamageSource>(Area("Spikes", root, new Vector2(0, -4), new Vector2(2, 1)), "_knockbackForce", 20f);
-        Add<HealthChangeOverTimeRegion>(Area("Acid", root, new Vector2(0, -8), new Vector2(4, 2)), "_maxTimerBetweenHealthChanges", 1f, "_healthChangeAmount", -1);
-        Area("Pit", root, new Vector2(0, 8), new Vector2(4, 2)).AddComponent<HealthDefeatZone>();
+        Set(Target("Dummy", root, new Vector2(0, 4)), "_maxHealth", 3, "PlayerPointsScoredForDefeatingThisHealth", 0, "_playerEarnPointsForAnyDamageDealt", true);
+        Area("Score zone", root, new Vector2(0, 0), new Vector2(2, 2)).AddComponent<ScoreChangeOverTimeRegion>(); // a point a second
+        Add<DamageSource>(Area("Spikes", root, new Vector2(5, -4), new Vector2(2, 1)), "_knockbackForce", 20f);
+        Area("Acid", root, new Vector2(-5, -4.5f), new Vector2(4, 3)).AddComponent<HealthChangeOverTimeRegion>(); // a point of damage a second
+        Area("Pit", root, new Vector2(-5, 6.5f), new Vector2(2, 1)).AddComponent<HealthDefeatZone>();
 
         GameObject effects = Obj("BulletDestroyedEffectManager", root);
         Add<BulletDestroyedEffectManager>(effects, "_bulletImpactEffect", Obj("Impact", effects.transform).AddComponent<ParticleSystem>(),
@@ -86,10 +88,13 @@ public static partial class Scenes
     {
         GameObject go = Obj(name, root);
         go.transform.position = position;
+        GameObject sprite = Obj("Sprite", go.transform);
+        sprite.AddComponent<SpriteRenderer>().sprite = Data.BlankSprite(name);
+        Add<SharedMaterialManager>(sprite, "_baseMaterial", Data.Current.SpriteMaterial);
         go.AddComponent<CircleCollider2D>();
         Rigidbody2D body = go.AddComponent<Rigidbody2D>();
         body.gravityScale = 0;
-        body.linearDamping = 5;
+        body.linearDamping = 1;
         var health = Add<NonPlayerHealth>(go, "_maxHealth", 1, "PlayerPointsScoredForDefeatingThisHealth", 1);
         go.AddComponent<NonPlayerObject>();
         return health;
@@ -160,7 +165,7 @@ public static partial class Scenes
     }
 
     /// <summary>Health panels, team scores, sudden death, the round timer and the round goal, under the persistent LevelManager.</summary>
-    static partial void LevelHud(Transform canvas, Data data)
+    static partial void LevelHud(Transform canvas)
     {
         GameObject hud = UI("PlayerHud", canvas);
         var containers = new PlayerHealthContainer[4];
@@ -191,7 +196,7 @@ public static partial class Scenes
         }
         GameObject suddenDeath = Text("Sudden death", hud.transform, "Sudden death!").gameObject;
         GameObject record = UI("Best record", hud.transform);
-        Add<PlayerHudManager>(hud, "_playerHudContainer", hud, "_masterCharacterFaceCollection", data.Faces, "_playerHealthContainers", containers,
+        Add<PlayerHudManager>(hud, "_playerHealthContainers", containers,
             "_teamRoundScoreMasterContainer", teams, "_teamRoundScoreContainerImages", teamImages, "_teamRoundScoreTexts", teamTexts,
             "_suddenDeathContainer", suddenDeath, "_suddenDeathFeedback", suddenDeath.AddComponent<MMF_Player>(),
             "_singlePlayerBestRecordContainer", record, "_singlePlayerBestRecordText", Text("Best record time", record.transform));

@@ -11,6 +11,7 @@ using static Make;
 /// </summary>
 public static partial class Scenes
 {
+    /// <summary>Called after BuildLevel: adds the mode's part to the level it built.</summary>
     static partial void BuildModeScene(string name, ref bool built);
 
     static Data _relayData;
@@ -22,8 +23,9 @@ public static partial class Scenes
         if (level == null) return;
         PlayerTeamMode mode = PlayerManager.Instance.PlayerTeamMode;
         if (mode == PlayerTeamMode.FullCoop) Coop(level.transform);
+        // Waves: a side at 2 s, the centre at 3 s, another side at 2 s once difficulty reaches 1.1, one more at 20 s.
         if (mode == PlayerTeamMode.Endless) Add<SurviveModeSpawnerRelay>(Obj("SurviveModeSpawnerRelay", level.transform), "_spawnerPool", RelayPool(),
-            "_injectionTimings", InjectionTimings((5f, 0.5f, false), (10f, 0.5f, true), (15f, 0.5f, false), (50f, 1.1f, false)));
+            "_injectionTimings", InjectionTimings((2f, 0.5f, false), (3f, 0.5f, true), (2f, 1.1f, false), (20f, 0.5f, false)));
     }
 
     /// <summary>Three ground layouts (ice, mud, bare) to pick from each round, and a boss worth five points that waits for the final round.</summary>
@@ -69,7 +71,7 @@ public static partial class Scenes
         {
             SpawnerPrefabData Entry(GameObject prefab, SpawnLocationType where, Vector2 at, bool specific) => Set(new SpawnerPrefabData(),
                 "_spawnerPrefab", prefab, "_spawnLocationType", where, "_useSpecificPosition", specific, "_specificSpawnPosition", at,
-                "_minPositionRange", new Vector2(-4, -3), "_maxPositionRange", new Vector2(4, 3));
+                "_minPositionRange", new Vector2(-2, 1), "_maxPositionRange", new Vector2(2, 3));
             GameObject Side(string name, float angle) =>
                 Turret<BurstDirectionSpawner>(name, null, Vector2.zero, BulletType.Standard, 1500, "startingAngle", angle, "bulletsPerBurst", 1).gameObject;
             _relayPool = Asset<SpawnerRelayPoolSO>("SpawnerRelayPool", "_spawnerPrefabs", new[]

@@ -14,6 +14,7 @@ public partial class Data
         ScorePopupPrefab.AddComponent<ScorePopup>();
 
         PowerUpPrefab = Obj("PowerUp");
+        PowerUpPrefab.tag = "PowerUp"; // bots look power-ups up by tag
         PowerUpPrefab.AddComponent<CircleCollider2D>().isTrigger = true;
         PowerUpPrefab.AddComponent<Rigidbody2D>().gravityScale = 0;
         PowerUpPrefab.AddComponent<PowerUpMovement>();

@@ -25,7 +25,7 @@ public static partial class Scenes
     }
 
     static partial void BuildLevel(string name, ref bool built);
-    static partial void LevelHud(Transform canvas, Data data);
+    static partial void LevelHud(Transform canvas);
 
     static void BuildOther(string name)
     {
@@ -131,7 +131,7 @@ public static partial class Scenes
             "_roundEndedTextWithHolder", TextWithHolder("RoundEnded", lmCanvas.transform),
             "_roundEndedTextWithHolderFeedback", UI("RoundEndedFeedback", lmCanvas.transform).AddComponent<MoreMountains.Feedbacks.MMF_Player>(),
             "_roundEndedScoreText", TextWithHolder("RoundEndedScore", lmCanvas.transform));
-        LevelHud(lmCanvas.transform, data);
+        LevelHud(lmCanvas.transform);
 
         // PlayerManager joins players through the PlayerInputManager beside it
         GameObject pm = Obj("PlayerManager");
@@ -157,11 +157,11 @@ public static partial class Scenes
         camera.AddComponent<Camera>().orthographic = true;
         camera.AddComponent<GameCamera>();
 
-        GameObject overlay = UI("OverlayCanvas");
+        GameObject overlay = UI("OverlayCanvas", lm.transform); // persistent with LevelManager: the fade spans each scene load
         overlay.AddComponent<Canvas>();
         Add<Image>(UI("ScreenTransition", overlay.transform));
         Add<ScreenTransitionEffectsManager>(overlay.transform.GetChild(0).gameObject, "_transitionEffectSprites", new[] { Data.BlankSprite("Transition") });
-        Obj("TimeScaleManager").AddComponent<TimeScaleManager>();
+        Obj("TimeScaleManager", lm.transform).AddComponent<TimeScaleManager>();
         Obj("SteamAchievementWrapper").AddComponent<SteamAchievementWrapper>();
         GameObject toastPanel = UI("AchievementToast", overlay.transform);
         Add<AchievementNotificationUI>(UI("AchievementNotificationUI", overlay.transform), "notificationPanel", toastPanel,

@@ -103,6 +103,7 @@ public class PlayerHealthContainer : MonoBehaviour
         PlayerMovement.TriggerPlayerHealthChanged += HealthChange;
         // Subscribed in Start, so events raised before Start are missed by this container.
         LevelManager.TriggerFullyFadedOutPreNewSceneLoad += NewRoundTransition;
+        LevelManager.OnTriggerCoopRoundEndedStayingOnSamePlanet += NewRoundTransition;
         LevelManager.OnWinConditionInitialized += EnableNonPlayerHealthPointsGameObject;
         ScoreManager.OnNonPlayerHealthPointsAwarded += UpdateNonPlayerHealthPoints;
         PlayerManager.OnTriggerRoundEnd += RoundEndedWinnerSelected;
@@ -115,6 +116,7 @@ public class PlayerHealthContainer : MonoBehaviour
         // Unsubscribe events
         PlayerMovement.TriggerPlayerHealthChanged -= HealthChange;
         LevelManager.TriggerFullyFadedOutPreNewSceneLoad -= NewRoundTransition;
+        LevelManager.OnTriggerCoopRoundEndedStayingOnSamePlanet -= NewRoundTransition;
         LevelManager.OnWinConditionInitialized -= EnableNonPlayerHealthPointsGameObject;
         ScoreManager.OnNonPlayerHealthPointsAwarded -= UpdateNonPlayerHealthPoints;
         PlayerManager.OnTriggerRoundEnd -= RoundEndedWinnerSelected;

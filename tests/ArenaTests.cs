@@ -1,29 +1,32 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
+using UnityEngine.Tilemaps;
 using Xunit;
-using Xunit.Abstractions;
 
-/// <summary>The arena in a versus match started from the lobby: turrets and bullets, enemies and hazards, power-ups, tiles, difficulty.</summary>
+/// <summary>
+/// The arena in a versus match started from the lobby with two players: Classic opens on Space1 (turrets, an attractor,
+/// terrain, difficulty-only turrets), Quick on Tundra1 (a boss and its switch, enemies of each movement, a minion spawner).
+/// </summary>
 public class ArenaTests : TestGame
 {
-    readonly ITestOutputHelper _out;
-    public ArenaTests(ITestOutputHelper o) { _out = o; }
-
     readonly Gamepad[] pads = new Gamepad[2];
 
     void Tap(int player, string control) { StandInInput.Tap(pads[player - 1], control); Engine.RunSeconds(0.3f); }
     void Stick(int player, float x, float y, float seconds = 0.1f) { StandInInput.SetStick(pads[player - 1], "Navigate", new Vector2(x, y)); Engine.RunSeconds(seconds); }
 
-    /// <summary>Versus with the ruleset at that place in the list (0 Classic: Space1; 1 Quick: Tundra1), two players in the ready region, until Go.</summary>
-    void StartMatch(int ruleset)
+    /// <summary>Versus with the ruleset at that place in the list (0 Classic, 1 Quick), or the given one set while the lobby is open; until Go.</summary>
+    void StartMatch(int ruleset, Ruleset custom = null)
     {
         Boot();
+        UnityEngine.Random.InitState(8);
         for (int i = 0; i < pads.Length; i++) pads[i] = InputSystem.AddDevice<Gamepad>();
         Tap(1, "Submit");
         for (int i = 0; i <= ruleset; i++) { Stick(1, 0, -1); Stick(1, 0, 0); }
         Tap(1, "Submit");
+        if (custom != null) GameManager.Instance.SetRuleset(custom);
         for (int p = 1; p <= 2; p++) { Tap(p, "Submit"); Tap(p, "SecondaryAction"); }
         StandInInput.SetStick(pads[1], "Navigate", Vector2.up);
         Stick(1, 0, 1, 0.5f);
@@ -32,15 +35,213 @@ public class ArenaTests : TestGame
         Until(() => LevelManager.Instance.RoundInProgress, 15f, "round start");
     }
 
+    static Ruleset Ruleset(float difficulty) => Make.Asset<Ruleset>("Test", "_rulesetName", "Test", "_roundsToPlay", 3, "_gameDifficultyMultiplier", difficulty);
+    static List<Bullet> Bullets => GameManager.Instance.BulletPoolManager.ActiveBullets;
+    static PlayerMovement Player(int n) => PlayerManager.Instance.GetPlayerMovementAtIndex(n - 1);
+    static T Find<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
+
+    /// <summary>Steers a player with the stick until the condition holds.</summary>
+    void Steer(int player, Vector2 to, Func<bool> done, float seconds)
+    {
+        Until(() =>
+        {
+            StandInInput.SetStick(pads[player - 1], "Navigate", (to - (Vector2)Player(player).transform.position).normalized);
+            return done();
+        }, seconds, "player " + player + " reaching " + to);
+        StandInInput.SetStick(pads[player - 1], "Navigate", Vector2.zero);
+    }
+
     [Fact]
-    public void Debug_start()
+    public void J17_turrets_fire_pooled_bullets_of_each_type_that_move_bounce_stick_break_get_pulled_hit_and_explode()
     {
         StartMatch(0);
-        for (int i = 0; i < 20; i++)
+        var seen = new Dictionary<BulletType, Bullet>();
+        Until(() => { foreach (Bullet b in Bullets) seen.TryAdd(b.MyBulletType, b); return seen.Count == 5; }, 5f, "a bullet of each type but homing");
+        foreach (var (type, b) in seen)
         {
-            Engine.RunSeconds(0.3f);
-            _out.WriteLine(SceneManager.GetActiveScene().name + " " + string.Join(" ", PlayerManager.Instance.ActivePlayerMovements.Select(m => m.transform.position.ToString())));
-            _out.WriteLine(string.Join(" ", GameManager.Instance.BulletPoolManager.ActiveBullets.Select(b => b.name + b.transform.position)));
+            Assert.Same(GameManager.Instance.gameObject, b.transform.parent.GetComponent<ObjectPool>().transform.root.gameObject);
+            Assert.Same(Data.Current.BulletSprites[(int)type].GetSpriteForRegion(PlanetRegionName.Space), b.GetComponentInChildren<SpriteRenderer>().sprite);
         }
+
+        Bullet standard = seen[BulletType.Standard];
+        Vector3 from = standard.transform.position;
+        Engine.RunSeconds(0.2f);
+        Assert.InRange(Vector3.Distance(from, standard.transform.position), 0.8f, 1.2f); // 5 units a second
+
+        Bullet rising = null;
+        Until(() => (rising = Bullets.FirstOrDefault(b => b.MyBulletType == BulletType.Bouncing && b.GetComponent<Rigidbody2D>().linearVelocity.y > 1)) != null, 5f, "a rising bouncing bullet");
+        Until(() => rising.GetComponent<Rigidbody2D>().linearVelocity.y < -1, 2f, "a bounce off the top wall");
+        Until(() => Bullets.OfType<PhysicsBullet>().Any(b => b.MyBulletType == BulletType.Sticky && b.DisableMovement), 4f, "a sticky bullet stuck to the wall");
+        Bullet fragile = seen[BulletType.Fragile];
+        Until(() => !fragile.gameObject.activeSelf, 5f, "a fragile bullet breaking on impact");
+
+        // The attractor bends piercing bullets inside its field toward its centre.
+        Vector3 attractor = GameObject.Find("Attractor").transform.position;
+        Until(() => Bullets.Any(b => b.MyBulletType == BulletType.Piercing && Vector2.Distance(b.transform.position, attractor) < 2f
+                                    && Vector2.Dot(b.DirectionOfMovement, (attractor - b.transform.position).normalized) > 0.9f), 6f, "a bullet pulled by the attractor");
+
+        // Player 2 walks into the sniper's range: its explosive homing bullet hits and blows up.
+        ParticleSystem explosion = Find<ParticleSystem>("Explosion");
+        PlayerHealth health = Player(2).GetComponent<PlayerHealth>();
+        Vector2 sniper = GameObject.Find("Sniper turret").transform.position;
+        Steer(2, sniper, () => Vector2.Distance(Player(2).transform.position, sniper) < 5f, 2f);
+        Until(() => health.IsDefeated, 6f, "player 2 hit by a homing bullet");
+        Assert.True(explosion.particleCount >= 50);
+    }
+
+    [Fact]
+    public void J17_the_boss_runs_its_burst_ring_and_sweep_patterns_on_its_own_spawners()
+    {
+        StartMatch(1);
+        Vector3 boss = GameObject.Find("Boss").transform.position;
+        var types = new HashSet<BulletType>();
+        Until(() =>
+        {
+            foreach (Bullet b in Bullets) if (Vector2.Distance(b.transform.position, boss) < 1.5f) types.Add(b.MyBulletType);
+            return types.Count == 3;
+        }, 8f, "standard, bouncing and piercing patterns");
+        Assert.Equal(new[] { BulletType.Standard, BulletType.Piercing, BulletType.Bouncing }.OrderBy(t => t), types.OrderBy(t => t));
+    }
+
+    [Fact]
+    public void J18_enemies_of_each_movement_move_and_the_spawner_brings_minions_with_their_custom_data()
+    {
+        StartMatch(1);
+        string[] movers = { "Bouncer", "Chaser", "Patroller", "Path follower" };
+        var mobs = Enum.GetNames(typeof(RandomMovementController.MovementBehaviorType)).Select(n => n + " mob");
+        var start = movers.Concat(mobs).ToDictionary(n => n, n => GameObject.Find(n).transform.position);
+        Until(() => start.All(p => Vector3.Distance(p.Value, GameObject.Find(p.Key).transform.position) > 0.5f), 6f, "every enemy moving");
+
+        ObjectPool pool = Find<ObjectPool>("Minion pool");
+        Until(() => pool.TotalActiveObjects > 0, 5f, "a minion spawned");
+        NonPlayerObject minion = pool.GetComponentsInChildren<NonPlayerObject>().First();
+        Assert.Equal(1, minion.Health.MaxHealth);
+        Assert.Equal(2.5f, minion.GetComponent<Rigidbody2D>().mass);
+        Assert.InRange(minion.transform.position.x, 7f, 13f);
+        Until(() => minion.GetComponent<Rigidbody2D>().linearVelocity.magnitude > 2.9f, 2f, "the minion launched");
+        Until(() => !minion.gameObject.activeSelf, 5f, "the minion back in its pool after its lifetime");
+        Assert.Equal(0, pool.TotalActiveObjects);
+    }
+
+    [Fact]
+    public void J18_a_full_dash_defeats_the_sentry_until_it_respawns_and_flips_the_boss_switch()
+    {
+        StartMatch(1);
+        var sentry = Find<NonPlayerObject>("Sentry"); // right above player 1, who faces up
+        StandInInput.Hold(pads[0], "Dash", 0.6f);
+        Until(() => sentry.Health.IsDefeated, 2f, "the sentry hit by the dash");
+        Assert.False(sentry.IsToggledOn());
+        Until(() => sentry.IsToggledOn(), 5f, "the sentry respawning");
+        Assert.Equal(1, sentry.Health.CurrentHealth);
+
+        var boss = Find<MultiSpawnerController>("Boss");
+        var guard = Find<BurstDirectionSpawner>("Guard turret");
+        Assert.True(boss.IsToggledOn());
+        Assert.False(guard.IsToggledOn());
+        Stick(1, 0, -1, 0.3f);
+        Stick(1, 0, 0);
+        StandInInput.Hold(pads[0], "Dash", 0.6f);
+        Until(() => guard.IsToggledOn(), 3f, "the switch flipped");
+        Assert.False(boss.IsToggledOn());
+    }
+
+    [Fact]
+    public void J19_power_ups_spawn_in_bounds_and_each_type_picked_up_applies_to_its_targets_until_it_runs_out()
+    {
+        StartMatch(0);
+        PowerUpPoolManager pool = GameManager.Instance.PowerUpPoolManager;
+        Until(() => pool.TotalActiveObjects > 0, 6f, "a power-up spawned");
+        var bounds = PowerUpBoundsDefiner.Instance;
+        Assert.True(bounds.IsWithinBounds(pool.GetComponentInChildren<PowerUpComponent>().transform.position));
+
+        PlayerMovement p1 = Player(1), p2 = Player(2);
+        PlayerPowerUpHandler h1 = p1.PowerUpHandler, h2 = p2.PowerUpHandler;
+        foreach (PowerUpData powerUp in Data.Current.PowerUps.Where(p => p.Type != PowerUpType.Shrink && p.Type != PowerUpType.RepelBullets))
+            pool.GetPowerUp(p1.transform.position, powerUp, 10f);
+        Engine.RunSeconds(0.2f);
+        Assert.Equal(1.25f, h1.SpeedBoostModifier);
+        Assert.Equal(-0.75f, h2.SpeedBoostModifier); // slowed and inverted: both aimed at the opponent
+        Assert.Equal(1.5f, p1.transform.localScale.x);
+        Assert.Equal(TimeScaleManager.BulletTimeTimescale, Time.timeScale);
+        Assert.True(p1.transform.Find("FlameTrailEnergy").GetComponent<ParticleSystem>().isPlaying);
+        Assert.True(p1.GetComponentInChildren<AttractRepulsor>().GetComponent<Collider2D>().enabled);
+        Assert.True(p1.SharpSpriteRenderer.enabled);
+        Assert.Equal(2, p1.GetComponent<PlayerHealth>().CurrentHealth);
+        Assert.True(p1.GetComponent<PlayerHealth>().IsInvincible);
+        Assert.True(h1.ChargedDashPowerUpActive);
+        StandInInput.Hold(pads[0], "Dash", 0.2f); // charged at once: the dash leaves a flame trail
+        Until(() => UnityEngine.Object.FindObjectsOfType<FlameTrailPUPInstance>().Any(f => f.PlayerOwner == p1 && f.GetComponent<BoxCollider2D>().size.x > 2f), 2f, "a flame trail");
+
+        Until(() => h1.SpeedBoostModifier == 1f, 8f, "the power-ups running out");
+        Engine.RunSeconds(0.2f);
+        Assert.Equal(1f, h2.SpeedBoostModifier);
+        Assert.Equal(1f, p1.transform.localScale.x);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(p1.GetComponentInChildren<AttractRepulsor>().GetComponent<Collider2D>().enabled);
+        Assert.False(p1.SharpSpriteRenderer.enabled);
+        Assert.False(h1.ChargedDashPowerUpActive);
+        Assert.False(p1.transform.Find("FlameTrailEnergy").GetComponent<ParticleSystem>().isPlaying);
+
+        // Opposites cancel: shrinking everyone takes player 1's growth away instead of shrinking them.
+        pool.GetPowerUp(p1.transform.position, Data.Current.PowerUps[(int)PowerUpType.Grow], 10f);
+        Engine.RunSeconds(0.2f);
+        pool.GetPowerUp(p1.transform.position, Data.Current.PowerUps[(int)PowerUpType.Shrink], 10f);
+        Engine.RunSeconds(0.2f);
+        Assert.Equal(1f, p1.transform.localScale.x);
+        Assert.Equal(0.5f, p2.transform.localScale.x);
+    }
+
+    [Fact]
+    public void J20_ice_spreads_round_the_mud_it_cannot_replace_and_changes_drag_and_speed_on_it()
+    {
+        StartMatch(0);
+        Tilemap ground = LevelManager.Instance.ActiveTilemap;
+        Vector3Int mud = ground.WorldToCell(GameObject.Find("Tile layer").transform.position);
+        IEnumerable<Vector3Int> Ring(int r) => from x in Enumerable.Range(-r, 2 * r + 1) from y in Enumerable.Range(-r, 2 * r + 1)
+                                               where Math.Max(Math.Abs(x), Math.Abs(y)) == r select mud + new Vector3Int(x, y, 0);
+        Until(() => Ring(1).All(c => ground.GetTile(c) == Data.Current.IceTile), 8f, "ice all round the mud");
+        Assert.Same(Data.Current.MudTile, ground.GetTile(mud));
+
+        Rigidbody2D skater = Find<Rigidbody2D>("Skater");
+        Until(() => Mathf.Approximately(skater.linearDamping, 0.6f), 6f, "the skater on ice"); // base drag 3 x 0.2
+        Until(() => Mathf.Approximately(skater.linearDamping, 3f), 3f, "the skater off the ice");
+
+        PlayerMovement p1 = Player(1);
+        Vector3Int ice = mud + new Vector3Int(1, 1, 0);
+        Steer(1, ground.CellToWorld(ice) + ground.tileAnchor, () => p1.TileEffectHandler.BaseSpeedMultiplier == 1.5f, 3f);
+        Assert.Equal(Data.Current.Shapes.Data[1].ShapeStats.BaseLinearDrag * 0.2f, p1.Rigidbody.linearDamping, 3);
+    }
+
+    [Fact]
+    public void J21_a_higher_ruleset_multiplier_scales_bullets_and_volleys_and_decides_which_turrets_exist()
+    {
+        StartMatch(0, Ruleset(1.5f));
+        Assert.NotNull(GameObject.Find("Hard turret"));
+        Assert.Null(GameObject.Find("Easy turret"));
+        Assert.Null(GameObject.Find("Power-ups")); // this ruleset leaves power-ups off: the spawner goes
+        Vector3 burst = GameObject.Find("Burst turret").transform.position;
+        List<Bullet> volley = null;
+        Until(() => (volley = Bullets.Where(b => Vector2.Distance(b.transform.position, burst) < 1.5f).ToList()).Count > 0, 3f, "a burst volley");
+        Assert.Equal(6, volley.Count); // 3, one more for two players, x1.5
+        Assert.All(volley, b => Assert.Equal(4, b.DamageAmount)); // 1 + 2 for the multiplier + 1 for exploding (forced at 1.4 and above)
+        Assert.All(volley, b => Assert.Equal(50f * 1.5f * 1.25f, b.KnockbackForce, 3));
+    }
+
+    [Fact]
+    public void J21_a_long_survive_round_turns_bullets_homing_after_30_seconds_and_raises_difficulty_after_45()
+    {
+        StartMatch(0);
+        Until(() => Bullets.Any(b => b.MyBulletType == BulletType.Homing), 40f, "a bullet mutated into a homing one");
+        Assert.True(LevelTimer.Instance.TotalTimeElapsedSeconds >= 30f);
+        Assert.NotNull(GameObject.Find("Easy turret"));
+        Until(() => DifficultyScaler.GameDifficultyMultiplier > 1f, 20f, "difficulty rising in a long round");
+        Assert.Equal(1.1f, DifficultyScaler.GameDifficultyMultiplier, 3);
+        Assert.Null(GameObject.Find("Easy turret"));
+        Until(() => Bullets.Any(b => b.MyBulletType == BulletType.Piercing && Mathf.Approximately(b.KnockbackForce, 15f * 1.1f)), 2f, "bullets scaled to the new difficulty");
+
+        // Ending the round (player 2 walks into the sniper's range) resets the drift.
+        Vector2 sniper = GameObject.Find("Sniper turret").transform.position;
+        Steer(2, sniper, () => Vector2.Distance(Player(2).transform.position, sniper) < 5f, 2f);
+        Until(() => LevelTimer.ChangeInDifficultyDueToRoundBeingLong == 0f, 6f, "the round ending");
     }
 }

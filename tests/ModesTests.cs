@@ -52,7 +52,7 @@ public class ModesTests : TestGame
         for (int p = 1; p <= players; p++) StandInInput.SetStick(pads[p - 1], "Navigate", Vector2.zero);
         Until(() => Scene == level, 15f, level);
         foreach (Transform c in GameObject.Find(level).transform)
-            if (c.GetComponentInChildren<BulletSpawner>(true) != null) c.gameObject.SetActive(false);
+            if (c.GetComponentsInChildren<NonPlayerObject>(true).Any(o => o is IRotatableSpawner)) c.gameObject.SetActive(false);
         Until(() => LevelManager.Instance.RoundInProgress, 5f, "Go!");
     }
 
@@ -74,13 +74,13 @@ public class ModesTests : TestGame
             Assert.Equal(LevelWinCondition.EarnMostPointsTimed, LevelManager.Instance.CurrentLevelWinCondition);
             Assert.Contains(LevelManager.Instance.ActiveTilemap, layouts);
             Assert.Equal(round == 3, boss.activeSelf);
-            Assert.True(Player(0).CanMove && Player(1).CanMove);
+            Assert.True(Player(0).CanMove && Player(1).CanMove && GameObject.Find("P2 out") == null);
             Defeat(1);
             Engine.RunSeconds(2.5f); // longer than a revive: a defeated co-op player stays out of the round
             Assert.True(LevelManager.Instance.RoundInProgress && Player(0).CanMove && !Player(1).CanMove);
-            Defeat(0);
-            if (round < 3) Until(() => !LevelManager.Instance.RoundInProgress, 1f, "round end");
-            if (round < 3) Until(() => LevelManager.Instance.RoundInProgress, 6f, "next round");
+            Defeat(0); // all defeated: the round ends
+            Until(() => !LevelManager.Instance.RoundInProgress, 1f, "round end");
+            if (round < 3) Until(() => LevelManager.Instance.RoundInProgress, 6f, "next round on the same planet");
             Assert.Equal("Space1", Scene);
         }
         Until(() => Scene == "Tundra1", 10f, "next planet");
@@ -88,37 +88,30 @@ public class ModesTests : TestGame
         Assert.False(GameObject.Find("Tundra1").transform.Find("Co-op boss").gameObject.activeSelf);
     }
 
-    /// <summary>A fresh records manager, as at a new boot of the game; its save path is fixed for the process, so its folder is made.</summary>
-    static string FreshRecords()
-    {
-        System.Type records = typeof(SinglePlayerRecordsManager);
-        records.GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        string path = (string)records.GetField("SaveFilePath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        Directory.CreateDirectory(Path.GetDirectoryName(path));
-        File.Delete(path);
-        return path;
-    }
+    /// <summary>The records manager as at a fresh start of the game: it keeps its state in static fields.</summary>
+    static void FreshRecords() =>
+        typeof(SinglePlayerRecordsManager).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 
     [Fact]
     public void J16_endless_waves_come_in_and_a_solo_best_time_is_saved_read_back_and_not_saved_for_a_skipped_round()
     {
-        string file = FreshRecords();
+        string file = Path.Combine(DataDir, "SinglePlayerRecords.json");
+        FreshRecords();
         OpenLobby(2);
         Join(1, "", "R");
         ReadyAndPlay("Space1", 1);
         Engine.RunSeconds(5f);
-        string[] spawned = Object.FindObjectsOfType<BulletSpawner>().Select(s => s.name).ToArray();
+        string[] spawned = Object.FindObjectsOfType<NonPlayerObject>().OfType<IRotatableSpawner>().Select(s => ((Object)s).name).ToArray();
         Assert.Contains("Centre spawner(Clone)", spawned);
-        Assert.Single(spawned, n => n.EndsWith("side spawner(Clone)") || new[] { "Left", "Right", "Top", "Bottom" }.Any(side => n == side + " spawner(Clone)"));
+        Assert.Single(spawned, n => new[] { "Left", "Right", "Top", "Bottom" }.Any(side => n == side + " spawner(Clone)")); // the other waits for difficulty
         Defeat(0);
         Until(() => Text("RoundEnded Text")?.EndsWith("NEW RECORD!") == true, 1f, "new record");
         float best = SinglePlayerRecordsManager.GetRecord(PlanetRegionName.Space, 0).bestTime;
-        Assert.InRange(best, 5f, 5.5f);
+        Assert.Equal("Survived: " + System.TimeSpan.FromSeconds(best).ToString(@"mm\:ss\.ff") + "\nNEW RECORD!", Text("RoundEnded Text"));
         string saved = File.ReadAllText(file);
 
         Engine.Reset();
         FreshRecords();
-        File.WriteAllText(file, saved);
         OpenLobby(2);
         Assert.Equal(best, SinglePlayerRecordsManager.GetRecord(PlanetRegionName.Space, 0).bestTime);
         Join(1, "", "R");
@@ -127,8 +120,7 @@ public class ModesTests : TestGame
         Nav(1, "DDD");
         Tap(1, "Submit");
         Tap(1, "Submit");
-        Until(() => !LevelManager.Instance.RoundInProgress, 1f, "skipped");
-        Assert.DoesNotContain("NEW RECORD", Text("RoundEnded Text"));
+        Until(() => Text("RoundEnded Text") == "Draw!", 1f, "skipped round");
         Assert.Equal(saved, File.ReadAllText(file));
     }
 

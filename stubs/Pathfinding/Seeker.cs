@@ -1,4 +1,4 @@
-// Stand-in for Pathfinding.Seeker, Path and OnPathDelegate (A* Pathfinding Project): a path is a straight line from start to end, handed back on the next frame.
+// Stand-in for Pathfinding.Seeker, Path and OnPathDelegate (A* Pathfinding Project): a path is a straight line from start to end through a waypoint per unit (a grid graph's nodes), handed back on the next frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -24,7 +24,9 @@ namespace Pathfinding
         /// <summary>Starts a path request (replacing a waiting one); the callback gets it in this Seeker's next Update.</summary>
         public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback)
         {
-            var path = new Path { vectorPath = new List<Vector3> { start, end } };
+            var path = new Path();
+            int steps = Mathf.Max(1, Mathf.CeilToInt(Vector3.Distance(start, end)));
+            for (int i = 0; i <= steps; i++) path.vectorPath.Add(Vector3.Lerp(start, end, i / (float)steps));
             _pending = path;
             _callback = callback;
             return path;
