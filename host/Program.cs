@@ -62,7 +62,7 @@ public static class Program
             case "join": StandInInput.Tap(Device(int.Parse(w[1])), "Submit"); Engine.RunSeconds(Settle); break;
             case "press": StandInInput.Tap(Device(int.Parse(w[1])), w[2]); Engine.RunSeconds(Settle); break;
             case "hold": StandInInput.Hold(Device(int.Parse(w[1])), w[2], F(w[3])); Engine.RunSeconds(F(w[3]) + Settle); break;
-            case "move": StandInInput.SetStick(Device(int.Parse(w[1])), "Navigate", new Vector2(F(w[2]), F(w[3]))); Engine.RunSeconds(Settle); break;
+            case "move": StandInInput.SetStick(Device(int.Parse(w[1])), "Navigate", new Vector2(F(w[2]), F(w[3]))); Engine.RunSeconds(Settle / 2); break;
             case "disconnect": StandInInput.Disconnect(Device(int.Parse(w[1]))); Engine.RunSeconds(Settle); break;
             case "reconnect": StandInInput.Reconnect(Device(int.Parse(w[1]))); Engine.RunSeconds(Settle); break;
             case "focus": Application.SetFocus(w[1] == "on"); Engine.RunSeconds(Settle); break;

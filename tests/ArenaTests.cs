@@ -12,43 +12,32 @@ using Xunit;
 /// </summary>
 public class ArenaTests : TestGame
 {
-    readonly Gamepad[] pads = new Gamepad[2];
-
-    void Tap(int player, string control) { StandInInput.Tap(pads[player - 1], control); Engine.RunSeconds(0.3f); }
-    void Stick(int player, float x, float y, float seconds = 0.1f) { StandInInput.SetStick(pads[player - 1], "Navigate", new Vector2(x, y)); Engine.RunSeconds(seconds); }
-
     /// <summary>Versus with the ruleset at that place in the list (0 Classic, 1 Quick), or the given one set while the lobby is open; until Go.</summary>
     void StartMatch(int ruleset, Ruleset custom = null)
     {
-        Boot();
+        OpenLobby(0, ruleset);
         UnityEngine.Random.InitState(8);
-        for (int i = 0; i < pads.Length; i++) pads[i] = InputSystem.AddDevice<Gamepad>();
-        Tap(1, "Submit");
-        for (int i = 0; i <= ruleset; i++) { Stick(1, 0, -1); Stick(1, 0, 0); }
-        Tap(1, "Submit");
         if (custom != null) GameManager.Instance.SetRuleset(custom);
-        for (int p = 1; p <= 2; p++) { Tap(p, "Submit"); Tap(p, "SecondaryAction"); }
-        StandInInput.SetStick(pads[1], "Navigate", Vector2.up);
+        JoinPlayers(2);
+        Stick(2, 0, 1, 0);
         Stick(1, 0, 1, 0.5f);
-        StandInInput.SetStick(pads[1], "Navigate", Vector2.zero);
+        Stick(2, 0, 0, 0);
         Stick(1, 0, 0);
         Until(() => LevelManager.Instance.RoundInProgress, 15f, "round start");
     }
 
     static Ruleset Ruleset(float difficulty) => Make.Asset<Ruleset>("Test", "_rulesetName", "Test", "_roundsToPlay", 3, "_gameDifficultyMultiplier", difficulty);
     static List<Bullet> Bullets => GameManager.Instance.BulletPoolManager.ActiveBullets;
-    static PlayerMovement Player(int n) => PlayerManager.Instance.GetPlayerMovementAtIndex(n - 1);
-    static T Find<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
 
     /// <summary>Steers a player with the stick until the condition holds.</summary>
     void Steer(int player, Vector2 to, Func<bool> done, float seconds)
     {
         Until(() =>
         {
-            StandInInput.SetStick(pads[player - 1], "Navigate", (to - (Vector2)Player(player).transform.position).normalized);
+            StandInInput.SetStick(Pads[player - 1], "Navigate", (to - (Vector2)Player(player).transform.position).normalized);
             return done();
         }, seconds, "player " + player + " reaching " + to);
-        StandInInput.SetStick(pads[player - 1], "Navigate", Vector2.zero);
+        Stick(player, 0, 0, 0);
     }
 
     [Fact]
@@ -128,7 +117,7 @@ public class ArenaTests : TestGame
     {
         StartMatch(1);
         var sentry = Find<NonPlayerObject>("Sentry"); // right above player 1, who faces up
-        StandInInput.Hold(pads[0], "Dash", 0.6f);
+        StandInInput.Hold(Pads[0], "Dash", 0.6f);
         Until(() => sentry.Health.IsDefeated, 2f, "the sentry hit by the dash");
         Assert.False(sentry.IsToggledOn());
         Until(() => sentry.IsToggledOn(), 5f, "the sentry respawning");
@@ -138,9 +127,8 @@ public class ArenaTests : TestGame
         var guard = Find<BurstDirectionSpawner>("Guard turret");
         Assert.True(boss.IsToggledOn());
         Assert.False(guard.IsToggledOn());
-        Stick(1, 0, -1, 0.3f);
-        Stick(1, 0, 0);
-        StandInInput.Hold(pads[0], "Dash", 0.6f);
+        Walk(1, 0, -1, 0.3f);
+        StandInInput.Hold(Pads[0], "Dash", 0.6f);
         Until(() => guard.IsToggledOn(), 3f, "the switch flipped");
         Assert.False(boss.IsToggledOn());
     }
@@ -169,7 +157,7 @@ public class ArenaTests : TestGame
         Assert.Equal(2, p1.GetComponent<PlayerHealth>().CurrentHealth);
         Assert.True(p1.GetComponent<PlayerHealth>().IsInvincible);
         Assert.True(h1.ChargedDashPowerUpActive);
-        StandInInput.Hold(pads[0], "Dash", 0.2f); // charged at once: the dash leaves a flame trail
+        StandInInput.Hold(Pads[0], "Dash", 0.2f); // charged at once: the dash leaves a flame trail
         Until(() => UnityEngine.Object.FindObjectsOfType<FlameTrailPUPInstance>().Any(f => f.PlayerOwner == p1 && f.GetComponent<BoxCollider2D>().size.x > 2f), 2f, "a flame trail");
 
         Until(() => h1.SpeedBoostModifier == 1f, 8f, "the power-ups running out");

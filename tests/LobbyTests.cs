@@ -7,63 +7,24 @@ using Xunit;
 /// <summary>The player-join lobby driven with gamepads as players would: joining, leaving, customising, teams and ready-up.</summary>
 public class LobbyTests : TestGame
 {
-    readonly Gamepad[] pads = new Gamepad[4];
-
-    void Tap(int player, string control)
-    {
-        StandInInput.Tap(pads[player - 1], control);
-        Engine.RunSeconds(0.3f);
-    }
-
-    void Hold(int player, string control, float seconds)
-    {
-        StandInInput.Hold(pads[player - 1], control, seconds);
-        Engine.RunSeconds(seconds + 0.1f);
-    }
-
-    void Stick(int player, float x, float y, float seconds = 0.1f)
-    {
-        StandInInput.SetStick(pads[player - 1], "Navigate", new Vector2(x, y));
-        Engine.RunSeconds(seconds);
-        StandInInput.SetStick(pads[player - 1], "Navigate", Vector2.zero);
-        Engine.RunSeconds(0.1f);
-    }
-
-    /// <summary>Menu steps with the stick: L, R, U, D.</summary>
-    void Nav(int player, string steps)
-    {
-        foreach (char s in steps) Stick(player, s == 'L' ? -1 : s == 'R' ? 1 : 0, s == 'U' ? 1 : s == 'D' ? -1 : 0);
-    }
-
-    /// <summary>Boots and opens the lobby: versus through its first ruleset, or co-op (the button below Versus).</summary>
-    void OpenLobby(bool versus)
-    {
-        Boot();
-        for (int i = 0; i < pads.Length; i++) pads[i] = InputSystem.AddDevice<Gamepad>();
-        if (versus) Tap(1, "Submit");
-        Nav(1, "D");
-        Tap(1, "Submit");
-    }
-
     static PlayerManager Players => PlayerManager.Instance;
-    static string Text(string name) => GameObject.Find(name)?.GetComponent<TMP_Text>().text;
 
     [Fact]
     public void J06_devices_join_at_their_spawn_points_and_leave_by_holding_cancel_or_unplugging()
     {
-        OpenLobby(versus: true);
+        OpenLobby(0, pads: 4);
         Tap(1, "Submit");
         Assert.Equal(new[] { 0 }, Players.GetJoinedPlayerIndices());
         Assert.Null(GameObject.Find("Join prompt 1"));
-        Assert.Equal("switch_cancel", GameObject.Find("Hold to leave").GetComponent<UnityEngine.UI.Image>().sprite.name);
+        Assert.Equal("switch_cancel", Find<UnityEngine.UI.Image>("Hold to leave").sprite.name);
         Tap(1, "SecondaryAction");
-        Assert.Equal(new Vector3(-6, 0, 0), Players.GetPlayerMovementAtIndex(0).transform.position);
+        Assert.Equal(new Vector3(-6, 0, 0), Player(1).transform.position);
 
         Tap(2, "Submit");
         Tap(3, "Submit");
         Hold(2, "Cancel", 1.2f);
         Assert.Equal(new[] { 0, 2 }, Players.GetJoinedPlayerIndices());
-        StandInInput.Disconnect(pads[2]);
+        StandInInput.Disconnect(Pads[2]);
         Engine.RunSeconds(0.2f);
         Assert.Equal(new[] { 0 }, Players.GetJoinedPlayerIndices());
 
@@ -77,7 +38,7 @@ public class LobbyTests : TestGame
     [Fact]
     public void J07_players_pick_only_unlocked_looks_in_their_own_menus_and_cannot_share_a_colour()
     {
-        OpenLobby(versus: false);
+        OpenLobby(1, pads: 4);
         Data data = Data.Current;
         Tap(1, "Submit");
         Nav(1, "L");
@@ -86,10 +47,10 @@ public class LobbyTests : TestGame
         Tap(1, "Submit");
         Nav(1, "D");
         Tap(1, "Submit");
-        Nav(1, "RDRDRD");
+        Nav(1, "RD", 3);
         Tap(1, "Submit");
 
-        PlayerMovement first = Players.GetPlayerMovementAtIndex(0);
+        PlayerMovement first = Player(1);
         Transform shape = first.transform.GetChild(0);
         Assert.StartsWith("Oval", first.name);
         Assert.Equal(data.Colors.Data[1].Color, first.ShapeColor);
@@ -105,7 +66,7 @@ public class LobbyTests : TestGame
         Assert.NotNull(GameObject.Find("Colour menu"));
         Assert.False(Players.PlayerMovementExists(1));
         Tap(2, "SecondaryAction");
-        PlayerMovement second = Players.GetPlayerMovementAtIndex(1);
+        PlayerMovement second = Player(2);
         Assert.NotEqual(first.ShapeColor, second.ShapeColor);
         Assert.Contains(second.ShapeColor, new[] { 1, 2, 3, 4 }.Select(i => data.Colors.Data[i].Color));
         Assert.Contains(second.name.Replace("(Clone)", ""), new[] { "Circle", "Triangle", "Oval" });
@@ -114,24 +75,21 @@ public class LobbyTests : TestGame
     [Fact]
     public void J08_a_charged_dash_into_a_team_switch_sets_teams_and_all_ready_players_start_the_game_unless_cancel_is_held()
     {
-        OpenLobby(versus: true);
-        Tap(1, "Submit");
-        Tap(1, "SecondaryAction");
-        Tap(2, "Submit");
-        Tap(2, "SecondaryAction");
+        OpenLobby(0, pads: 4);
+        JoinPlayers(2);
 
-        Stick(2, 0, -1, 0.2f);
+        Walk(2, 0, -1, 0.2f);
         Hold(2, "Dash", 0.6f);
-        Engine.RunSeconds(0.5f);
+        Engine.RunSeconds(0.3f);
         Assert.Equal(1, Players.GetPlayerTeamNumber(1));
         Assert.Equal(PlayerTeamMode.TeamsCompete, Players.PlayerTeamMode);
 
-        StandInInput.SetStick(pads[1], "Navigate", Vector2.up);
-        Stick(1, 0, 1, 0.4f);
+        Stick(2, 0, 1, 0);
+        Walk(1, 0, 1, 0.4f);
         Engine.RunSeconds(1.1f);
-        StandInInput.SetStick(pads[1], "Navigate", Vector2.zero);
+        Stick(2, 0, 0, 0);
         Until(() => Text("Countdown") == "3", 2f, "countdown");
-        StandInInput.Hold(pads[0], "Cancel", 0.5f);
+        StandInInput.Hold(Pads[0], "Cancel", 0.5f);
         Engine.RunSeconds(0.3f);
         Assert.Null(Text("Countdown"));
         Assert.False(GameManager.Instance.IsGameActive);

@@ -1,37 +1,13 @@
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using TMPro;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
 
 /// <summary>Co-op and endless started from the main menu's buttons through the lobby, as players would.</summary>
 public class ModesTests : TestGame
 {
-    readonly Gamepad[] pads = new Gamepad[2];
-
-    void Tap(int player, string control) { StandInInput.Tap(pads[player - 1], control); Engine.RunSeconds(0.3f); }
-    void Stick(int player, float x, float y, float seconds = 0.1f) { StandInInput.SetStick(pads[player - 1], "Navigate", new Vector2(x, y)); Engine.RunSeconds(seconds); }
-    void Nav(int player, string steps)
-    {
-        foreach (char s in steps) { Stick(player, s == 'R' ? 1 : 0, s == 'D' ? -1 : 0); Stick(player, 0, 0, 0.1f); }
-    }
-    static string Scene => SceneManager.GetActiveScene().name;
-    static string Text(string name) => GameObject.Find(name)?.GetComponent<TMP_Text>().text;
-    static PlayerMovement Player(int index) => PlayerManager.Instance.GetPlayerMovementAtIndex(index);
-
-    /// <summary>Boots and presses the main menu button that many steps below Versus (1 Co-op, 2 Endless).</summary>
-    void OpenLobby(int button)
-    {
-        Boot();
-        for (int i = 0; i < pads.Length; i++) pads[i] = InputSystem.AddDevice<Gamepad>();
-        Nav(1, new string('D', button));
-        Tap(1, "Submit");
-    }
-
     /// <summary>Joins and confirms shape, colour (that many steps right) and face set (that many steps right of the first unlocked).</summary>
     void Join(int player, string colour, string faceSet)
     {
@@ -47,9 +23,9 @@ public class ModesTests : TestGame
     /// <summary>Walks the joined players up into the ready region and runs until the level's round is on, with its turrets switched off.</summary>
     void ReadyAndPlay(string level, int players)
     {
-        for (int p = 1; p <= players; p++) StandInInput.SetStick(pads[p - 1], "Navigate", Vector2.up);
+        for (int p = 1; p <= players; p++) Stick(p, 0, 1, 0);
         Engine.RunSeconds(0.4f);
-        for (int p = 1; p <= players; p++) StandInInput.SetStick(pads[p - 1], "Navigate", Vector2.zero);
+        for (int p = 1; p <= players; p++) Stick(p, 0, 0, 0);
         Until(() => Scene == level, 15f, level);
         foreach (Transform c in GameObject.Find(level).transform)
             if (c.GetComponentsInChildren<NonPlayerObject>(true).Any(o => o is IRotatableSpawner)) c.gameObject.SetActive(false);
@@ -74,11 +50,11 @@ public class ModesTests : TestGame
             Assert.Equal(LevelWinCondition.EarnMostPointsTimed, LevelManager.Instance.CurrentLevelWinCondition);
             Assert.Contains(LevelManager.Instance.ActiveTilemap, layouts);
             Assert.Equal(round == 3, boss.activeSelf);
-            Assert.True(Player(0).CanMove && Player(1).CanMove && GameObject.Find("P2 out") == null);
-            Defeat(1);
+            Assert.True(Player(1).CanMove && Player(2).CanMove && GameObject.Find("P2 out") == null);
+            Defeat(2);
             Engine.RunSeconds(2.5f); // longer than a revive: a defeated co-op player stays out of the round
-            Assert.True(LevelManager.Instance.RoundInProgress && Player(0).CanMove && !Player(1).CanMove);
-            Defeat(0); // all defeated: the round ends
+            Assert.True(LevelManager.Instance.RoundInProgress && Player(1).CanMove && !Player(2).CanMove);
+            Defeat(1); // all defeated: the round ends
             Until(() => !LevelManager.Instance.RoundInProgress, 1f, "round end");
             if (round < 3) Until(() => LevelManager.Instance.RoundInProgress, 6f, "next round on the same planet");
             Assert.Equal("Space1", Scene);
@@ -104,7 +80,7 @@ public class ModesTests : TestGame
         string[] spawned = Object.FindObjectsOfType<NonPlayerObject>().OfType<IRotatableSpawner>().Select(s => ((Object)s).name).ToArray();
         Assert.Contains("Centre spawner(Clone)", spawned);
         Assert.Single(spawned, n => new[] { "Left", "Right", "Top", "Bottom" }.Any(side => n == side + " spawner(Clone)")); // the other waits for difficulty
-        Defeat(0);
+        Defeat(1);
         Until(() => Text("RoundEnded Text")?.EndsWith("NEW RECORD!") == true, 1f, "new record");
         float best = SinglePlayerRecordsManager.GetRecord(PlanetRegionName.Space, 0).bestTime;
         Assert.Equal("Survived: " + System.TimeSpan.FromSeconds(best).ToString(@"mm\:ss\.ff") + "\nNEW RECORD!", Text("RoundEnded Text"));
@@ -128,11 +104,9 @@ public class ModesTests : TestGame
     public void Endless_keeps_its_team_mode_once_a_character_spawns_so_leaving_the_lobby_goes_back_to_the_main_menu()
     {
         OpenLobby(2);
-        Tap(1, "Submit");
-        Tap(1, "SecondaryAction");
+        JoinPlayers(1);
         Assert.Equal(PlayerTeamMode.Endless, PlayerManager.Instance.PlayerTeamMode);
-        StandInInput.Hold(pads[0], "Cancel", 1.2f);
-        Engine.RunSeconds(1.5f);
+        Hold(1, "Cancel", 1.2f);
         Assert.NotNull(GameObject.Find("MainMenu"));
         Assert.Null(GameObject.Find("VersusRulesetSelectionMenu"));
     }

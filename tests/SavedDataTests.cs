@@ -7,41 +7,13 @@ using Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The saved data behind the menus: versus rulesets, achievements, unlocks; and the music and sounds.</summary>
 public class SavedDataTests : TestGame
 {
-    Gamepad pad;
-
-    void Start()
-    {
-        Boot();
-        pad = InputSystem.AddDevice<Gamepad>();
-    }
-
-    void Press(string action)
-    {
-        StandInInput.Tap(pad, action);
-        Engine.RunSeconds(0.3f);
-    }
-
-    void Move(float x, float y, int times = 1)
-    {
-        for (int i = 0; i < times; i++)
-        {
-            StandInInput.SetStick(pad, "Navigate", new Vector2(x, y));
-            Engine.RunSeconds(0.1f);
-            StandInInput.SetStick(pad, "Navigate", Vector2.zero);
-            Engine.RunSeconds(0.1f);
-        }
-    }
-
-    static GameObject Selected => EventSystem.current.currentSelectedGameObject;
     static string Label(GameObject go) => go.GetComponentInChildren<TMP_Text>().text;
-    static string Text(string name) => GameObject.Find(name).GetComponent<TMP_Text>().text;
     static string[] Rows() => GameObject.Find("Rulesets").transform.Cast<Transform>().Select(r => Label(r.gameObject)).ToArray();
     static bool LobbyOpen => GameObject.Find("PlayerJoinManager") != null;
 
@@ -51,24 +23,19 @@ public class SavedDataTests : TestGame
     [Fact]
     public void J05_a_ruleset_created_without_a_typed_name_is_saved_as_custom_1_chosen_and_opens_the_lobby()
     {
-        Start();
-        Press("Submit");
+        Boot(1);
+        Tap(1, "Submit");
         Assert.Equal(new[] { "Classic", "Quick" }, Rows());
-        Press("Submit");
-        Assert.Equal("Name", Selected.name);
-        Press("Submit"); // the controller keyboard: the stand-in Steam has no overlay and there is no touch keyboard, so nothing is typed
-        Move(0, -1);
-        Move(1, 0);
-        Move(0, -1, 3);
-        Move(1, 0);
-        Move(0, -1);
-        Move(1, 0, 2);
+        Tap(1, "Submit");
+        Assert.Equal("Name", Selected);
+        Tap(1, "Submit"); // the controller keyboard: the stand-in Steam has no overlay and there is no touch keyboard, so nothing is typed
+        Nav(1, "DRDDDRDRR");
         Assert.Equal("First to win 25 Rounds", Text("Rounds value"));
         Assert.Equal("Tundra", Text("Planet Text"));
         Assert.Equal("Difficulty (7)", Text("Difficulty value"));
-        Move(0, -1, 3);
-        Assert.Equal("Save", Selected.name);
-        Press("Submit");
+        Nav(1, "D", 3);
+        Assert.Equal("Save", Selected);
+        Tap(1, "Submit");
 
         SerializableRuleset saved = Assert.Single(RulesetPersistence.LoadAll());
         Assert.Equal(("custom 1", 25, 1, 1.2f, true), (saved.rulesetName, saved.roundsToPlay, saved.planetRegionNameDataSOIntSelected, saved.gameDifficultyMultiplier, saved.powerupsEnabled));
@@ -80,18 +47,17 @@ public class SavedDataTests : TestGame
     public void J05_renaming_a_custom_ruleset_to_a_taken_name_replaces_its_entry_under_a_numbered_name()
     {
         SaveCustom("arena");
-        Start();
-        Press("Submit");
+        Boot(1);
+        Tap(1, "Submit");
         Assert.Equal(new[] { "arena", "Classic", "Quick" }, Rows());
-        Move(0, -1);
-        Move(1, 0);
-        Assert.Equal("Edit", Selected.name);
-        Press("Submit");
-        var name = GameObject.Find("Name").GetComponent<TMP_InputField>();
+        Nav(1, "DR");
+        Assert.Equal("Edit", Selected);
+        Tap(1, "Submit");
+        var name = Find<TMP_InputField>("Name");
         Assert.Equal("arena", name.text);
         name.text = "Quick "; // as typed on a physical keyboard
-        Move(0, -1, 8);
-        Press("Submit");
+        Nav(1, "D", 8);
+        Tap(1, "Submit");
 
         SerializableRuleset saved = Assert.Single(RulesetPersistence.LoadAll());
         Assert.Equal(("quick.1", 5), (saved.rulesetName, saved.roundsToPlay));
@@ -101,20 +67,19 @@ public class SavedDataTests : TestGame
     public void J05_delete_asks_first_and_choosing_a_predefined_ruleset_stamps_its_use_and_opens_the_lobby()
     {
         SaveCustom("arena");
-        Start();
-        Press("Submit");
-        Move(0, -1);
-        Move(-1, 0);
-        Assert.Equal("Delete", Selected.name);
-        Press("Submit");
+        Boot(1);
+        Tap(1, "Submit");
+        Nav(1, "DL");
+        Assert.Equal("Delete", Selected);
+        Tap(1, "Submit");
         Assert.Equal("arena", Text("Ruleset to delete"));
-        Press("Submit");
+        Tap(1, "Submit");
         Assert.Empty(RulesetPersistence.LoadAll());
         Assert.Equal(new[] { "Classic", "Quick" }, Rows());
 
-        Move(0, -1);
-        Assert.Equal("Quick", Label(Selected));
-        Press("Submit");
+        Nav(1, "D");
+        Assert.Equal("Quick", Label(EventSystem.current.currentSelectedGameObject));
+        Tap(1, "Submit");
         Assert.Equal("Quick", GameManager.Instance.CurrentRuleset.RulesetName);
         Assert.Contains("\"Quick\"", File.ReadAllText(Path.Combine(DataDir, "CustomRulesets", "ruleset_mru.json")));
         Assert.True(LobbyOpen);
@@ -132,7 +97,7 @@ public class SavedDataTests : TestGame
     public void J22_the_achievement_menu_shows_the_saved_state_sorted_and_the_demo_keeps_steam_sync_off()
     {
         SaveAchievements();
-        Start();
+        Boot(1);
         // In the demo the main menu's Achievements button opens the store page, so the menu is opened through its manager.
         var menu = UnityEngine.Object.FindObjectOfType<AchievementMenuUI>(true);
         UnityEngine.Object.FindObjectOfType<MainMenuUIManager>().OpenMenu(menu);
@@ -142,9 +107,9 @@ public class SavedDataTests : TestGame
         Assert.Equal(new[] { "TOURIST", "SURVIVOR", "FIRST_WIN" }, slots.Select(s => s.Achievement.achievementID));
         Assert.Equal(new[] { "TouristIcon", "Locked", "Locked" }, slots.Select(s => s.transform.Find("Icon").GetComponent<Image>().sprite.name));
         Assert.Equal(("Tourist", "Unlocked: Planet"), (Text("Achievement name"), Text("Achievement reward")));
-        Move(1, 0);
+        Nav(1, "R");
         Assert.Equal(("Survivor", "Reward: Colour", "4 / 10"), (Text("Achievement name"), Text("Achievement reward"), Text("Achievement progress")));
-        Assert.Equal(0.4f, GameObject.Find("Progress bar").GetComponent<Slider>().value, 3);
+        Assert.Equal(0.4f, Find<Slider>("Progress bar").value, 3);
 
         Assert.Null(GameObject.Find("Sync Steam"));
         Assert.True(SteamAchievementWrapper.Instance.IsSteamAvailable());
@@ -156,7 +121,7 @@ public class SavedDataTests : TestGame
     [Fact]
     public void J22_unlock_toasts_show_one_at_a_time_in_order()
     {
-        Start();
+        Boot(1);
         var toasts = UnityEngine.Object.FindObjectOfType<AchievementNotificationUI>();
         toasts.QueueNotification(new AchievementNotificationData { achievementName = "Tourist", unlockRewardName = "Planet" });
         toasts.QueueNotification(new AchievementNotificationData { achievementName = "Survivor", unlockRewardName = "Colour" });
@@ -174,29 +139,29 @@ public class SavedDataTests : TestGame
     public void J23_demo_unlocks_ignore_saved_achievement_rewards_and_menus_offer_only_unlocked_planets()
     {
         SaveAchievements(); // TOURIST's reward is the Factory planet
-        Start();
+        Boot(1);
         Assert.False(UnlockManager.Instance.IsItemUnlocked(UnlockableType.PlanetRegion, (int)PlanetRegionName.Factory));
-        Press("Submit");
-        Press("Submit");
-        Move(0, -1, 4);
+        Tap(1, "Submit");
+        Tap(1, "Submit");
+        Nav(1, "D", 4);
         Assert.Equal("Space", Text("Planet Text"));
-        Move(1, 0);
+        Nav(1, "R");
         Assert.Equal("Tundra", Text("Planet Text"));
-        Move(1, 0);
+        Nav(1, "R");
         Assert.Equal("Space", Text("Planet Text"));
     }
 
     [Fact]
     public void J24_menu_music_crossfades_to_the_planet_then_drum_roll_and_victory_and_sounds_play_at_their_volume()
     {
-        Start();
+        Boot(1);
         IntroloopPlayer[] players = UnityEngine.Object.FindObjectOfType<MusicLoopingManager>().GetComponentsInChildren<IntroloopPlayer>();
         IntroloopPlayer Playing(string music) => players.FirstOrDefault(p => p.PlayingAudio != null && p.PlayingAudio.name == music);
         Assert.NotNull(Playing("mainMenu"));
 
-        Press("Submit");
-        Move(0, -1, 2);
-        Press("Submit");
+        Tap(1, "Submit");
+        Nav(1, "D", 2);
+        Tap(1, "Submit");
         Assert.Equal("Quick", GameManager.Instance.CurrentRuleset.RulesetName); // starts on Tundra
         PlayerJoinManager.GameStartTriggered(); // what the lobby countdown raises
         Until(() => Playing("P1_Tundra") != null, 1f, "Tundra music");

@@ -2,7 +2,6 @@ using System.Linq;
 using E7.Introloop;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -11,36 +10,22 @@ using Xunit;
 public class VersusTests : TestGame
 {
     const int Classic = 0, Quick = 1;
-    readonly Gamepad[] pads = new Gamepad[2];
-
-    void Tap(int player, string control) { StandInInput.Tap(pads[player - 1], control); Engine.RunSeconds(0.3f); }
-    void Hold(int player, string control, float seconds) { StandInInput.Hold(pads[player - 1], control, seconds); Engine.RunSeconds(seconds + 0.3f); }
-    void Stick(int player, float x, float y, float seconds = 0.1f) { StandInInput.SetStick(pads[player - 1], "Navigate", new Vector2(x, y)); Engine.RunSeconds(seconds); }
-    void Walk(int player, float x, float y, float seconds) { Stick(player, x, y, seconds); Stick(player, 0, 0); }
 
     /// <summary>Steps the player's menu down until the named element is selected.</summary>
     void Select(int player, string name)
     {
-        for (int i = 0; i < 6 && Selected() != name; i++) Walk(player, 0, -1, 0.1f);
-        Assert.Equal(name, Selected());
+        for (int i = 0; i < 6 && Selected != name; i++) Nav(player, "D");
+        Assert.Equal(name, Selected);
     }
 
-    static string Selected() => Object.FindObjectsOfType<EventSystem>().Select(es => es.currentSelectedGameObject).FirstOrDefault(g => g != null && g.activeInHierarchy)?.name;
-    static string Scene => SceneManager.GetActiveScene().name;
-    static string Text(string name) => GameObject.Find(name)?.GetComponent<TMP_Text>().text;
-    static PlayerMovement P(int player) => PlayerManager.Instance.GetPlayerMovementAtIndex(player - 1);
     static ScoreManager Scores => GameManager.Instance.ScoreManager;
     static bool Playing(string music) => Object.FindObjectsOfType<IntroloopPlayer>().Any(p => p.PlayingAudio?.name == music);
 
     /// <summary>Boots, picks a ruleset, joins two players with random looks and walks them into the ready region.</summary>
     void StartMatch(int ruleset, bool teams = false)
     {
-        Boot();
-        for (int i = 0; i < pads.Length; i++) pads[i] = InputSystem.AddDevice<Gamepad>();
-        Tap(1, "Submit");
-        for (int i = 0; i <= ruleset; i++) Walk(1, 0, -1, 0.1f);
-        Tap(1, "Submit");
-        for (int p = 1; p <= 2; p++) { Tap(p, "Submit"); Tap(p, "SecondaryAction"); }
+        OpenLobby(0, ruleset);
+        JoinPlayers(2);
         if (teams) // player 2 dashes into the team switch below it
         {
             Walk(2, 0, -1, 0.2f);
@@ -48,8 +33,8 @@ public class VersusTests : TestGame
         }
         for (int p = 1; p <= 2; p++) // up into the ready region
         {
-            StandInInput.SetStick(pads[p - 1], "Navigate", Vector2.up);
-            Until(() => P(p).transform.position.y > 3f, 3f, "ready");
+            Stick(p, 0, 1, 0);
+            Until(() => Player(p).transform.position.y > 3f, 3f, "ready");
             Stick(p, 0, 0);
         }
     }
@@ -91,10 +76,10 @@ public class VersusTests : TestGame
 
         Until(() => Scene == "Tundra_VersusEnd", 10f, "versus end");
         Until(() => Playing("drumRoll"), 1f, "drum roll");
-        Until(() => Selected() == "Play again", 10f, "end menu");
+        Until(() => Selected == "Play again", 10f, "end menu");
         Assert.True(Playing("victory"));
         Assert.Equal(("1st", "2nd"), (Text("P2 ranking"), Text("P1 ranking")));
-        Assert.True(GameObject.Find("Confetti").GetComponent<ParticleSystem>().isPlaying);
+        Assert.True(Find<ParticleSystem>("Confetti").isPlaying);
 
         Tap(1, "Submit");
         Arrive("Tundra1");
@@ -105,7 +90,7 @@ public class VersusTests : TestGame
         Arrive("Space1"); // the next planet after the last level
         Walk(2, 0, -1, 0.5f); // into the spikes: player 1 survives
         Until(() => Scene == "Space_VersusEnd", 10f, "versus end");
-        Until(() => Selected() == "Play again", 10f, "end menu");
+        Until(() => Selected == "Play again", 10f, "end menu");
         Select(1, "Return to main menu");
         Tap(1, "Submit");
         Until(() => Scene == "MainMenu", 5f, "main menu");
@@ -124,8 +109,8 @@ public class VersusTests : TestGame
         Until(() => ScreenTransitionEffectsManager.ScreenIsFullyFadedIn, 1f, "fade in");
         Camera camera = GameCamera.Instance.Camera;
         Assert.Equal((new Vector3(0, 1, -10), 10f), (camera.transform.position, camera.orthographicSize));
-        Assert.Equal((new Vector3(-5, 0, 0), new Vector3(5, 0, 0)), (P(1).transform.position, P(2).transform.position));
-        Assert.Equal(0f, P(1).transform.eulerAngles.z);
+        Assert.Equal((new Vector3(-5, 0, 0), new Vector3(5, 0, 0)), (Player(1).transform.position, Player(2).transform.position));
+        Assert.Equal(0f, Player(1).transform.eulerAngles.z);
     }
 
     [Fact]
@@ -165,12 +150,12 @@ public class VersusTests : TestGame
     /// <summary>The player's top speed from a dash held this long, then a wait for the dash cooldown.</summary>
     float DashPeak(int player, float hold)
     {
-        StandInInput.Hold(pads[player - 1], "Dash", hold);
+        StandInInput.Hold(Pads[player - 1], "Dash", hold);
         float peak = 0;
         for (int i = 0; i < (hold + 0.4f) / Engine.FrameLength; i++)
         {
             Engine.Step();
-            peak = Mathf.Max(peak, P(player).Rigidbody.linearVelocity.magnitude);
+            peak = Mathf.Max(peak, Player(player).Rigidbody.linearVelocity.magnitude);
         }
         Engine.RunSeconds(0.6f);
         return peak;
@@ -182,19 +167,19 @@ public class VersusTests : TestGame
         StartMatch(Classic);
         Arrive("Space1");
         Walk(1, 1, 0, 0.5f);
-        Assert.InRange(P(1).transform.position.x, -2f, 2f);
-        Assert.True(P(1).FacingDirection.x > 0.99f);
+        Assert.InRange(Player(1).transform.position.x, -2f, 2f);
+        Assert.True(Player(1).FacingDirection.x > 0.99f);
 
         float wellTimed = DashPeak(1, 0.55f); // released just after full charge, into player 2
-        Assert.True(P(2).transform.position.x > 6f, "knocked back");
-        Assert.Equal(1, P(2).GetComponent<PlayerHealth>().CurrentHealth);
+        Assert.True(Player(2).transform.position.x > 6f, "knocked back");
+        Assert.Equal(1, Player(2).GetComponent<PlayerHealth>().CurrentHealth);
         Walk(1, -1, 0, 0.1f);
         float partial = DashPeak(1, 0.2f), full = DashPeak(1, 0.8f);
         Assert.True(partial < full && full < wellTimed, $"{partial} < {full} < {wellTimed}");
 
-        PlayerMovement bot = P(2);
+        PlayerMovement bot = Player(2);
         bot.Initialize(1, bot.GetComponentInParent<PlayerContainer>(), new PlayerCustomizationData { Color = Color.blue }, playerIsAI: true);
-        Vector2 ToP1() => P(1).transform.position - bot.transform.position;
+        Vector2 ToP1() => Player(1).transform.position - bot.transform.position;
         float distance = ToP1().magnitude;
         Until(() => bot.IsFullyChargedDash, 8f, "the bot dashes");
         Assert.True(ToP1().magnitude < distance - 2f, "the bot closes in");
@@ -207,35 +192,35 @@ public class VersusTests : TestGame
         StartMatch(Classic);
         Arrive("Space1"); // Survive: a defeated player is out and the last one standing wins
         GameObject bullet = GameManager.Instance.BulletPoolManager.GetBullet(BulletType.Standard, Vector2.down, 1, 10f, 0, 0, 5f, false, true);
-        bullet.transform.position = P(2).transform.position + Vector3.up * 3;
+        bullet.transform.position = Player(2).transform.position + Vector3.up * 3;
         Engine.RunSeconds(0.5f);
-        Assert.True(P(2).GetComponent<PlayerHealth>().IsDefeated);
-        Assert.False(P(2).CanMove);
+        Assert.True(Player(2).GetComponent<PlayerHealth>().IsDefeated);
+        Assert.False(Player(2).CanMove);
         Assert.Equal(("OUT", "0"), (Text("P2 out"), Text("P2 health")));
-        Assert.False(P(2).GetComponentInChildren<TextMeshPro>().enabled); // name tag
+        Assert.False(Player(2).GetComponentInChildren<TextMeshPro>().enabled); // name tag
         Assert.Equal(1, Scores.GetScore(0));
 
         Arrive("Space2"); // ReachPointTotal: defeated players revive
-        NonPlayerHealth target = GameObject.Find("Target A").GetComponent<NonPlayerHealth>();
+        NonPlayerHealth target = Find<NonPlayerHealth>("Target A");
         Walk(1, 0, 1, 0.15f);
-        StandInInput.Hold(pads[0], "Dash", 0.3f); // a partly charged dash does no damage but knocks the target into the pit
+        StandInInput.Hold(Pads[0], "Dash", 0.3f); // a partly charged dash does no damage but knocks the target into the pit
         Until(() => target.IsDefeated, 2f, "pit");
         Assert.Equal(0, Scores.GetRoundPoints(0));
         Engine.RunSeconds(0.5f);
 
         Walk(1, 0, -1, 0.65f); // into the acid: a point of damage each second
-        Until(() => P(1).GetComponent<PlayerHealth>().IsDefeated, 1.5f, "acid defeat");
+        Until(() => Player(1).GetComponent<PlayerHealth>().IsDefeated, 1.5f, "acid defeat");
         Assert.Equal("OUT", Text("P1 out"));
-        Until(() => !P(1).GetComponent<PlayerHealth>().IsDefeated, 3f, "revival");
-        Assert.Equal(new Vector3(-5, 0, 0), P(1).transform.position);
-        Assert.True(P(1).GetComponent<PlayerHealth>().IsInvincible);
+        Until(() => !Player(1).GetComponent<PlayerHealth>().IsDefeated, 3f, "revival");
+        Assert.Equal(new Vector3(-5, 0, 0), Player(1).transform.position);
+        Assert.True(Player(1).GetComponent<PlayerHealth>().IsInvincible);
         Assert.Equal(("1", null), (Text("P1 health"), Text("P1 out")));
         Walk(1, 0, -1, 0.45f); // back into the acid, harmless while invincible
         Engine.RunSeconds(1f);
-        Assert.False(P(1).GetComponent<PlayerHealth>().IsDefeated);
+        Assert.False(Player(1).GetComponent<PlayerHealth>().IsDefeated);
 
         Walk(2, 0, -1, 0.5f); // the spikes
-        Assert.True(P(2).GetComponent<PlayerHealth>().IsDefeated);
+        Assert.True(Player(2).GetComponent<PlayerHealth>().IsDefeated);
     }
 
     [Fact]
@@ -253,7 +238,7 @@ public class VersusTests : TestGame
         Walk(2, 0, 1, 0.3f); // out of it, turning to the dummy
         int points = Scores.GetRoundPoints(1);
         Hold(2, "Dash", 0.55f); // hits the dummy: a point for the damage
-        Assert.Equal((points + 1, 2), (Scores.GetRoundPoints(1), GameObject.Find("Dummy").GetComponent<NonPlayerHealth>().CurrentHealth));
+        Assert.Equal((points + 1, 2), (Scores.GetRoundPoints(1), Find<NonPlayerHealth>("Dummy").CurrentHealth));
         Until(() => Text("Team 2 score") == $"{points + 1}", 1f, "team score");
 
         Until(() => Text("RoundEnded Text") != null, 10f, "time up");
@@ -271,19 +256,19 @@ public class VersusTests : TestGame
         Arrive("Space1");
         Tap(2, "Pause");
         Assert.Equal((true, 0f), (PauseManager.Instance.IsPaused, Time.timeScale));
-        Assert.Equal(("P2 Paused", "Resume"), (Text("Pause header"), P(2).GetComponentInParent<PlayerContainer>().EventSystemAccess.currentSelectedGameObject.name));
-        Vector3 at = P(1).transform.position;
+        Assert.Equal(("P2 Paused", "Resume"), (Text("Pause header"), Player(2).GetComponentInParent<PlayerContainer>().EventSystemAccess.currentSelectedGameObject.name));
+        Vector3 at = Player(1).transform.position;
         Walk(1, 1, 0, 0.3f);
-        Assert.Equal(at, P(1).transform.position);
+        Assert.Equal(at, Player(1).transform.position);
 
         Select(2, "Settings");
         Tap(2, "Submit");
-        Assert.Equal("Master volume", Selected());
+        Assert.Equal("Master volume", Selected);
         Tap(2, "Cancel");
-        Assert.Equal("Settings", Selected());
+        Assert.Equal("Settings", Selected);
         Select(2, "Skip level");
         Tap(2, "Submit"); // this ruleset does not allow it
-        Assert.Equal("Skip level", Selected());
+        Assert.Equal("Skip level", Selected);
         Select(2, "Replay level");
         Tap(2, "Submit");
         Assert.Equal("Replay Current Level: ON", Text("Replay level text"));
@@ -293,11 +278,11 @@ public class VersusTests : TestGame
         Arrive("Space1");
         Assert.Equal(1, Scores.GetScore(0));
 
-        StandInInput.Disconnect(pads[0]);
+        StandInInput.Disconnect(Pads[0]);
         Engine.RunSeconds(0.3f);
         Assert.True(PauseManager.Instance.IsAutoPause);
         Assert.Equal("P1 Controller Disconnected", Text("Pause header"));
-        StandInInput.Reconnect(pads[0]);
+        StandInInput.Reconnect(Pads[0]);
         Tap(2, "Pause"); // anyone resumes
         Assert.False(PauseManager.Instance.IsPaused);
         Application.SetFocus(false);
@@ -307,7 +292,7 @@ public class VersusTests : TestGame
 
         Select(1, "Exit to main menu");
         Tap(1, "Submit");
-        Assert.Equal("Confirm exit", Selected());
+        Assert.Equal("Confirm exit", Selected);
         Tap(1, "Submit");
         Until(() => Scene == "MainMenu", 5f, "main menu");
         Assert.False(GameManager.Instance.IsGameActive);

@@ -40,12 +40,10 @@ namespace UnityEngine.AddressableAssets
                 if (key != null && _assets.TryGetValue(key, out Object asset) && asset != null && type.IsInstanceOfType(asset))
                 {
                     op.Result = asset;
-                    op.Status = AsyncOperationStatus.Succeeded;
                 }
                 else
                 {
                     Debug.LogError($"[Addressables] No asset of type {type.Name} registered for key '{key}'");
-                    op.Status = AsyncOperationStatus.Failed;
                 }
                 op.IsDone = true;
             }

@@ -4,13 +4,10 @@ using System.Collections;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
     /// <summary>The shared state behind handles; a release makes every handle to it invalid.</summary>
     internal sealed class AsyncOp
     {
         public object Result;
-        public AsyncOperationStatus Status;
         public bool IsDone;
         public int Version;
         public int RefCount = 1;
@@ -26,7 +23,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsValid() => Op != null && Op.Version == Version;
         /// <summary>True once the load finished, or when the handle is not valid (Addressables' rule).</summary>
         public bool IsDone => !IsValid() || Op.IsDone;
-        public AsyncOperationStatus Status => Valid().Status;
         public object Result => Valid().Result;
 
         AsyncOp Valid() => IsValid() ? Op : throw new Exception("Attempting to use an invalid operation handle");
@@ -45,10 +41,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public bool IsValid() => Op != null && Op.Version == Version;
         public bool IsDone => !IsValid() || Op.IsDone;
-        public AsyncOperationStatus Status => Valid().Status;
-        public TObject Result => Valid().Result is TObject t ? t : default;
-
-        AsyncOp Valid() => IsValid() ? Op : throw new Exception("Attempting to use an invalid operation handle");
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> h) => h.Op == null ? default : new AsyncOperationHandle(h.Op, h.Version);
 

@@ -1,6 +1,5 @@
 // Stand-in for E7.Introloop.IntroloopPlayer (Introloop package): plays nothing aloud; keeps what plays and fades it in and out as a volume on the simulated (unscaled) clock.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace E7.Introloop
@@ -18,16 +17,10 @@ namespace E7.Introloop
         /// <summary>Fade level, 0 to 1.</summary>
         [field: NonSerialized] public float FadeVolume { get; private set; }
 
-        /// <summary>Every audio this player started, oldest first.</summary>
-        [NonSerialized] public readonly List<IntroloopAudio> Played = new List<IntroloopAudio>();
-
         [NonSerialized] float _fadeTarget;
         [NonSerialized] float _fadeSpeed;
 
         public bool IsPlaying => PlayingAudio != null;
-
-        /// <summary>What would be heard: the audio's own volume times the fade level.</summary>
-        public float CurrentVolume => PlayingAudio == null ? 0f : PlayingAudio.Volume * FadeVolume;
 
         /// <summary>Plays DefaultIntroloopAudio from startTime, fading in over fadeLengthSeconds (0: at once).</summary>
         public void Play(float fadeLengthSeconds = 0f, float startTime = 0f)
@@ -38,7 +31,6 @@ namespace E7.Introloop
                 return;
             }
             PlayingAudio = defaultIntroloopAudio;
-            Played.Add(PlayingAudio);
             FadeTo(1f, fadeLengthSeconds, fromZero: true);
         }
 

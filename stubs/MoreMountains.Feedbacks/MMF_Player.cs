@@ -1,4 +1,4 @@
-// Stand-in for MoreMountains.Feedbacks.MMF_Player (Feel package): runs no feedbacks; counts plays and reports IsPlaying for Duration seconds of game time after each play.
+// Stand-in for MoreMountains.Feedbacks.MMF_Player (Feel package): runs no feedbacks; reports IsPlaying for Duration seconds of game time after each play.
 using System;
 using UnityEngine;
 
@@ -9,8 +9,6 @@ namespace MoreMountains.Feedbacks
         /// <summary>How long a play lasts, in scaled seconds (the host sets it; the real player sums its feedbacks).</summary>
         public float Duration = 0.5f;
 
-        /// <summary>How many times PlayFeedbacks was called.</summary>
-        [NonSerialized] public int PlayCount;
         [NonSerialized] float _endsAt = -1f;
 
         public bool IsPlaying => Time.time < _endsAt;
@@ -19,7 +17,6 @@ namespace MoreMountains.Feedbacks
 
         public void PlayFeedbacks()
         {
-            PlayCount++;
             _endsAt = Time.time + Duration;
         }
 

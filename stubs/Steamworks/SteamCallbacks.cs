@@ -9,7 +9,6 @@ namespace Steamworks
     {
         public ulong m_nGameID;
         public EResult m_eResult;
-        public CSteamID m_steamIDUser;
     }
 
     public struct UserStatsStored_t
@@ -21,17 +20,12 @@ namespace Steamworks
     public struct UserAchievementStored_t
     {
         public ulong m_nGameID;
-        public bool m_bGroupAchievement;
         public string m_rgchAchievementName;
-        public uint m_nCurProgress;
-        public uint m_nMaxProgress;
     }
 
     public struct GamepadTextInputDismissed_t
     {
         public bool m_bSubmitted;
-        public uint m_unSubmittedText;
-        public AppId_t m_unAppID;
     }
 
     public sealed class Callback<T> : IDisposable

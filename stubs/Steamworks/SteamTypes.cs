@@ -1,9 +1,9 @@
 // Stand-in for the Steamworks.NET value types the game names: AppId_t, CSteamID, InputHandle_t, EResult, the gamepad text input enums.
 namespace Steamworks
 {
-    public enum EResult { k_EResultNone = 0, k_EResultOK = 1, k_EResultFail = 2 }
-    public enum EGamepadTextInputMode { k_EGamepadTextInputModeNormal = 0, k_EGamepadTextInputModePassword = 1 }
-    public enum EGamepadTextInputLineMode { k_EGamepadTextInputLineModeSingleLine = 0, k_EGamepadTextInputLineModeMultipleLines = 1 }
+    public enum EResult { k_EResultOK = 1 }
+    public enum EGamepadTextInputMode { k_EGamepadTextInputModeNormal = 0 }
+    public enum EGamepadTextInputLineMode { k_EGamepadTextInputLineModeSingleLine = 0 }
 
     public struct AppId_t
     {
@@ -21,6 +21,5 @@ namespace Steamworks
 
     public struct InputHandle_t
     {
-        public ulong m_InputHandle;
     }
 }

@@ -14,7 +14,7 @@ namespace Steamworks
 
         public static bool RequestUserStats(CSteamID steamIDUser)
         {
-            SteamCallbackQueue.Post(new UserStatsReceived_t { m_nGameID = SteamUtils.GetAppID().m_AppId, m_eResult = EResult.k_EResultOK, m_steamIDUser = steamIDUser });
+            SteamCallbackQueue.Post(new UserStatsReceived_t { m_nGameID = SteamUtils.GetAppID().m_AppId, m_eResult = EResult.k_EResultOK });
             return true;
         }
 

@@ -9,7 +9,7 @@ namespace UnityEngine.InputSystem
     public sealed class InputAction
     {
         internal const float PressPoint = 0.5f;
-        enum Phase { Waiting, Started, Performed }
+        enum Phase { Waiting, Performed }
 
         readonly string m_Name;
         readonly InputActionType m_Type;
@@ -20,7 +20,6 @@ namespace UnityEngine.InputSystem
 
         internal InputActionMap map;
 
-        public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
@@ -93,7 +92,6 @@ namespace UnityEngine.InputSystem
                     bool pressed = m_Value.magnitude >= PressPoint, wasPressed = old.magnitude >= PressPoint;
                     if (pressed && !wasPressed)
                     {
-                        if (m_Phase == Phase.Waiting) { m_Phase = Phase.Started; Raise(started); }
                         m_Phase = Phase.Performed;
                         Perform();
                     }
@@ -102,7 +100,6 @@ namespace UnityEngine.InputSystem
                 default:
                     if (actuated)
                     {
-                        if (m_Phase == Phase.Waiting) { m_Phase = Phase.Started; Raise(started); }
                         m_Phase = Phase.Performed;
                         Perform();
                     }

@@ -59,9 +59,6 @@ namespace UnityEngine.InputSystem
             return device;
         }
 
-        public static void RemoveDevice(InputDevice device) => ApplyChange(device, InputDeviceChange.Removed);
-
-        internal static bool IsConnected(InputDevice device) => s_Devices.Contains(device);
         internal static IReadOnlyList<InputDevice> ConnectedDevices => s_Devices;
 
         internal static void Enqueue(QueuedEvent e)

@@ -18,8 +18,6 @@ namespace UnityEngine.InputSystem
 
         public static PlayerInputManager instance => s_Instance;
 
-        public GameObject playerPrefab { get => m_PlayerPrefab; set => m_PlayerPrefab = value; }
-        public int maxPlayerCount => m_MaxPlayerCount;
         public int playerCount => PlayerInput.s_AllActivePlayers.Count;
         public bool joiningEnabled => m_AllowJoining;
 

@@ -4,11 +4,6 @@ namespace UnityEngine.InputSystem
 {
     public static class StandInInput
     {
-        /// <summary>Puts a button down until Release. A press on a device no player owns joins a player while joining is enabled.</summary>
-        public static void Press(InputDevice device, string control) => Enqueue(device, control, new Vector2(1f, 0f), -1f);
-
-        public static void Release(InputDevice device, string control) => Enqueue(device, control, Vector2.zero, -1f);
-
         /// <summary>Presses, then releases once this many unscaled seconds have passed (never in the frame of the press).</summary>
         public static void Hold(InputDevice device, string control, float seconds) => Enqueue(device, control, new Vector2(1f, 0f), Mathf.Max(0f, seconds));
 

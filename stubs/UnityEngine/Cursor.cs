@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Cursor and CursorLockMode (Unity engine core): keeps what the game sets; there is no pointer.
 namespace UnityEngine
 {
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     public static class Cursor
     {

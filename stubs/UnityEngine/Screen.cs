@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Screen, Resolution and FullScreenMode (Unity engine core): a fixed list of display modes; the size and mode the game sets are kept.
 namespace UnityEngine
 {
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
 
     public struct Resolution
     {

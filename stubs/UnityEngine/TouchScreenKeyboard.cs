@@ -1,11 +1,11 @@
 // Stand-in for UnityEngine.TouchScreenKeyboard (Unity engine): no on-screen keyboard on this desktop stand-in, so isSupported is false.
 namespace UnityEngine
 {
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress, NintendoNetworkAccount, Social, Search, DecimalPad, OneTimeCode }
+    public enum TouchScreenKeyboardType { Default }
 
     public class TouchScreenKeyboard
     {
-        public enum Status { Visible, Done, Canceled, LostFocus }
+        public enum Status { Visible, Done, Canceled }
 
         public static bool isSupported => false;
 

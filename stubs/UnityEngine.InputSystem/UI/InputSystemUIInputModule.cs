@@ -86,7 +86,7 @@ namespace UnityEngine.InputSystem.UI
                     allow = m_ConsecutiveMoveCount > 1 ? time > m_LastMoveTime + MoveRepeatRate : time > m_LastMoveTime + MoveRepeatDelay;
                 if (allow)
                 {
-                    var eventData = new AxisEventData(system) { moveVector = movement, moveDir = direction };
+                    var eventData = new AxisEventData(system) { moveDir = direction };
                     ExecuteEvents.Execute(system.currentSelectedGameObject, eventData, ExecuteEvents.moveHandler);
                     usedSelectionChange = eventData.used;
                     m_ConsecutiveMoveCount++;

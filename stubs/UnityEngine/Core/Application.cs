@@ -4,8 +4,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WindowsEditor }
-
     public static class Application
     {
         static string _persistentDataPath;
@@ -30,26 +28,16 @@ namespace UnityEngine
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isFocused { get; internal set; } = true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string version => "1.0";
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         /// <summary>Every address OpenURL was asked to open, newest last.</summary>
         public static readonly System.Collections.Generic.List<string> OpenedURLs = new System.Collections.Generic.List<string>();
 
-        public static event Action quitting;
-
         public static void Quit()
         {
             Debug.Log("[Application] Quit");
-            quitting?.Invoke();
             PlayerPrefs.Save();
             Engine.QuitRequested = true;
         }
-
-        public static void Quit(int exitCode) => Quit();
 
         public static void OpenURL(string url)
         {
@@ -60,7 +48,6 @@ namespace UnityEngine
         /// <summary>Sends OnApplicationFocus to every MonoBehaviour (the window gained or lost focus).</summary>
         public static void SetFocus(bool focused)
         {
-            isFocused = focused;
             foreach (MonoBehaviour mb in Engine.Behaviours<MonoBehaviour>()) Engine.Call(mb, "OnApplicationFocus", focused);
         }
     }

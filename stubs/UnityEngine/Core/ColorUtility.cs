@@ -5,6 +5,5 @@ namespace UnityEngine
     {
         static int Byte(float v) => Mathf.RoundToInt(Mathf.Clamp01(v) * 255f);
         public static string ToHtmlStringRGB(Color c) => $"{Byte(c.r):X2}{Byte(c.g):X2}{Byte(c.b):X2}";
-        public static string ToHtmlStringRGBA(Color c) => $"{Byte(c.r):X2}{Byte(c.g):X2}{Byte(c.b):X2}{Byte(c.a):X2}";
     }
 }

@@ -14,25 +14,17 @@ namespace UnityEngine
         public GameObject gameObject => gameObjectValue;
         public Transform transform => gameObjectValue.transform;
         public override string name { get => gameObjectValue.name; set => gameObjectValue.name = value; }
-        public string tag { get => gameObjectValue.tag; set => gameObjectValue.tag = value; }
 
         public bool CompareTag(string tag) => gameObjectValue.tag == tag;
-        public Component GetComponent(Type type) => gameObjectValue.GetComponent(type);
         public T GetComponent<T>() => gameObjectValue.GetComponent<T>();
         public bool TryGetComponent<T>(out T component) => gameObjectValue.TryGetComponent(out component);
-        public bool TryGetComponent(Type type, out Component component) => gameObjectValue.TryGetComponent(type, out component);
         public T[] GetComponents<T>() => gameObjectValue.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => gameObjectValue.GetComponents(results);
         public T GetComponentInChildren<T>() => gameObjectValue.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => gameObjectValue.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObjectValue.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObjectValue.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObjectValue.GetComponentsInChildren(includeInactive, results);
-        public void GetComponentsInChildren<T>(List<T> results) => gameObjectValue.GetComponentsInChildren(results);
         public T GetComponentInParent<T>() => gameObjectValue.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => gameObjectValue.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObjectValue.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null) => Engine.SendMessage(gameObjectValue, methodName, value);
     }
 
     public partial class Behaviour : Component
@@ -60,8 +52,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         [NonSerialized] internal readonly List<Engine.Invocation> invocations = new List<Engine.Invocation>();
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
@@ -76,22 +66,10 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine == null) return;
             routine.Stop();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in coroutines.ToArray())
-                if (co.Root == routine) co.Stop();
         }
 
         public void StopAllCoroutines()
@@ -100,11 +78,6 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => invocations.Add(new Engine.Invocation(methodName, Time.time + time, -1f));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => invocations.Add(new Engine.Invocation(methodName, Time.time + time, repeatRate));
-        public void CancelInvoke() => invocations.Clear();
-        public void CancelInvoke(string methodName) => invocations.RemoveAll(i => i.Method == methodName);
-        public bool IsInvoking(string methodName) => invocations.Exists(i => i.Method == methodName);
-        public bool IsInvoking() => invocations.Count > 0;
 
         public static void print(object message) => Debug.Log(message);
     }

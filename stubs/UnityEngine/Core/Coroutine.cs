@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine coroutines and yield instructions (Unity engine core): Coroutine, WaitForSeconds(Realtime), WaitUntil/While, end of frame, fixed update, AsyncOperation.
+// Stand-in for UnityEngine coroutines and yield instructions (Unity engine core): Coroutine, WaitForSeconds(Realtime), WaitUntil, end of frame, fixed update, AsyncOperation.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -45,24 +45,14 @@ namespace UnityEngine
         public override bool keepWaiting => !_predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => _predicate();
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public partial class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        internal void Complete() { isDone = true; completed?.Invoke(this); }
+        internal void Complete() { isDone = true; }
     }
 
     /// <summary>A running coroutine: a stack of enumerators, resumed by the frame loop according to what it last yielded.</summary>
@@ -77,12 +67,10 @@ namespace UnityEngine
         Phase _phase = Phase.Update;
         int _startFrame;
         internal bool Done { get; private set; }
-        internal IEnumerator Root { get; }
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             _owner = owner;
-            Root = routine;
             _stack.Push(routine);
         }
 

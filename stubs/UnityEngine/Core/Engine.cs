@@ -246,12 +246,9 @@ namespace UnityEngine
             while (Time.timeScale > 0f && _fixedAccumulator >= Time.fixedDeltaTime)
             {
                 _fixedAccumulator -= Time.fixedDeltaTime;
-                Time.inFixedTimeStep = true;
                 foreach (MonoBehaviour mb in live) if (!mb.destroyed && mb.isActiveAndEnabled && mb.started) Call(mb, "FixedUpdate");
                 FixedStepped?.Invoke();
-                Time.fixedTime += Time.fixedDeltaTime;
                 foreach (MonoBehaviour mb in live) foreach (Coroutine co in mb.coroutines.ToArray()) co.Resume(Coroutine.Phase.Fixed);
-                Time.inFixedTimeStep = false;
             }
 
             foreach (MonoBehaviour mb in live) if (!mb.destroyed && mb.isActiveAndEnabled && mb.started) Call(mb, "Update");

@@ -10,7 +10,6 @@ namespace UnityEngine
         static readonly List<string> Names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
 
         public int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
@@ -23,8 +22,6 @@ namespace UnityEngine
             Names.Add(layerName);
             return Names.Count - 1;
         }
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Count ? Names[layer] ?? "" : "";
 
         public static int GetMask(params string[] layerNames)
         {

@@ -5,15 +5,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
-
     public partial class Object
     {
         static int _nextId = 1;
         [NonSerialized] internal int instanceId = _nextId++;
         [NonSerialized] internal bool destroyed;
-        [NonSerialized] internal bool destroyPending;
         [NonSerialized] string _name;
 
         public virtual string name { get => _name; set => _name = value; }
@@ -41,7 +37,6 @@ namespace UnityEngine
         {
             if (obj is null || obj.destroyed) return;
             if (delay > 0f) { Engine.DestroyLater(obj, delay); return; }
-            obj.destroyPending = true;
             Engine.QueueDestroy(obj);
         }
 
@@ -61,13 +56,10 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
         public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, null, null, false);
         public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, null, null, false);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Instantiate(original, parent, null, null, instantiateInWorldSpace);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Instantiate(original, null, position, rotation, true);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Cloner.Instantiate(original, parent, position, rotation, true);
 
         static IEnumerable<T> Live<T>(bool includeInactive) where T : Object
         {
@@ -79,20 +71,10 @@ namespace UnityEngine
                 .SelectMany(g => g.components).Where(c => !c.destroyed).OfType<T>();
         }
 
-        static IEnumerable<Object> Live(Type type, bool includeInactive) => Engine.GameObjects
-            .Where(g => g.InScene && (includeInactive || g.activeInHierarchy))
-            .SelectMany(g => g.components).Where(c => !c.destroyed && type.IsInstanceOfType(c));
-
         public static T FindObjectOfType<T>() where T : Object => Live<T>(false).FirstOrDefault();
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => Live<T>(includeInactive).FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => Live(type, false).FirstOrDefault();
         public static T FindAnyObjectByType<T>() where T : Object => Live<T>(false).FirstOrDefault();
-        public static T FindAnyObjectByType<T>(FindObjectsInactive inactive) where T : Object => Live<T>(inactive == FindObjectsInactive.Include).FirstOrDefault();
         public static T FindFirstObjectByType<T>() where T : Object => Live<T>(false).FirstOrDefault();
-        public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object => Live<T>(inactive == FindObjectsInactive.Include).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Live<T>(false).ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Live<T>(includeInactive).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Live<T>(false).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => Live<T>(inactive == FindObjectsInactive.Include).ToArray();
     }
 }

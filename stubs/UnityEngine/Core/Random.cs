@@ -19,7 +19,5 @@ namespace UnityEngine
                 return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
             }
         }
-        public static Vector2 onUnitCircle { get { float angle = value * Mathf.PI * 2f; return new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)); } }
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
 
         public bool used { get; private set; }
-        public void Use() => used = true;
         public void Reset() => used = false;
 
         /// <summary>The selection of the event system this event came from; setting it selects through that system.</summary>
@@ -25,7 +24,6 @@ namespace UnityEngine.EventSystems
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public Vector2 moveVector { get; set; }
         public MoveDirection moveDir { get; set; }
     }
 

@@ -21,11 +21,9 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        [SerializeField] GameObject m_FirstSelected;
         [System.NonSerialized] GameObject m_CurrentSelected;
         [System.NonSerialized] bool m_SelectionGuard;
 
-        public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
         public bool alreadySelecting => m_SelectionGuard;
 

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         static readonly Vector2 DefaultGravity = new Vector2(0f, -9.81f);
 

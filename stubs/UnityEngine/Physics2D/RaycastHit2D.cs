@@ -12,7 +12,6 @@ namespace UnityEngine
         public Vector2 point { get; }
         public Vector2 normal { get; }
         public float distance { get; }
-        public Transform transform => collider != null ? collider.transform : null;
 
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }

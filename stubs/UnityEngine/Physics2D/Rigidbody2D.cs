@@ -64,8 +64,6 @@ namespace UnityEngine
 
         internal float InverseMass => _bodyType == RigidbodyType2D.Dynamic ? 1f / (mass > 0f ? mass : 1f) : 0f;
 
-        public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
-
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
             if (_bodyType != RigidbodyType2D.Dynamic || !simulated) return;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorControllerParameterType { Bool = 4 }
 
     public class AnimatorControllerParameter
     {
@@ -30,9 +30,6 @@ namespace UnityEngine
         public AnimatorControllerParameter[] parameters => runtimeAnimatorController != null ? runtimeAnimatorController.parameters : new AnimatorControllerParameter[0];
 
         public void SetBool(string name, bool value) => _bools[name] = value;
-        public bool GetBool(string name) => _bools.TryGetValue(name, out bool v) && v;
         public void SetTrigger(string name) => _triggers.Add(name);
-        /// <summary>Stand-in only: whether SetTrigger was called with that name.</summary>
-        public bool IsTriggerSet(string name) => _triggers.Contains(name);
     }
 }

@@ -10,20 +10,6 @@ namespace UnityEngine
         /// <summary>Width over height of the view; a 1920x1080 screen by default.</summary>
         public float aspect { get; set; } = 16f / 9f;
 
-        /// <summary>The first enabled camera tagged "MainCamera".</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (GameObject g in GameObject.FindGameObjectsWithTag("MainCamera"))
-                {
-                    Camera c = g.GetComponent<Camera>();
-                    if (c != null && c.enabled) return c;
-                }
-                return null;
-            }
-        }
-
         /// <summary>The world rectangle the camera sees.</summary>
         internal Rect View
         {

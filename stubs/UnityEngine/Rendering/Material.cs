@@ -47,10 +47,7 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => _floats[name] = value;
         public void SetFloat(int nameID, float value) => SetFloat(Shader.IDToName(nameID), value);
         public float GetFloat(string name) => _floats.TryGetValue(name, out float v) ? v : 0f;
-        public float GetFloat(int nameID) => GetFloat(Shader.IDToName(nameID));
         public void SetColor(string name, Color value) => _colors[name] = value;
-        public Color GetColor(string name) => _colors.TryGetValue(name, out Color c) ? c : Color.clear;
         public void SetTexture(string name, Texture value) => _textures[name] = value;
-        public Texture GetTexture(string name) => _textures.TryGetValue(name, out Texture t) ? t : null;
     }
 }

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+    public enum ParticleSystemSimulationSpace { World = 1 }
 
     public sealed class ParticleSystem : Component
     {
@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public void Play() => Play(true);
         public void Play(bool withChildren) => ForEach(withChildren, p => p._playing = true);
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) =>
             ForEach(withChildren, p => { p._playing = false; if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) p._particleCount = 0; });
@@ -56,7 +55,6 @@ namespace UnityEngine
             public float constantMax;
             public MinMaxCurve(float constant) { constantMin = constantMax = constant; }
             public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; }
-            public float constant { get => constantMax; set => constantMin = constantMax = value; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 

@@ -12,13 +12,6 @@ namespace UnityEngine
         [NonSerialized] internal bool visible;
 
         public bool enabled { get; set; } = true;
-        public bool isVisible => visible;
-
-        public Material sharedMaterial
-        {
-            get => _material;
-            set { _material = value; _materialIsOwn = false; }
-        }
 
         /// <summary>This renderer's own material: the first read copies the shared one (or makes a blank one), as Unity does.</summary>
         public Material material

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -19,14 +19,9 @@ namespace UnityEngine.SceneManagement
         internal static Scene New(string name) => new Scene(name, _nextHandle++);
 
         public string name => _name;
-        public int handle => _handle;
         public bool isLoaded => _handle != 0;
-        public bool IsValid() => _name != null;
-        public int buildIndex => -1;
         internal bool IsPersistent => _handle == -1;
 
-        public static bool operator ==(Scene a, Scene b) => a._handle == b._handle;
-        public static bool operator !=(Scene a, Scene b) => a._handle != b._handle;
         public bool Equals(Scene other) => _handle == other._handle;
         public override bool Equals(object o) => o is Scene s && Equals(s);
         public override int GetHashCode() => _handle;
@@ -40,19 +35,8 @@ namespace UnityEngine.SceneManagement
         public static Action<string> SceneBuilder;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         public static Scene GetActiveScene() => Scene.Active;
-        public static int sceneCount => 1;
-
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            var op = new AsyncOperation();
-            _pending.Add((sceneName, op));
-        }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
@@ -68,12 +52,9 @@ namespace UnityEngine.SceneManagement
         {
             Scene old = Scene.Active;
             Engine.UnloadSceneObjects();
-            if (old.isLoaded) sceneUnloaded?.Invoke(old);
             Scene.Active = Scene.New(sceneName);
             Engine.SceneForNewObjects = Scene.Active;
-            Time.levelLoadTime = Time.time;
             using (Engine.Build()) SceneBuilder?.Invoke(sceneName);
-            activeSceneChanged?.Invoke(old, Scene.Active);
             sceneLoaded?.Invoke(Scene.Active, LoadSceneMode.Single);
         }
 
@@ -90,7 +71,7 @@ namespace UnityEngine.SceneManagement
         internal static void Reset()
         {
             _pending.Clear();
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            sceneLoaded = null;
             Scene.Active = new Scene("", 0);
             Engine.SceneForNewObjects = Scene.Active;
         }

@@ -5,7 +5,7 @@ namespace UnityEngine.UI
 {
     public class AspectRatioFitter : UIBehaviour
     {
-        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
+        public enum AspectMode { None, FitInParent }
 
         [SerializeField] AspectMode m_AspectMode = AspectMode.None;
         [SerializeField] float m_AspectRatio = 1;

@@ -6,6 +6,6 @@ namespace UnityEngine
     [Serializable]
     public class RectOffset
     {
-        public int left, right, top, bottom;
+        public int top, bottom;
     }
 }

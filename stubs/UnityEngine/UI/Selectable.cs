@@ -8,7 +8,7 @@ namespace UnityEngine.UI
 {
     public class Selectable : UIBehaviour, IMoveHandler, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { ColorTint }
 
         [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField] Transition m_Transition = Transition.ColorTint;
@@ -20,18 +20,6 @@ namespace UnityEngine.UI
         public Transition transition { get => m_Transition; set => m_Transition = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-
-        public bool interactable
-        {
-            get => m_Interactable;
-            set
-            {
-                if (m_Interactable == value) return;
-                m_Interactable = value;
-                if (!m_Interactable && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
-                    EventSystem.current.SetSelectedGameObject(null);
-            }
-        }
 
         /// <summary>Unity's rule: interactable itself and no enabled CanvasGroup above (or on) it with interactable off.</summary>
         public virtual bool IsInteractable()

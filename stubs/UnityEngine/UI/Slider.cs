@@ -7,7 +7,7 @@ namespace UnityEngine.UI
 {
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public enum Direction { LeftToRight, RightToLeft, TopToBottom }
 
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
