@@ -144,18 +144,11 @@ public static partial class Scenes
         var burst = Turret<BurstDirectionSpawner>("Boss burst", boss.transform, bossAt, BulletType.Standard, 1000);
         var ring = Turret<CircularSpawner>("Boss ring", boss.transform, bossAt, BulletType.Bouncing, 1000);
         var spread = Turret<SpreadSpawner>("Boss spread", boss.transform, bossAt, BulletType.Piercing, 1000);
-        Type pattern = typeof(MultiSpawnerController).GetNestedType("MultiSpawnerPattern", System.Reflection.BindingFlags.NonPublic);
-        Type collection = typeof(MultiSpawnerController).GetNestedType("MultiSpawnerPatternSequenceCollection", System.Reflection.BindingFlags.NonPublic);
         Type kind = typeof(MultiSpawnerController).GetNestedType("MultiSpawnerTypeOfSpawnerToUseForPattern", System.Reflection.BindingFlags.NonPublic);
-        object Sequence(params int[] kinds)
-        {
-            Array patterns = Array.CreateInstance(pattern, kinds.Length);
-            for (int i = 0; i < kinds.Length; i++) patterns.SetValue(Set(Activator.CreateInstance(pattern, true), "_spawnerType", Enum.ToObject(kind, kinds[i])), i);
-            return Set(Activator.CreateInstance(collection, true), "_weightOdds", 1f, "_multiSpawnerPatterns", patterns);
-        }
-        Array sequences = Array.CreateInstance(collection, 2);
-        sequences.SetValue(Sequence(0, 1), 0); // burst then ring
-        sequences.SetValue(Sequence(2), 1);    // a sweep
+        object[] Sequence(params int[] kinds) => new object[] { "_weightOdds", 1f, "_multiSpawnerPatterns",
+            Nested(typeof(MultiSpawnerController), "MultiSpawnerPattern", kinds.Select(k => new object[] { "_spawnerType", Enum.ToObject(kind, k) }).ToArray()) };
+        // burst then ring; a sweep
+        Array sequences = Nested(typeof(MultiSpawnerController), "MultiSpawnerPatternSequenceCollection", Sequence(0, 1), Sequence(2));
         Set(controller, "_burstDirectionSpawner", burst, "_circularSpawner", ring, "_spreadSpawner", spread,
             "_burstDirectionFirePatternParams", new[] { Set(new BurstDirectionExternalFireParams(), "_bulletType", BulletType.Standard, "_startingAngle", 90f) },
             "_circularFirePatternParams", new[] { Set(new CircularExternalFireParams(), "_bulletType", BulletType.Bouncing, "_bulletCount", 8,

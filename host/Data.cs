@@ -117,22 +117,15 @@ public partial class Data
         Prefabs();
     }
 
-    public Array SoundClips()
-    {
-        Type clipType = typeof(SoundManager).GetNestedType("SoundClip", System.Reflection.BindingFlags.NonPublic);
-        SoundType[] types = (SoundType[])Enum.GetValues(typeof(SoundType));
-        Array clips = Array.CreateInstance(clipType, types.Length);
-        for (int i = 0; i < types.Length; i++)
-            clips.SetValue(Set(Activator.CreateInstance(clipType, true), "soundType", types[i], "clip", BlankClip(types[i].ToString())), i);
-        return clips;
-    }
+    public Array SoundClips() => Nested(typeof(SoundManager), "SoundClip",
+        ((SoundType[])Enum.GetValues(typeof(SoundType))).Select(t => new object[] { "soundType", t, "clip", BlankClip(t.ToString()) }).ToArray());
 
     public object BulletPools(Transform parent)
     {
-        Type poolType = typeof(BulletPoolManager).GetNestedType("BulletTypePool", System.Reflection.BindingFlags.NonPublic);
-        var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(poolType));
-        foreach (var pair in BulletPrefabs)
-            list.Add(Set(Activator.CreateInstance(poolType, true), "bulletType", pair.Key, "pool", Scenes.Pool(pair.Key + "Bullets", parent, pair.Value)));
+        Array pools = Nested(typeof(BulletPoolManager), "BulletTypePool",
+            BulletPrefabs.Select(pair => new object[] { "bulletType", pair.Key, "pool", Scenes.Pool(pair.Key + "Bullets", parent, pair.Value) }).ToArray());
+        var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(pools.GetType().GetElementType()));
+        foreach (object pool in pools) list.Add(pool);
         return list;
     }
 

@@ -49,6 +49,15 @@ public static class Make
         throw new MissingFieldException(target.GetType().Name, name);
     }
 
+    /// <summary>Values of a game class's private nested serialized type, one per field list, in an array of that type.</summary>
+    public static Array Nested(Type owner, string type, params object[][] fieldsAndValues)
+    {
+        Type t = owner.GetNestedType(type, BindingFlags.NonPublic);
+        Array array = Array.CreateInstance(t, fieldsAndValues.Length);
+        for (int i = 0; i < fieldsAndValues.Length; i++) array.SetValue(Set(Activator.CreateInstance(t, true), fieldsAndValues[i]), i);
+        return array;
+    }
+
     public static T Asset<T>(string name, params object[] fieldsAndValues) where T : ScriptableObject
     {
         T so = (T)Activator.CreateInstance(typeof(T), true);

@@ -1,5 +1,5 @@
 using System;
-using System.Reflection;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using static Make;
@@ -48,19 +48,10 @@ public static partial class Scenes
     }
 
     /// <summary>Timings as (seconds, minimum difficulty, centre stage or else any offscreen side).</summary>
-    static Array InjectionTimings(params (float seconds, float difficulty, bool centre)[] timings)
-    {
-        Type type = typeof(SurviveModeSpawnerRelay).GetNestedType("SpawnerInjectionTiming", BindingFlags.NonPublic);
-        Array array = Array.CreateInstance(type, timings.Length);
-        for (int i = 0; i < timings.Length; i++)
-        {
-            object timing = Activator.CreateInstance(type, true);
-            Set(timing, "_minTimeSecondsSinglePlayer", timings[i].seconds, "_minTimeSecondsMultiplayer", timings[i].seconds, "_minDifficulty", timings[i].difficulty);
-            if (timings[i].centre) Set(timing, "_allowedLocationTypes", new[] { SpawnLocationType.CenterStage });
-            array.SetValue(timing, i);
-        }
-        return array;
-    }
+    static Array InjectionTimings(params (float seconds, float difficulty, bool centre)[] timings) =>
+        Nested(typeof(SurviveModeSpawnerRelay), "SpawnerInjectionTiming", timings.Select(t => new object[]
+            { "_minTimeSecondsSinglePlayer", t.seconds, "_minTimeSecondsMultiplayer", t.seconds, "_minDifficulty", t.difficulty }
+            .Concat(t.centre ? new object[] { "_allowedLocationTypes", new[] { SpawnLocationType.CenterStage } } : new object[0]).ToArray()).ToArray());
 
     /// <summary>A burst turret just inside each edge of the view aiming inwards, and a ring turret placed at random near the centre.</summary>
     static SpawnerRelayPoolSO RelayPool()

@@ -143,9 +143,9 @@ public static partial class Scenes
 
         // Music: two Introloop players, one addressable reference per MusicName
         GameObject music = Obj("MusicLoopingManager");
-        Type playersType = typeof(MusicLoopingManager).GetNestedType("ActiveMusicPlayers", System.Reflection.BindingFlags.NonPublic);
-        Array players = Array.CreateInstance(playersType, 2);
-        for (int i = 0; i < 2; i++) players.SetValue(Set(Activator.CreateInstance(playersType, true), "_musicSourceIntroloopPlayer", Obj("MusicPlayer" + i, music.transform).AddComponent<IntroloopPlayer>()), i);
+        Array players = Nested(typeof(MusicLoopingManager), "ActiveMusicPlayers",
+            new object[] { "_musicSourceIntroloopPlayer", Obj("MusicPlayer0", music.transform).AddComponent<IntroloopPlayer>() },
+            new object[] { "_musicSourceIntroloopPlayer", Obj("MusicPlayer1", music.transform).AddComponent<IntroloopPlayer>() });
         Add<MusicLoopingManager>(music, "_introloopMusicFileReferences", data.MusicReferences, "_activeMusicPlayers", players);
 
         GameObject sound = Obj("SoundManager");
