@@ -353,8 +353,9 @@ public class ScoreManager : MonoBehaviour
         }
         else
         {
-            // All leaders share a value, so a maximum of 0 means nobody scored: a stalemate.
-            if (_playerRoundDefeatedNonPlayerHealthCurrentPointsEarned[indexesOfMax[0]] == 0)
+            // A maximum of 0 means nobody scored: a stalemate. With teams the leaders are team
+            // numbers, not players, so the players' points are checked.
+            if (Mathf.Max(_playerRoundDefeatedNonPlayerHealthCurrentPointsEarned) == 0)
             {
                 //stalemate
                 OnRoundDefeatedNonPlayerHealthPointsTotalReached?.Invoke(-1);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.InputSystem.InputAction (Input System package): started/performed/canceled from the named control of the devices its asset admits, ReadValue, IsPressed.
+// Stand-in for UnityEngine.InputSystem.InputAction (Input System package): performed/canceled from the named control of the devices its asset admits, ReadValue, IsPressed.
 using System;
 using System.Collections.Generic;
 

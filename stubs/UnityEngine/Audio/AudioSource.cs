@@ -7,12 +7,9 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public float volume = 1f;
-        public float pitch = 1f;
 
-        /// <summary>Every clip played through this source (Play and PlayOneShot), with the volume it was played at, oldest first.</summary>
+        /// <summary>Every clip played through this source (PlayOneShot), with the volume it was played at, oldest first.</summary>
         [NonSerialized] public readonly List<(AudioClip clip, float volume)> Played = new List<(AudioClip, float)>();
-
-        [NonSerialized] float _oneShotsEndAt = -1f;
 
         /// <summary>Plays the clip once on top of what is playing; volumeScale multiplies the source's volume.</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale)
@@ -20,7 +17,6 @@ namespace UnityEngine
             if (clip == null) return;
             if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
             Played.Add((clip, volume * volumeScale));
-            _oneShotsEndAt = Mathf.Max(_oneShotsEndAt, Time.unscaledTime + clip.length / Mathf.Max(Mathf.Abs(pitch), 0.0001f));
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Color and Color32 (Unity engine core).
+// Stand-in for UnityEngine.Color (Unity engine core).
 using System;
 
 namespace UnityEngine

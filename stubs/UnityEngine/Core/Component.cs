@@ -77,7 +77,7 @@ namespace UnityEngine
             foreach (Coroutine co in coroutines.ToArray()) co.Stop();
         }
 
-        public void Invoke(string methodName, float time) => invocations.Add(new Engine.Invocation(methodName, Time.time + time, -1f));
+        public void Invoke(string methodName, float time) => invocations.Add(new Engine.Invocation(methodName, Time.time + time));
 
         public static void print(object message) => Debug.Log(message);
     }

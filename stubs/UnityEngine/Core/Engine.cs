@@ -11,8 +11,8 @@ namespace UnityEngine
     {
         internal sealed class Invocation
         {
-            public readonly string Method; public float Due; public readonly float Repeat;
-            public Invocation(string method, float due, float repeat) { Method = method; Due = due; Repeat = repeat; }
+            public readonly string Method; public readonly float Due;
+            public Invocation(string method, float due) { Method = method; Due = due; }
         }
 
         static readonly List<GameObject> _gameObjects = new List<GameObject>();
@@ -258,7 +258,7 @@ namespace UnityEngine
                 foreach (Invocation inv in mb.invocations.ToArray())
                 {
                     if (inv.Due > Time.time || mb.destroyed) continue;
-                    if (inv.Repeat >= 0) inv.Due += Mathf.Max(inv.Repeat, 0.0001f); else mb.invocations.Remove(inv);
+                    mb.invocations.Remove(inv);
                     Call(mb, inv.Method);
                 }
             }

@@ -51,18 +51,15 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxCurve
         {
-            public float constantMin;
-            public float constantMax;
-            public MinMaxCurve(float constant) { constantMin = constantMax = constant; }
-            public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; }
+            public MinMaxCurve(float constant) { }
+            public MinMaxCurve(float min, float max) { }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         [Serializable]
         public struct MinMaxGradient
         {
-            public Color color;
-            public MinMaxGradient(Color color) { this.color = color; }
+            public MinMaxGradient(Color color) { }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 

@@ -1,14 +1,12 @@
-// Stand-in for UnityEngine.Texture and Texture2D (Unity rendering): a blank placeholder image with a size.
+// Stand-in for UnityEngine.Texture and Texture2D (Unity rendering): a blank placeholder image.
 namespace UnityEngine
 {
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
     }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
     }
 }

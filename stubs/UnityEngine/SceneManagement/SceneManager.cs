@@ -19,7 +19,6 @@ namespace UnityEngine.SceneManagement
         internal static Scene New(string name) => new Scene(name, _nextHandle++);
 
         public string name => _name;
-        public bool isLoaded => _handle != 0;
         internal bool IsPersistent => _handle == -1;
 
         public bool Equals(Scene other) => _handle == other._handle;
