@@ -3,8 +3,8 @@ namespace Steamworks
 {
     public static class SteamUtils
     {
-        /// <summary>The stand-in Steam's app id (Steam's test app id).</summary>
-        public static AppId_t GetAppID() => new AppId_t(480);
+        /// <summary>The stand-in Steam's own app id; its callbacks carry it.</summary>
+        public static AppId_t GetAppID() => new AppId_t(1);
 
         public static bool IsOverlayEnabled() => false;
 

@@ -14,7 +14,7 @@ namespace UnityEngine
             get
             {
                 if (_persistentDataPath == null)
-                    SetPersistentDataPath(Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Path.Combine(Path.GetTempPath(), "game-data"));
+                    SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "game-data"));
                 return _persistentDataPath;
             }
         }
