@@ -203,11 +203,7 @@ public static partial class Scenes
 
     static T Enemy<T>(string name, Transform parent, Vector2 at, int maxHealth, bool respawn) where T : NonPlayerObject
     {
-        GameObject go = Obj(name, parent);
-        go.transform.position = at;
-        GameObject sprite = Obj("Sprite", go.transform);
-        sprite.AddComponent<SpriteRenderer>().sprite = Data.BlankSprite(name);
-        Add<SharedMaterialManager>(sprite, "_baseMaterial", Data.Current.SpriteMaterial);
+        GameObject go = Placed(name, parent, at);
         go.AddComponent<Rigidbody2D>().gravityScale = 0;
         var collider = go.AddComponent<CircleCollider2D>();
         collider.radius = 0.4f;
@@ -217,14 +213,21 @@ public static partial class Scenes
         return go.AddComponent<T>();
     }
 
-    /// <summary>A turret: a non-player object without body or health, firing its bullet type every interval (ms).</summary>
-    static T Turret<T>(string name, Transform parent, Vector2 at, BulletType type, float intervalMs, params object[] fields) where T : Component
+    /// <summary>An object at that place with a sprite child carrying the shared material.</summary>
+    static GameObject Placed(string name, Transform parent, Vector2 at)
     {
         GameObject go = Obj(name, parent);
         go.transform.position = at;
         GameObject sprite = Obj("Sprite", go.transform);
         sprite.AddComponent<SpriteRenderer>().sprite = Data.BlankSprite(name);
         Add<SharedMaterialManager>(sprite, "_baseMaterial", Data.Current.SpriteMaterial);
+        return go;
+    }
+
+    /// <summary>A turret: a non-player object without body or health, firing its bullet type every interval (ms).</summary>
+    static T Turret<T>(string name, Transform parent, Vector2 at, BulletType type, float intervalMs, params object[] fields) where T : Component
+    {
+        GameObject go = Placed(name, parent, at);
         go.AddComponent<CircleCollider2D>().radius = 0.4f;
         return Set(Add<T>(go, "_bulletType", type, "_fireIntervalMs", intervalMs), fields);
     }

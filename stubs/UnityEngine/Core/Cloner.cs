@@ -25,10 +25,7 @@ namespace UnityEngine
 
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-            bool wasAsset = Engine.BuildingAsset;
-            Engine.BuildingAsset = false;
             GameObject clone = CloneTree(source, map);
-            Engine.BuildingAsset = wasAsset;
             clone.name = source.name + "(Clone)";
             foreach (var pair in map.ToList())
                 if (pair.Key is Component from && !(from is Transform)) CopyFields(from, (Component)pair.Value, map);
