@@ -38,6 +38,17 @@ public class BulletPoolManager : MonoBehaviour
     /// </summary>
     private IEnumerable<ObjectPool> DistinctPools => _bulletPools.Select(bulletPool => bulletPool.pool).Distinct();
 
+    private void Awake()
+    {
+        // Bullets still flying at the round's fade-out go back before the next level loads.
+        LevelManager.TriggerFullyFadedOutPreNewSceneLoad += ForceReturnAllBullets;
+    }
+
+    private void OnDestroy()
+    {
+        LevelManager.TriggerFullyFadedOutPreNewSceneLoad -= ForceReturnAllBullets;
+    }
+
     /// <summary>
     /// Takes a bullet from the pool of its type and configures it; the caller places it. Zero or
     /// negative values ask the bullet for its defaults.

@@ -70,6 +70,8 @@ public class MainMenuUIManager : UIMenusManager
         {
             _mainMenuCanvas.worldCamera = GameCamera.Instance.Camera;
             _playerControlsCanvas.worldCamera = GameCamera.Instance.Camera;
+            // The camera keeps the last level's framing until the menu puts its defaults back.
+            GameCamera.Instance.ResetToDefaultSettings();
         }
     }
 

@@ -169,6 +169,7 @@ public class PlayerManager : MonoBehaviour {
 
             PlayerJoinManager.GameStartTriggered += HandleGameStarting;
             LevelManager.OnGameRestarted += HandleGameStarting;
+            LevelManager.TriggerRoundStart += ResetPlayerDefeatStates;
 
             PlayerHealth.OnTriggerPlayerDeath += HandlePlayerDefeated;
             ScoreManager.OnRoundDefeatedNonPlayerHealthPointsTotalReached += AttemptTriggerEndingRound;
@@ -193,6 +194,7 @@ public class PlayerManager : MonoBehaviour {
 
         PlayerJoinManager.GameStartTriggered -= HandleGameStarting;
         LevelManager.OnGameRestarted -= HandleGameStarting;
+        LevelManager.TriggerRoundStart -= ResetPlayerDefeatStates;
 
         PlayerHealth.OnTriggerPlayerDeath -= HandlePlayerDefeated;
         ScoreManager.OnRoundDefeatedNonPlayerHealthPointsTotalReached -= AttemptTriggerEndingRound;

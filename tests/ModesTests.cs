@@ -64,6 +64,21 @@ public class ModesTests : TestGame
         Assert.False(GameObject.Find("Tundra1").transform.Find("Co-op boss").gameObject.activeSelf);
     }
 
+    [Fact]
+    public void Coop_a_player_out_for_a_round_that_ended_by_time_is_back_in_the_next_which_goes_on_while_anyone_stands()
+    {
+        OpenLobby(1);
+        Join(1, "", "R");
+        Join(2, "R", "");
+        ReadyAndPlay("Space1", 2);
+        Defeat(1);
+        Until(() => !LevelManager.Instance.RoundInProgress, 25f, "time up");
+        Until(() => LevelManager.Instance.RoundInProgress, 6f, "round 2");
+        Defeat(2);
+        Engine.RunSeconds(1f);
+        Assert.True(LevelManager.Instance.RoundInProgress && Player(1).CanMove);
+    }
+
     /// <summary>The records manager as at a fresh start of the game: it keeps its state in static fields.</summary>
     static void FreshRecords() =>
         typeof(SinglePlayerRecordsManager).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);

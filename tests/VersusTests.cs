@@ -96,6 +96,8 @@ public class VersusTests : TestGame
         Until(() => Scene == "MainMenu", 5f, "main menu");
         Assert.False(GameManager.Instance.IsGameActive);
         Assert.Equal(0, PlayerManager.Instance.PlayerCount);
+        Camera camera = GameCamera.Instance.Camera; // the level's framing is gone
+        Assert.Equal((new Vector3(0, 0, -10), 12f), (camera.transform.position, camera.orthographicSize));
     }
 
     [Fact]
@@ -111,6 +113,18 @@ public class VersusTests : TestGame
         Assert.Equal((new Vector3(0, 1, -10), 10f), (camera.transform.position, camera.orthographicSize));
         Assert.Equal((new Vector3(-5, 0, 0), new Vector3(5, 0, 0)), (Player(1).transform.position, Player(2).transform.position));
         Assert.Equal(0f, Player(1).transform.eulerAngles.z);
+    }
+
+    [Fact]
+    public void Bullets_still_flying_when_a_round_ends_go_back_to_their_pools_before_the_next_level()
+    {
+        StartMatch(Classic);
+        Arrive("Space1");
+        GameObject bullet = GameManager.Instance.BulletPoolManager.GetBullet(BulletType.Standard, Vector2.up, 1, 0.1f, 0, 0, 60f, false, true);
+        bullet.transform.position = new Vector3(0, -20, 0); // far below, out of everyone's way
+        Walk(2, 0, -1, 0.5f); // into the spikes: the round ends
+        Arrive("Space2");
+        Assert.Empty(GameManager.Instance.BulletPoolManager.ActiveBullets);
     }
 
     [Fact]
