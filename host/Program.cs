@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// The start: boots the persistent and main-menu scene on the engine stand-in and drives the stand-in devices from
 /// plain lines on standard input (join N, press N Action, hold N Action seconds, move N x y, disconnect N,
-/// reconnect N, focus on|off, wait seconds, screen, quit).
+/// reconnect N, focus on|off, type N text, wait seconds, screen, quit).
 /// </summary>
 public static class Program
 {
@@ -66,10 +66,15 @@ public static class Program
             case "disconnect": StandInInput.Disconnect(Device(int.Parse(w[1]))); Engine.RunSeconds(Settle); break;
             case "reconnect": StandInInput.Reconnect(Device(int.Parse(w[1]))); Engine.RunSeconds(Settle); break;
             case "focus": Application.SetFocus(w[1] == "on"); Engine.RunSeconds(Settle); break;
+            case "type": // the overlay's text input is Steam's own: whichever pad N types, it takes the text
+                _ = int.Parse(w[1]);
+                if (!Steamworks.SteamUtils.TypeGamepadText(string.Join(" ", w.Skip(2)))) Console.WriteLine("? no text input is open");
+                Engine.RunSeconds(Settle);
+                break;
             case "wait": Engine.RunSeconds(F(w[1])); break;
             case "screen": Console.WriteLine(Screen()); break;
             case "quit": Application.Quit(); break;
-            default: Console.WriteLine("? join N | press N Action | hold N Action s | move N x y | disconnect N | reconnect N | focus on|off | wait s | screen | quit"); break;
+            default: Console.WriteLine("? join N | press N Action | hold N Action s | move N x y | disconnect N | reconnect N | focus on|off | type N text | wait s | screen | quit"); break;
         }
     }
 

@@ -97,6 +97,8 @@ public class UniversalControllerKeyboard : MonoBehaviour
             inputField.onSelect.AddListener(OnSelected);
             // Removed again in OnDestroy, so inputField has to be the same object at both points.
             inputField.onDeselect.AddListener(OnDeselected);
+            // The menu may already have selected the field before this Start ran.
+            inputFieldIsSelected = EventSystem.current != null && EventSystem.current.currentSelectedGameObject == inputField.gameObject;
 
             LogInfo($"[UniversalControllerKeyboard] Initialized on {gameObject.name}");
         }

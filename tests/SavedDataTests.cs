@@ -17,19 +17,28 @@ public class SavedDataTests : TestGame
     static string[] Rows() => GameObject.Find("Rulesets").transform.Cast<Transform>().Select(r => Label(r.gameObject)).ToArray();
     static bool LobbyOpen => GameObject.Find("PlayerJoinManager") != null;
 
+    /// <summary>Types into the Steam overlay's open text input and submits it.</summary>
+    void Type(string text)
+    {
+        Assert.True(SteamUtils.TypeGamepadText(text));
+        Engine.RunSeconds(0.3f);
+    }
+
     static void SaveCustom(string name) =>
         RulesetPersistence.SaveRuleset(new SerializableRuleset { rulesetName = name, roundsToPlay = 5, gameDifficultyMultiplier = 1f, LastUsed = new DateTime(2020, 1, 1) });
 
     [Fact]
-    public void J05_a_ruleset_created_without_a_typed_name_is_saved_as_custom_1_chosen_and_opens_the_lobby()
+    public void J05_a_ruleset_named_by_typing_is_saved_under_that_name_chosen_and_opens_the_lobby()
     {
         Boot(1);
         Tap(1, "Submit");
         Assert.Equal(new[] { "Classic", "Quick" }, Rows());
         Tap(1, "Submit");
         Assert.Equal("Name", Selected);
-        Tap(1, "Submit"); // the controller keyboard: the stand-in Steam has no overlay and there is no touch keyboard, so nothing is typed
-        Nav(1, "DRDDDRDRR");
+        Tap(1, "Submit"); // opens the Steam overlay's text input
+        Type("Long Rounds");
+        Assert.Equal("Rounds", Selected); // the keyboard hands on to the next element
+        Nav(1, "RDDDRDRR");
         Assert.Equal("First to win 25 Rounds", Text("Rounds value"));
         Assert.Equal("Tundra", Text("Planet Text"));
         Assert.Equal("Difficulty (7)", Text("Difficulty value"));
@@ -38,8 +47,8 @@ public class SavedDataTests : TestGame
         Tap(1, "Submit");
 
         SerializableRuleset saved = Assert.Single(RulesetPersistence.LoadAll());
-        Assert.Equal(("custom 1", 25, 1, 1.2f, true), (saved.rulesetName, saved.roundsToPlay, saved.planetRegionNameDataSOIntSelected, saved.gameDifficultyMultiplier, saved.powerupsEnabled));
-        Assert.Equal("custom 1", GameManager.Instance.CurrentRuleset.RulesetName);
+        Assert.Equal(("long rounds", 25, 1, 1.2f, true), (saved.rulesetName, saved.roundsToPlay, saved.planetRegionNameDataSOIntSelected, saved.gameDifficultyMultiplier, saved.powerupsEnabled));
+        Assert.Equal("long rounds", GameManager.Instance.CurrentRuleset.RulesetName);
         Assert.True(LobbyOpen);
     }
 
@@ -53,14 +62,39 @@ public class SavedDataTests : TestGame
         Nav(1, "DR");
         Assert.Equal("Edit", Selected);
         Tap(1, "Submit");
-        var name = Find<TMP_InputField>("Name");
-        Assert.Equal("arena", name.text);
-        name.text = "Quick "; // as typed on a physical keyboard
-        Nav(1, "D", 8);
+        Assert.Equal("arena", Find<TMP_InputField>("Name").text);
+        Tap(1, "Submit");
+        Type("Quick ");
+        Nav(1, "D", 7);
         Tap(1, "Submit");
 
         SerializableRuleset saved = Assert.Single(RulesetPersistence.LoadAll());
         Assert.Equal(("quick.1", 5), (saved.rulesetName, saved.roundsToPlay));
+    }
+
+    [Fact]
+    public void J05_an_empty_typed_name_gives_a_new_ruleset_the_first_free_custom_number_and_leaves_an_edited_one_its_old_name()
+    {
+        SaveCustom("custom 1");
+        Boot(1);
+        Tap(1, "Submit");
+        Tap(1, "Submit"); // Create ruleset
+        Tap(1, "Submit");
+        Type("");
+        Nav(1, "D", 7);
+        Tap(1, "Submit");
+        Assert.Equal("custom 2", GameManager.Instance.CurrentRuleset.RulesetName);
+
+        Engine.Reset();
+        Boot(1);
+        Tap(1, "Submit");
+        Nav(1, "DDR"); // the older one's Edit
+        Tap(1, "Submit");
+        Tap(1, "Submit");
+        Type(" ");
+        Nav(1, "D", 7);
+        Tap(1, "Submit");
+        Assert.Equal(new[] { "custom 2", "custom 1" }, RulesetPersistence.LoadAll().Select(r => r.rulesetName));
     }
 
     [Fact]
