@@ -86,11 +86,7 @@ public static partial class Scenes
 
     static NonPlayerHealth Target(string name, Transform root, Vector2 position)
     {
-        GameObject go = Obj(name, root);
-        go.transform.position = position;
-        GameObject sprite = Obj("Sprite", go.transform);
-        sprite.AddComponent<SpriteRenderer>().sprite = Data.BlankSprite(name);
-        Add<SharedMaterialManager>(sprite, "_baseMaterial", Data.Current.SpriteMaterial);
+        GameObject go = Placed(name, root, position);
         go.AddComponent<CircleCollider2D>();
         Rigidbody2D body = go.AddComponent<Rigidbody2D>();
         body.gravityScale = 0;
