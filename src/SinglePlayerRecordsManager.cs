@@ -339,9 +339,16 @@ public static class SinglePlayerRecordsManager
             return;
         }
 
-        // Only the save data is reset; the regions are not cleared, and SaveRecords rebuilds the
-        // file from the regions.
+        // SaveRecords rebuilds the file from the regions, so the regions are cleared to the default
+        // (0, 0) records first.
         InitializeDefaultSaveData();
+        foreach (LevelRegionSO region in _allLevelRegions)
+        {
+            for (int i = 0; region != null && i < region.LevelCount; i++)
+            {
+                region.SetLevelRecord(i, 0f, 0);
+            }
+        }
         SaveRecords();
 
         Debug.Log("All single player records have been reset.");

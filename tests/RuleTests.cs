@@ -94,7 +94,7 @@ public class RuleTests : TestGame
     }
 
     [Fact]
-    public void Records_survival_keeps_the_longest_time_races_the_shortest_and_timed_levels_the_highest_score()
+    public void Records_survival_keeps_the_longest_time_races_the_shortest_and_timed_levels_the_highest_score_until_a_reset()
     {
         FreshRecords();
         Boot();
@@ -118,6 +118,12 @@ public class RuleTests : TestGame
 
         Assert.Equal((12f, 40f, 3), (SinglePlayerRecordsManager.GetRecord(Space, 0).bestTime, SinglePlayerRecordsManager.GetRecord(Space, 1).bestTime,
             SinglePlayerRecordsManager.GetRecord(Tundra, 0).bestScore));
+
+        SinglePlayerRecordsManager.DebugResetAllRecords();
+        Assert.False(SinglePlayerRecordsManager.HasValidRecord(Space, 0, LevelWinCondition.Survive));
+        SinglePlayerRecordsManager.LoadRecords(); // the file holds no records either
+        Assert.False(SinglePlayerRecordsManager.HasValidRecord(Space, 1, LevelWinCondition.ReachPointTotal));
+        Assert.True(Try(Tundra, 0, LevelWinCondition.EarnMostPointsTimed, 10f, 1));
     }
 
     [Fact]
