@@ -264,7 +264,9 @@ public class LevelTimer : MonoBehaviour
         else if (isSinglePlayerMode)
         {
             _levelTimerContainer.SetActive(true);
-            UpdateTimerDisplay();
+            // The completion timer starts with the round, so it shows zero until then.
+            _singlePlayerCompletionTimer.ResetStopwatch();
+            _levelTimerText.text = _singlePlayerCompletionTimer.GetTimeForDisplayAsString(false, true, false);
         }
     }
 
@@ -485,6 +487,10 @@ public class LevelTimer : MonoBehaviour
 
         if (!hasFocus)
         {
+            // Pause and focus loss can both arrive; a second call keeps what the first one recorded.
+            if (_stopwatchesPausedFromFocusLoss)
+                return;
+
             // Application is losing focus - record stopwatch state and pause if running
             _stopwatchesPausedFromFocusLoss = false;
 
