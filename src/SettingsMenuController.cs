@@ -32,6 +32,11 @@ public class SettingsMenuController : MenuController
             .Select(g => g.First())
             .OrderByDescending(r => r.width)
             .ToArray();
+        if (_sixteenByNineResolutions.Length == 0)
+        {
+            // A display that reports no 16:9 mode offers its current one alone.
+            _sixteenByNineResolutions = new[] { Screen.currentResolution };
+        }
 
         // The selector is keyed by width only, which is enough because 16:9 fixes the height for
         // each width.
@@ -45,7 +50,6 @@ public class SettingsMenuController : MenuController
 
         // Check if saved resolution is valid, otherwise use default
         OverallGameSettings settings = GameManager.Instance.GameSettingsManager.OverallGameSettings;
-        // Throws if the display reports no 16:9 modes, because index 0 is read unconditionally.
         int defaultWidth = _sixteenByNineResolutions[0].width;
         int defaultHeight = _sixteenByNineResolutions[0].height;
 

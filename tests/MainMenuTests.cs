@@ -98,6 +98,16 @@ public class MainMenuTests : TestGame
     }
 
     [Fact]
+    public void J03_on_a_display_without_16_9_modes_settings_offer_the_current_resolution()
+    {
+        Screen.resolutions = new[] { new Resolution { width = 1280, height = 800 }, new Resolution { width = 1920, height = 1200 } };
+        Boot(1);
+        Nav(1, "D", 3);
+        Tap(1, "Submit");
+        Assert.Equal("2560 x 1440", Text("Resolution Text"));
+    }
+
+    [Fact]
     public void J04_how_to_play_shows_each_selected_tips_localized_title_and_text()
     {
         Boot(1);
