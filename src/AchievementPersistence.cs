@@ -39,7 +39,7 @@ public class AchievementSaveData
 /// Serializable save data structure for all statistics tracking
 /// </summary>
 [Serializable]
-public class StatisticsSaveData
+public class StatisticsSaveData : ISerializationCallbackReceiver
 {
     // Round Statistics
     public int totalRoundsPlayed;
@@ -56,8 +56,11 @@ public class StatisticsSaveData
     public int factoryLevelsCompleted;
     public int lavaLevelsCompleted;
     
-    // Custom statistics dictionary for flexible tracking
+    // Custom statistics dictionary for flexible tracking; JsonUtility skips dictionaries, so it is
+    // saved as the two lists below
     public System.Collections.Generic.Dictionary<string, int> customStats;
+    [SerializeField] private System.Collections.Generic.List<string> customStatKeys = new System.Collections.Generic.List<string>();
+    [SerializeField] private System.Collections.Generic.List<int> customStatValues = new System.Collections.Generic.List<int>();
     
     public StatisticsSaveData()
     {
@@ -71,6 +74,21 @@ public class StatisticsSaveData
         factoryLevelsCompleted = 0;
         lavaLevelsCompleted = 0;
         customStats = new System.Collections.Generic.Dictionary<string, int>();
+    }
+
+    public void OnBeforeSerialize()
+    {
+        customStatKeys = new System.Collections.Generic.List<string>(customStats.Keys);
+        customStatValues = new System.Collections.Generic.List<int>(customStats.Values);
+    }
+
+    public void OnAfterDeserialize()
+    {
+        customStats = new System.Collections.Generic.Dictionary<string, int>();
+        for (int i = 0; i < customStatKeys.Count; i++)
+        {
+            customStats[customStatKeys[i]] = customStatValues[i];
+        }
     }
     
     /// <summary>

@@ -153,6 +153,15 @@ public class SavedDataTests : TestGame
     }
 
     [Fact]
+    public void J22_custom_statistics_come_back_from_the_saved_achievement_data()
+    {
+        var save = new UnlockSaveData();
+        save.statistics.customStats["DummyHits"] = 7;
+        Assert.True(AchievementPersistence.SaveUnlockData(save));
+        Assert.Equal(7, AchievementPersistence.LoadUnlockData().statistics.customStats["DummyHits"]);
+    }
+
+    [Fact]
     public void J22_unlock_toasts_show_one_at_a_time_in_order()
     {
         Boot(1);

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.JsonUtility (Unity engine core), backed by Newtonsoft.Json with Unity's rules:
-// public and [SerializeField] fields of [Serializable] types, enums as numbers, no properties, no dictionaries.
+// Stand-in for UnityEngine.JsonUtility and ISerializationCallbackReceiver (Unity engine core), backed by Newtonsoft.Json with Unity's rules:
+// public and [SerializeField] fields of [Serializable] types, enums as numbers, no properties, no dictionaries; the receiver's callbacks run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +9,12 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+
     public static class JsonUtility
     {
         sealed class UnityRules : DefaultContractResolver
@@ -43,6 +49,11 @@ namespace UnityEngine
             {
                 JsonObjectContract c = base.CreateObjectContract(objectType);
                 c.DefaultCreator = () => Activator.CreateInstance(objectType, true);
+                if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
+                {
+                    c.OnSerializingCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
+                    c.OnDeserializedCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnAfterDeserialize());
+                }
                 return c;
             }
         }
