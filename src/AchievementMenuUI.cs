@@ -404,7 +404,7 @@ public class AchievementMenuUI : MenuController
     }
 
     /// <summary>
-    /// Finds the selected item's offset from the content origin in viewport space and nudges the
+    /// Finds the selected item's offset from the viewport's centre in viewport space and nudges the
     /// normalized position by a tenth of that offset over the scrollable height. This runs every
     /// frame, so the view eases in over several frames instead of snapping.
     /// </summary>
@@ -419,7 +419,7 @@ public class AchievementMenuUI : MenuController
         // built or resized grid.
         Canvas.ForceUpdateCanvases();
 
-        Vector2 viewportLocalPosition = scrollRect.viewport.InverseTransformPoint(scrollRect.content.position);
+        Vector2 viewportLocalPosition = scrollRect.viewport.rect.center;
         Vector2 childLocalPosition = scrollRect.viewport.InverseTransformPoint(selectedRect.position);
         Vector2 result = (Vector2)childLocalPosition - (Vector2)viewportLocalPosition;
 
@@ -433,10 +433,11 @@ public class AchievementMenuUI : MenuController
         // Only scroll if the content is larger than the container
         if (extraHeight > 0)
         {
-            // Calculate normalized scroll position
+            // Calculate normalized scroll position; an item below the centre (negative offset)
+            // moves the position toward 0, the bottom
             // Small adjustment to make scrolling feel more natural
             float scrollDeltaY = result.y / extraHeight;
-            float newVerticalPosition = Mathf.Clamp01(scrollRect.verticalNormalizedPosition - (scrollDeltaY * 0.1f));
+            float newVerticalPosition = Mathf.Clamp01(scrollRect.verticalNormalizedPosition + (scrollDeltaY * 0.1f));
 
             // Apply smooth scrolling
             float scrollSpeed = Mathf.Clamp01(Time.unscaledDeltaTime * 10f);
