@@ -233,17 +233,17 @@ public class UniversalControllerKeyboard : MonoBehaviour
         // Handle TouchScreenKeyboard
         if (touchKeyboard != null)
         {
-            // Done copies the text and Canceled keeps the old text. Any other status leaves the
-            // session open, and it is polled again next frame.
+            // Done copies the text; Canceled or LostFocus keeps the old text. While Visible the
+            // session stays open, and it is polled again next frame.
             if (touchKeyboard.status == TouchScreenKeyboard.Status.Done)
             {
                 inputField.text = touchKeyboard.text;
                 touchKeyboard = null;
                 keyboardOpen = false;
             }
-            else if (touchKeyboard.status == TouchScreenKeyboard.Status.Canceled)
+            else if (touchKeyboard.status != TouchScreenKeyboard.Status.Visible)
             {
-                // Keep the original text if canceled
+                // Keep the original text if canceled or the keyboard lost focus
                 touchKeyboard = null;
                 keyboardOpen = false;
             }
@@ -340,7 +340,7 @@ public class UniversalControllerKeyboard : MonoBehaviour
                 keyboardDescription
             );
             // The same flag guards both paths; Update clears it once the touch keyboard reports
-            // Done or Canceled.
+            // Done, Canceled or LostFocus.
             keyboardOpen = true;
         }
         else
