@@ -162,7 +162,8 @@ public abstract class UIMenusManager : MonoBehaviour
 
     /// <summary>
     /// The selection on the covered menu is recorded before it closes, so that Back returns to that
-    /// selection. If the stack is empty, this just opens the new menu without playing a sound.
+    /// selection; a menu stacked without opening keeps the selection it was stacked with. If the
+    /// stack is empty, this just opens the new menu without playing a sound.
     /// </summary>
     public virtual void OpenMenu(MenuController newMenu)
     {
@@ -174,7 +175,7 @@ public abstract class UIMenusManager : MonoBehaviour
             
             GameObject currentlySelectedButton = EventSystemToUse.currentSelectedGameObject;
             
-            if (currentlySelectedButton != null)
+            if (currentlySelectedButton != null && currentMenu.gameObject.activeSelf)
             {
                 _lastSelectedButtons[currentMenu] = currentlySelectedButton;
             }
@@ -208,6 +209,11 @@ public abstract class UIMenusManager : MonoBehaviour
     public virtual void OpenOverlayMenu(MenuController overlayMenu)
     {
         SoundManager.PlaySound(SoundType.UIValidSelection);
+        
+        if (_menuStack.Count > 0 && EventSystemToUse.currentSelectedGameObject != null)
+        {
+            _lastSelectedButtons[_menuStack.Peek()] = EventSystemToUse.currentSelectedGameObject;
+        }
         
         _menuStack.Push(overlayMenu);
         
