@@ -42,7 +42,7 @@ public class AchievementSlotUI : MonoBehaviour, IPointerEnterHandler, IPointerEx
         
         // Find components if not assigned
         if (achievementIcon == null)
-            achievementIcon = GetComponentInChildren<Image>();
+            achievementIcon = System.Array.Find(GetComponentsInChildren<Image>(), image => image.gameObject != gameObject);
         
         if (backgroundImage == null)
             backgroundImage = GetComponent<Image>();

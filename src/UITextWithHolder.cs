@@ -30,8 +30,8 @@ public struct UITextWithHolder
     if (!this._text)
     {
       Debug.LogError("cannot initalize matieral for UITextWithHolder with no text assigned: " + this.ToString());
+      return;
     }
-    // Still dereferences _text after logging, so a missing text throws here.
     this._textMaterial = new Material(_text.fontMaterial);
     this._text.fontMaterial = _textMaterial;
   }
