@@ -331,9 +331,9 @@ public abstract class Health : MonoBehaviour
 
     public virtual void FullyHealBetweenRounds() // useful usually if someone beats a level, or a miniboss, or a boss, etc.
     {
-        // Resets max health to 1, not the serialized value, so anything that needs more must call
-        // SetMaxHealth or reapply its spawn data afterwards.
-        _maxHealth = 1;
+        // Players go back to the rulesets' base max health of 1, which ends a health boost; other
+        // sources keep their own max health.
+        if (this is PlayerHealth) { _maxHealth = 1; }
         _currentHealth = _maxHealth;
         ForceStopInvincibility(); // force stop invincibility if they've won
     }

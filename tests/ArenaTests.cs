@@ -122,6 +122,10 @@ public class ArenaTests : TestGame
         Assert.False(sentry.IsToggledOn());
         Until(() => sentry.IsToggledOn(), 5f, "the sentry respawning");
         Assert.Equal(1, sentry.Health.CurrentHealth);
+        NonPlayerHealth bouncer = Find<NonPlayerObject>("Bouncer").Health; // two health: it comes back with both
+        bouncer.TakeDamage(2);
+        Until(() => !bouncer.IsDefeated, 5f, "the bouncer respawning");
+        Assert.Equal((2, 2), (bouncer.CurrentHealth, bouncer.MaxHealth));
 
         var boss = Find<MultiSpawnerController>("Boss");
         var guard = Find<BurstDirectionSpawner>("Guard turret");
