@@ -116,6 +116,7 @@ public class PlayerJoinManager : MonoBehaviour
         
         _playerJoinPrompts[playerIndex].SetActive(true);
         _playersJoined--;
+        _playerRegionMapping.Remove(playerIndex);
 
         // we only want to enact the back button in main menu if the player is specifically invoking
         // the back button here

@@ -341,10 +341,9 @@ public class PlayerManager : MonoBehaviour {
         _playerData.Remove(playerIndex);
     }
     private void HandleGameEnding() {
-        // Loops backwards over a count that is reread from ActivePlayerMovements after each
-        // removal.
-        for (int i = ActivePlayerMovements.Count - 1; i >= 0; i--) {
-            RemovePlayer(i);
+        // Loops over a copy of the joined indices, since each removal changes the tracked players.
+        foreach (int playerIndex in GetJoinedPlayerIndices()) {
+            RemovePlayer(playerIndex);
         }
     }
 

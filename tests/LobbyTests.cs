@@ -96,4 +96,32 @@ public class LobbyTests : TestGame
         Until(() => GameManager.Instance.IsGameActive, 5f, "game start");
         Assert.False(PlayerInputManager.instance.joiningEnabled);
     }
+
+    /// <summary>Walks the player up into the ready band.</summary>
+    void Ready(int player)
+    {
+        Stick(player, 0, 1, 0);
+        Until(() => Player(player).transform.position.y > 3f, 3f, "ready");
+        Stick(player, 0, 0);
+    }
+
+    [Fact]
+    public void J08_a_ready_player_who_leaves_does_not_start_the_countdown_and_exiting_the_game_removes_the_players_left()
+    {
+        OpenLobby(0, pads: 3);
+        JoinPlayers(3);
+        Ready(2); // player 2 ready, then gone
+        Hold(2, "Cancel", 1.2f);
+        Ready(1);
+        Engine.RunSeconds(1f);
+        Assert.Null(Text("Countdown")); // player 3 is not ready
+        Ready(3);
+        Until(() => LevelManager.Instance.RoundInProgress, 15f, "Go!");
+        Tap(1, "Pause");
+        for (int i = 0; i < 6 && Selected != "Exit to main menu"; i++) Nav(1, "D");
+        Tap(1, "Submit");
+        Tap(1, "Submit"); // Confirm exit
+        Until(() => Scene == "MainMenu", 5f, "main menu");
+        Assert.Equal(0, Players.PlayerCount);
+    }
 }
