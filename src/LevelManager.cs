@@ -312,6 +312,7 @@ public class LevelManager : MonoBehaviour
     {
         ResetPlayedLevels();
         _roundsPlayed = 0;
+        _wasRoundSkipped = false;
         _playedPlanets.Clear();
         ResetReplayMode();
 
@@ -426,8 +427,8 @@ public class LevelManager : MonoBehaviour
         }
 
         Debug.Log("===== Skip Level triggered - ending round with no winner =====");
-        // Read later by CheckAndSaveNewRecord and GetSinglePlayerVictoryText; only the latter
-        // clears it, so a skipped single-player round shows a draw and saves no record.
+        // Read later by CheckAndSaveNewRecord and GetSinglePlayerVictoryText; the latter and each
+        // game start clear it, so a skipped single-player round shows a draw and saves no record.
         _wasRoundSkipped = true;
         // A winner index of -1 is treated as a draw when the round-end message is built.
         PlayerManager.Instance.TriggerRoundEndManually(-1);
