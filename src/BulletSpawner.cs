@@ -26,8 +26,8 @@ public abstract class BulletSpawner<ExternalFireParamsChildClass> : NonPlayerObj
     [SerializeField] private bool _isExplosive;
     [SerializeField, Range(0f, 1f), Tooltip("Chance to convert standard/piercing bullets to homing at difficulty 0.5")] private float _homingConversionChanceAtMinDifficulty = 0.0f;
     /// <summary>
-    /// Rewritten in Start and on every difficulty change, and always used in place of _bulletDamage
-    /// when firing.
+    /// Rewritten in Start, on every difficulty change and when a boss applies its fire params, and
+    /// always used in place of _bulletDamage when firing.
     /// </summary>
     private int _bulletDamage_DifficultyScaled = -1;
     
@@ -470,8 +470,7 @@ public abstract class BulletSpawner<ExternalFireParamsChildClass> : NonPlayerObj
     }
 
     /// <summary>
-    /// Replaces this spawner's inspector bullet values; damage is only scaled again at the next
-    /// difficulty change.
+    /// Replaces this spawner's inspector bullet values and scales the new damage at once.
     /// </summary>
     protected void ApplyHighLevelExternalFireParamsValues(ExternalFireParams fireParams)
     {
@@ -486,6 +485,7 @@ public abstract class BulletSpawner<ExternalFireParamsChildClass> : NonPlayerObj
         _bulletKnockbackForce = fireParams.BulletKnockbackForce;
         _timeSecondsBeforeSelfDestruct = fireParams.TimeSecondsBeforeSelfDestruct;
         _isExplosive = fireParams.IsExplosive;
+        ApplyDifficultyScaledDamage();
     }
     
     // Cadence Scaling (reduce bullet count based on difficulty)

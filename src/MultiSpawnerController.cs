@@ -373,8 +373,7 @@ public class MultiSpawnerController : NonPlayerObject
             float timer = timeToWait;
             while (timer > 0)
             {
-                // While the visual delay counts down, the frame loop does not yield, so the delay
-                // drains within this frame and only then does the turn and wait begin.
+                // While the visual delay counts down, the wait goes on but the turn holds.
                 if (BulletSpawnedVisualDelayTimerForMultiSpawner > 0)
                 {
                     BulletSpawnedVisualDelayTimerForMultiSpawner -= Time.deltaTime;
@@ -383,10 +382,10 @@ public class MultiSpawnerController : NonPlayerObject
                 {
                     _bulletSpawnerToRefForRotations.SmoothlyRotateToTargetMultiSpawnerAccess(this, newTargetAngle);
                     VisualsHandler?.CheckForMirroringSprite();
-                    
-                    yield return null;
-                    timer -= Time.deltaTime; // Decrement the timer
                 }
+
+                yield return null;
+                timer -= Time.deltaTime; // Decrement the timer
             }
         }
         else

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Tilemaps;
@@ -82,7 +83,8 @@ public class ArenaTests : TestGame
     public void J17_the_boss_runs_its_burst_ring_and_sweep_patterns_on_its_own_spawners()
     {
         StartMatch(1);
-        Vector3 boss = GameObject.Find("Boss").transform.position;
+        var controller = Find<MultiSpawnerController>("Boss");
+        Vector3 boss = controller.transform.position;
         var types = new HashSet<BulletType>();
         Until(() =>
         {
@@ -90,6 +92,21 @@ public class ArenaTests : TestGame
             return types.Count == 3;
         }, 8f, "standard, bouncing and piercing patterns");
         Assert.Equal(new[] { BulletType.Standard, BulletType.Piercing, BulletType.Bouncing }.OrderBy(t => t), types.OrderBy(t => t));
+
+        // Its ring's own damage, whatever the difficulty, is what the ring's bullets do from the next time the boss prepares it.
+        var rings = (CircularExternalFireParams[])typeof(MultiSpawnerController).GetField("_circularFirePatternParams", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+        Make.Set(rings[0], "_bulletDamage", 3, "_ignoreDifficulty", true);
+        Until(() => Bullets.Any(b => b.MyBulletType == BulletType.Bouncing && Vector2.Distance(b.transform.position, boss) < 1.5f && b.DamageAmount == 3), 12f, "a ring doing the boss's damage");
+
+        // After a burst the boss holds its aim while the volley's visuals play, then turns toward the ring's aim.
+        bool BurstNear() => Bullets.Any(b => b.MyBulletType == BulletType.Standard && Vector2.Distance(b.transform.position, boss) < 1.5f);
+        Until(() => !BurstNear(), 8f, "the last burst gone");
+        Until(BurstNear, 8f, "a burst");
+        float aim = controller.transform.eulerAngles.z;
+        Engine.RunSeconds(0.05f);
+        Assert.Equal(aim, controller.transform.eulerAngles.z);
+        Engine.RunSeconds(0.1f);
+        Assert.NotEqual(aim, controller.transform.eulerAngles.z);
     }
 
     [Fact]
