@@ -118,9 +118,11 @@ public class DifficultyConditionalSpawning : MonoBehaviour
         if (gameObject.activeSelf == shouldBeActive)
             return;
 
-        // Deactivating fires OnDisable, which unsubscribes, so a deactivated spawn point is no
-        // longer re-evaluated by difficulty events.
+        // Deactivating fires OnDisable, which unsubscribes, so the subscription is taken again:
+        // a later difficulty change can bring the spawn point back.
         gameObject.SetActive(shouldBeActive);
+        if (!shouldBeActive)
+            SubscribeToDifficultyChanges();
     }
 
     private void StopMonitoring()

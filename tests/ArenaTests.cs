@@ -239,9 +239,15 @@ public class ArenaTests : TestGame
         Until(() => Bullets.Any(b => b.MyBulletType == BulletType.Homing), 40f, "a bullet mutated into a homing one");
         Assert.True(LevelTimer.Instance.TotalTimeElapsedSeconds >= 30f);
         Assert.NotNull(GameObject.Find("Easy turret"));
+        // A spawn point only for difficulty 1.1 or more hides itself, and comes back when the round gets there.
+        GameObject hardPoint = Make.Obj("Hard spawn point", null, false);
+        Make.Add<DifficultyConditionalSpawning>(hardPoint, "_conditionType", DifficultyConditionalSpawning.ConditionType.OnlyIfAboveOrEqual, "_multiplayerThreshold", 1.1f);
+        hardPoint.SetActive(true);
+        Assert.False(hardPoint.activeSelf);
         Until(() => DifficultyScaler.GameDifficultyMultiplier > 1f, 20f, "difficulty rising in a long round");
         Assert.Equal(1.1f, DifficultyScaler.GameDifficultyMultiplier, 3);
         Assert.Null(GameObject.Find("Easy turret"));
+        Assert.True(hardPoint.activeSelf);
         Until(() => Bullets.Any(b => b.MyBulletType == BulletType.Piercing && Mathf.Approximately(b.KnockbackForce, 15f * 1.1f)), 2f, "bullets scaled to the new difficulty");
 
         // Ending the round (player 2 walks into the sniper's range) resets the drift.
