@@ -16,8 +16,8 @@ public static class ColliderExtensionMethods
         // size scaled by transform.lossyScale
         Vector2 size = Vector2.Scale(boxCollider.size, boxCollider.transform.lossyScale);
 
-        // rotation-aware offset
-        Vector2 rotatedOffset = boxCollider.transform.rotation * boxCollider.offset;
+        // offset scaled like the size, then rotation-aware
+        Vector2 rotatedOffset = boxCollider.transform.rotation * Vector2.Scale(boxCollider.offset, boxCollider.transform.lossyScale);
 
         // bottom-left corner (axis-aligned)
         Vector2 min = (Vector2)boxCollider.transform.position + rotatedOffset - size * 0.5f;

@@ -132,38 +132,40 @@ public abstract class GenericSpawner<T> : MonoBehaviour
 
         if (_spawnRegions.Count > 0)
         {
-            // Sorting by usage count always picks the least used region; ties keep no guaranteed
+            // Sorting by usage count tries the least used region first; ties keep no guaranteed
             // order because List.Sort is unstable.
             _spawnRegions.Sort((a, b) => a.usageCount.CompareTo(b.usageCount));
             
-            SpawnRegion<T> selectedRegion = _spawnRegions[0];
-
-            if (selectedRegion.TrySelectObjectFromPool(out T selectedObject))
+            // A region with nothing to select or no free point gives way to the next least used.
+            foreach (SpawnRegion<T> selectedRegion in _spawnRegions)
             {
-                Vector2? spawnPoint = FindValidSpawnPoint(selectedRegion);
-                if (spawnPoint != null)
+                if (selectedRegion.TrySelectObjectFromPool(out T selectedObject))
                 {
-                    // Usage only grows when a point was found, so a region that keeps failing
-                    // stays first and is retried every tick.
-                    selectedRegion.usageCount++;
-                    if (_usePreSpawnWarning)
+                    Vector2? spawnPoint = FindValidSpawnPoint(selectedRegion);
+                    if (spawnPoint != null)
                     {
-                        StartCoroutine(SpawnWithWarning(selectedObject, spawnPoint.Value));
+                        // Usage only grows when a point was found.
+                        selectedRegion.usageCount++;
+                        if (_usePreSpawnWarning)
+                        {
+                            StartCoroutine(SpawnWithWarning(selectedObject, spawnPoint.Value));
+                        }
+                        else
+                        {
+                            if (_useSmokePuffOnSpawn)
+                            {
+                                BulletDestroyedEffectManager.Instance.PlayRegularEffect(spawnPoint.Value);
+                            }
+
+                            HandleSpawningObject(selectedObject, spawnPoint.Value, _spawnedObjectLifetime);
+                        }
+                        
+                        return;
                     }
                     else
                     {
-                        if (_useSmokePuffOnSpawn)
-                        {
-                            BulletDestroyedEffectManager.Instance.PlayRegularEffect(spawnPoint.Value);
-                        }
-
-                        HandleSpawningObject(selectedObject, spawnPoint.Value, _spawnedObjectLifetime);
+                        Debug.Log("Object unable to spawn due to being blocked during every attempt that was made to spawn it...");
                     }
-                    
-                }
-                else
-                {
-                    Debug.Log("Object unable to spawn due to being blocked during every attempt that was made to spawn it...");
                 }
             }
         }

@@ -197,6 +197,35 @@ public class ArenaTests : TestGame
     }
 
     [Fact]
+    public void J19_a_spawner_passes_over_a_region_a_player_blocks_and_spawns_inside_a_scaled_region_with_an_offset()
+    {
+        StartMatch(0);
+        UnityEngine.Object.Destroy(Find<PowerUpSpawner>("Power-ups")); // the level's own spawner makes way
+        BoxCollider2D Area(Vector2 at, float scale, Vector2 size, Vector2 offset)
+        {
+            var box = Make.Obj("Area").AddComponent<BoxCollider2D>();
+            box.transform.position = at;
+            box.transform.localScale = Vector3.one * scale;
+            box.size = size;
+            box.offset = offset;
+            return box;
+        }
+        var spawnables = Data.Current.PowerUps.Select(p => new GenericSpawner<PowerUpData>.WeightedSpawnable<PowerUpData> { item = p }).ToArray();
+        GenericSpawner<PowerUpData>.SpawnRegion<PowerUpData> Region(BoxCollider2D area) =>
+            Make.Set(new GenericSpawner<PowerUpData>.SpawnRegion<PowerUpData> { regionCollider = area }, "_spawnableObjects", spawnables);
+        // Player 1 stands in the first region; the second covers x 10..14, y -5..-3.
+        Make.Add<PowerUpSpawner>(Make.Obj("Spawner"), "_timeBetweenSpawnsSeconds", 1f, "_maxSpawnables", 3, "_spawnRegions",
+            new List<GenericSpawner<PowerUpData>.SpawnRegion<PowerUpData>> { Region(Area(Player(1).transform.position, 1, Vector2.one, Vector2.zero)), Region(Area(new Vector2(4, -4), 2, new Vector2(2, 1), new Vector2(4, 0))) });
+        PowerUpPoolManager pool = GameManager.Instance.PowerUpPoolManager;
+        Until(() => pool.TotalActiveObjects == 2, 3f, "two power-ups");
+        Assert.All(pool.GetComponentsInChildren<PowerUpComponent>(), p =>
+        {
+            Assert.InRange(p.transform.position.x, 10f, 14f);
+            Assert.InRange(p.transform.position.y, -5f, -3f);
+        });
+    }
+
+    [Fact]
     public void J20_ice_spreads_round_the_mud_it_cannot_replace_and_changes_drag_and_speed_on_it()
     {
         StartMatch(0);
