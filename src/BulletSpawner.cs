@@ -386,8 +386,8 @@ public abstract class BulletSpawner<ExternalFireParamsChildClass> : NonPlayerObj
                 _spawnCyclesBeforeReroll);
         }
         
-        // Trigger manual reroll (if interval is 0)
-        if (_statBooster != null && Mathf.Approximately(_statBoostRerollIntervalSeconds, 0f))
+        // Trigger manual reroll (if interval is 0 or less, when timed rerolls are off)
+        if (_statBooster != null && _statBoostRerollIntervalSeconds <= 0f)
         {
             _statBooster.TriggerManualReroll();
         }

@@ -103,7 +103,7 @@ public class DifficultyStatBooster
     public void TriggerManualReroll()
     {
         // Manual rerolls work only when timed rerolls are turned off.
-        if (_rerollIntervalSeconds == 0)
+        if (_rerollIntervalSeconds <= 0)
         {
             RerollMultipliers();
         }

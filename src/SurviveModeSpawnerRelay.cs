@@ -308,10 +308,12 @@ public class SurviveModeSpawnerRelay : MonoBehaviour
     // Position is read at the moment of injection; for centre stage it is kept through the warning
     // delay rather than read again.
     Vector2 spawnPosition = spawnerData.GetSpawnPosition();
+    // Counted at once, so during a centre spawner's warning puffs CanSpawnAtLocation already sees
+    // its slot as taken.
+    _spawnCountsByLocation[spawnerData.SpawnLocationType]++;
     if (spawnerData.SpawnLocationType == SpawnLocationType.CenterStage)
     {
-      // Counts and used indices are updated only when the coroutine instantiates, so during the
-      // warning puffs CanSpawnAtLocation still sees the slot as free.
+      // Used indices are updated only when the coroutine instantiates.
       StartCoroutine(SpawnCenterStageSpawnerWithWarning(spawnerData, spawnPosition));
       return;
     }
@@ -358,7 +360,6 @@ public class SurviveModeSpawnerRelay : MonoBehaviour
     
     // Track the spawned spawner
     _spawnedSpawners.Add(spawnedSpawner);
-    _spawnCountsByLocation[spawnerData.SpawnLocationType]++;
     
     // Mark this instance of the spawner type as used
     int spawnerIndex = System.Array.IndexOf(_spawnerPool.GetSpawnersForLocationType(spawnerData.SpawnLocationType), spawnerData);
