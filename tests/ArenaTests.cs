@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Tilemaps;
@@ -82,7 +83,8 @@ public class ArenaTests : TestGame
     public void J17_the_boss_runs_its_burst_ring_and_sweep_patterns_on_its_own_spawners()
     {
         StartMatch(1);
-        Vector3 boss = GameObject.Find("Boss").transform.position;
+        var controller = Find<MultiSpawnerController>("Boss");
+        Vector3 boss = controller.transform.position;
         var types = new HashSet<BulletType>();
         Until(() =>
         {
@@ -90,6 +92,21 @@ public class ArenaTests : TestGame
             return types.Count == 3;
         }, 8f, "standard, bouncing and piercing patterns");
         Assert.Equal(new[] { BulletType.Standard, BulletType.Piercing, BulletType.Bouncing }.OrderBy(t => t), types.OrderBy(t => t));
+
+        // Its ring's own damage, whatever the difficulty, is what the ring's bullets do from the next time the boss prepares it.
+        var rings = (CircularExternalFireParams[])typeof(MultiSpawnerController).GetField("_circularFirePatternParams", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+        Make.Set(rings[0], "_bulletDamage", 3, "_ignoreDifficulty", true);
+        Until(() => Bullets.Any(b => b.MyBulletType == BulletType.Bouncing && Vector2.Distance(b.transform.position, boss) < 1.5f && b.DamageAmount == 3), 12f, "a ring doing the boss's damage");
+
+        // After a burst the boss holds its aim while the volley's visuals play, then turns toward the ring's aim.
+        bool BurstNear() => Bullets.Any(b => b.MyBulletType == BulletType.Standard && Vector2.Distance(b.transform.position, boss) < 1.5f);
+        Until(() => !BurstNear(), 8f, "the last burst gone");
+        Until(BurstNear, 8f, "a burst");
+        float aim = controller.transform.eulerAngles.z;
+        Engine.RunSeconds(0.05f);
+        Assert.Equal(aim, controller.transform.eulerAngles.z);
+        Engine.RunSeconds(0.1f);
+        Assert.NotEqual(aim, controller.transform.eulerAngles.z);
     }
 
     [Fact]
@@ -184,6 +201,35 @@ public class ArenaTests : TestGame
     }
 
     [Fact]
+    public void J19_a_spawner_passes_over_a_region_a_player_blocks_and_spawns_inside_a_scaled_region_with_an_offset()
+    {
+        StartMatch(0);
+        UnityEngine.Object.Destroy(Find<PowerUpSpawner>("Power-ups")); // the level's own spawner makes way
+        BoxCollider2D Area(Vector2 at, float scale, Vector2 size, Vector2 offset)
+        {
+            var box = Make.Obj("Area").AddComponent<BoxCollider2D>();
+            box.transform.position = at;
+            box.transform.localScale = Vector3.one * scale;
+            box.size = size;
+            box.offset = offset;
+            return box;
+        }
+        var spawnables = Data.Current.PowerUps.Select(p => new GenericSpawner<PowerUpData>.WeightedSpawnable<PowerUpData> { item = p }).ToArray();
+        GenericSpawner<PowerUpData>.SpawnRegion<PowerUpData> Region(BoxCollider2D area) =>
+            Make.Set(new GenericSpawner<PowerUpData>.SpawnRegion<PowerUpData> { regionCollider = area }, "_spawnableObjects", spawnables);
+        // Player 1 stands in the first region; the second covers x 10..14, y -5..-3.
+        Make.Add<PowerUpSpawner>(Make.Obj("Spawner"), "_timeBetweenSpawnsSeconds", 1f, "_maxSpawnables", 3, "_spawnRegions",
+            new List<GenericSpawner<PowerUpData>.SpawnRegion<PowerUpData>> { Region(Area(Player(1).transform.position, 1, Vector2.one, Vector2.zero)), Region(Area(new Vector2(4, -4), 2, new Vector2(2, 1), new Vector2(4, 0))) });
+        PowerUpPoolManager pool = GameManager.Instance.PowerUpPoolManager;
+        Until(() => pool.TotalActiveObjects == 2, 3f, "two power-ups");
+        Assert.All(pool.GetComponentsInChildren<PowerUpComponent>(), p =>
+        {
+            Assert.InRange(p.transform.position.x, 10f, 14f);
+            Assert.InRange(p.transform.position.y, -5f, -3f);
+        });
+    }
+
+    [Fact]
     public void J20_ice_spreads_round_the_mud_it_cannot_replace_and_changes_drag_and_speed_on_it()
     {
         StartMatch(0);
@@ -226,9 +272,15 @@ public class ArenaTests : TestGame
         Until(() => Bullets.Any(b => b.MyBulletType == BulletType.Homing), 40f, "a bullet mutated into a homing one");
         Assert.True(LevelTimer.Instance.TotalTimeElapsedSeconds >= 30f);
         Assert.NotNull(GameObject.Find("Easy turret"));
+        // A spawn point only for difficulty 1.1 or more hides itself, and comes back when the round gets there.
+        GameObject hardPoint = Make.Obj("Hard spawn point", null, false);
+        Make.Add<DifficultyConditionalSpawning>(hardPoint, "_conditionType", DifficultyConditionalSpawning.ConditionType.OnlyIfAboveOrEqual, "_multiplayerThreshold", 1.1f);
+        hardPoint.SetActive(true);
+        Assert.False(hardPoint.activeSelf);
         Until(() => DifficultyScaler.GameDifficultyMultiplier > 1f, 20f, "difficulty rising in a long round");
         Assert.Equal(1.1f, DifficultyScaler.GameDifficultyMultiplier, 3);
         Assert.Null(GameObject.Find("Easy turret"));
+        Assert.True(hardPoint.activeSelf);
         Until(() => Bullets.Any(b => b.MyBulletType == BulletType.Piercing && Mathf.Approximately(b.KnockbackForce, 15f * 1.1f)), 2f, "bullets scaled to the new difficulty");
 
         // Ending the round (player 2 walks into the sniper's range) resets the drift.
