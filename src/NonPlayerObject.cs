@@ -348,10 +348,11 @@ public class NonPlayerObject : MonoBehaviour, IToggleable, IPoolable
 
             customDataToApply.ApplyCustomData(this);
 
-            // Setting this to true before the attempt lets an object that is toggled off or
-            // defeated take the turn-off branch. An object already in the on state skips any
-            // transition.
-            _currentlyTurnedOn = true;
+            // Setting this to true before the attempt lets an object that is toggled off take the
+            // turn-off branch. One turned off for a reason Configure clears (a defeat or an
+            // unfinished start delay) takes the turn-on branch. An object already in the on state
+            // skips any transition.
+            _currentlyTurnedOn = _currentlyTurnedOn || !_onOffSwitchSetThisToOn;
             _startDelayEnded = true;
             AttemptToToggleOnOffStateOfSpawner();
 
@@ -437,9 +438,7 @@ public class NonPlayerObject : MonoBehaviour, IToggleable, IPoolable
                 _countdownPoolSpecialEffectActive == false)
             {
                 _countdownPoolSpecialEffectActive = true;
-                // This assumes VisualsHandler exists. Pooled objects that reach three seconds or
-                // less without a SharedMaterialManager would throw here.
-                VisualsHandler.TriggerAboutToDisappearEndlessFlicker();
+                VisualsHandler?.TriggerAboutToDisappearEndlessFlicker();
             }
         }
 
@@ -456,23 +455,23 @@ public class NonPlayerObject : MonoBehaviour, IToggleable, IPoolable
         {
             if (tookDamage)
             {
-                VisualsHandler.TriggerTakeDamageEffects(true, false);
+                VisualsHandler?.TriggerTakeDamageEffects(true, false);
             }
 
-            VisualsHandler.CheckIfLowHealthHitEffectShouldTrigger(currentHealth, maxHealth, tookDamage);
+            VisualsHandler?.CheckIfLowHealthHitEffectShouldTrigger(currentHealth, maxHealth, tookDamage);
         }
         else // if defeated, trigger defeat effect and deactivate it after the effect is done (if the object will not respawn after defeat)
         {
             if (Health.RespawnAfterDefeat)
             {
-                VisualsHandler.TriggerTakeDamageEffects(false, false);
+                VisualsHandler?.TriggerTakeDamageEffects(false, false);
                 // Health is zero, so IsAlive is false unless the object is in delayed defeat, and
                 // the attempt turns the object off until RespawnAfterCooldown runs.
                 AttemptToToggleOnOffStateOfSpawner(); // will toggle off the spawner
             }
             else
             {
-                VisualsHandler.TriggerDefeatedFadeEffect();
+                VisualsHandler?.TriggerDefeatedFadeEffect();
 
                 ToggleLight(false);
                 StartCoroutine(DestroyAfterFullyFaded());
@@ -485,7 +484,7 @@ public class NonPlayerObject : MonoBehaviour, IToggleable, IPoolable
         // Waits one frame so the fade task has begun before its running flag is polled. Otherwise
         // WaitUntil could pass at once.
         yield return null; // delay so the full defeat effect triggers when done
-        yield return new WaitUntil(() => VisualsHandler.DefeatFadeEffectTaskIsRunning == false);
+        yield return new WaitUntil(() => VisualsHandler == null || VisualsHandler.DefeatFadeEffectTaskIsRunning == false);
         ReturnToPool(false);
     }
     private void RespawnAfterCooldown()

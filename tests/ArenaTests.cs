@@ -113,6 +113,39 @@ public class ArenaTests : TestGame
     }
 
     [Fact]
+    public void J18_pooled_enemies_without_sprite_visuals_take_hits_and_go_back_to_their_pool_when_defeated_or_out_of_time()
+    {
+        StartMatch(1);
+        GameObject plain;
+        using (Engine.BuildPrefabs())
+        {
+            plain = new GameObject("Plain minion"); // no sprite child with a shared material
+            plain.AddComponent<Rigidbody2D>().gravityScale = 0;
+            plain.AddComponent<CircleCollider2D>();
+            plain.AddComponent<NonPlayerHealth>();
+            plain.AddComponent<NonPlayerObject>();
+        }
+        ObjectPool pool;
+        using (Engine.Build()) pool = Scenes.Pool("Plain pool", null, plain);
+        var data = Make.Set(new NonPlayerObjectSpawningCustomData(), "_maxHealth", 2);
+        NonPlayerHealth Spawn(float x)
+        {
+            GameObject go = pool.GetObject(data, 3.5f);
+            go.transform.position = new Vector3(x, -1, 0);
+            return go.GetComponent<NonPlayerHealth>();
+        }
+        NonPlayerHealth hit = Spawn(-2), beaten = Spawn(0), untouched = Spawn(2);
+        Engine.RunSeconds(0.2f);
+
+        hit.TakeDamage(1, Player(1));
+        beaten.TakeDamage(2, Player(1));
+        Assert.Equal(1, hit.CurrentHealth);
+        Until(() => !beaten.gameObject.activeSelf, 1f, "the defeated one back in its pool");
+        Until(() => !untouched.gameObject.activeSelf && !hit.gameObject.activeSelf, 5f, "the others back in their pool after their lifetime");
+        Assert.Equal(0, pool.TotalActiveObjects);
+    }
+
+    [Fact]
     public void J18_a_full_dash_defeats_the_sentry_until_it_respawns_and_flips_the_boss_switch()
     {
         StartMatch(1);
