@@ -96,7 +96,8 @@ public class PathFollower : MonoBehaviour, IPausable
                     // Resume forward direction at the start
                     _isReversing = false;
                 }
-                _currentIndex += _isReversing ? -1 : 1;
+                // Clamped, so a path of a single point keeps it as the target.
+                _currentIndex = Mathf.Clamp(_currentIndex + (_isReversing ? -1 : 1), 0, pathPoints.Length - 1);
                 break;
 
             case MovementType.Loop:

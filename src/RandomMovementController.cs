@@ -649,8 +649,9 @@ public class RandomMovementController : MonoBehaviour, IPausable
     /// </summary>
     private void HandlePathCompleted()
     {
-        // Check if we should stop randomly when reaching destination
-        if (enableRandomStopping && UnityEngine.Random.Range(0f, 1f) < stopChance)
+        // Check if we should stop randomly when reaching destination (a stop leaves none, so the
+        // path missing right after it is no new arrival)
+        if (enableRandomStopping && !float.IsInfinity(_lastDestination.x) && UnityEngine.Random.Range(0f, 1f) < stopChance)
         {
             _isStopped = true;
             _isDecelerating = true; // Start deceleration
@@ -1811,10 +1812,10 @@ public class RandomMovementController : MonoBehaviour, IPausable
     /// </summary>
     private Vector2 GetPatrolDestination()
     {
-        // Check if any player enters the patrol area - always chase if they do
+        // Check if any player enters the patrol area - always chase if they do, however far from this entity
         if (IsPlayerInPatrolArea())
         {
-            return GetTargetPlayerDestination();
+            return GetClosestPlayer().transform.position;
         }
 
         // Normal patrol behavior
@@ -2386,7 +2387,7 @@ public class RandomMovementController : MonoBehaviour, IPausable
             }
 
             // Draw destination
-            if (_lastDestination != Vector2.positiveInfinity)
+            if (!float.IsInfinity(_lastDestination.x))
             {
                 Gizmos.color = Color.red;
                 Gizmos.DrawSphere(new Vector3(_lastDestination.x, _lastDestination.y, 0f), 0.2f);

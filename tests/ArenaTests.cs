@@ -113,6 +113,26 @@ public class ArenaTests : TestGame
     }
 
     [Fact]
+    public void J18_a_patrol_mob_goes_for_a_player_in_its_box_and_a_path_follower_on_one_point_keeps_to_it()
+    {
+        StartMatch(1);
+        var lone = new GameObject("Lone follower").AddComponent<PathFollower>(); // ping-pong on a single point
+        lone.pathPoints = new[] { new Vector2(0, -7) };
+        lone.transform.position = new Vector3(0, -6, 0);
+
+        Transform mob = GameObject.Find("Patrol mob").transform, p2 = Player(2).transform; // its box: x 4 to 14, y -7.5 to -4.5
+        Make.Set(mob.GetComponent<RandomMovementController>(), "playerDetectionRadius", 2f); // a player in its box can be beyond it
+        Steer(2, new Vector2(3, -2), () => p2.position.y < -2f, 2f); // round the spikes
+        Steer(2, new Vector2(4.5f, -6), () => p2.position.y < -5.5f, 2f);
+        Assert.True(Vector2.Distance(mob.position, p2.position) > 2f);
+        Until(() => Vector2.Distance(mob.position, p2.position) < 1.5f, 3f, "the patrol mob going for player 2 in its box");
+
+        Assert.Equal(new Vector3(0, -7, 0), lone.transform.position);
+        lone.transform.position = new Vector3(0, -6, 0); // knocked off it
+        Until(() => lone.transform.position == new Vector3(0, -7, 0), 1f, "the follower back on its point");
+    }
+
+    [Fact]
     public void J18_pooled_enemies_without_sprite_visuals_take_hits_and_go_back_to_their_pool_when_defeated_or_out_of_time()
     {
         StartMatch(1);
