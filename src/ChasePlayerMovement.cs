@@ -42,6 +42,10 @@ public class ChasePlayerMovement : PhysicsBasedMovement
                 _currentPatrolIndex = (_currentPatrolIndex + 1) % patrolPoints.Length;
             }
         }
+        else
+        {
+            _currentTarget = null;
+        }
 
         if (_currentTarget != null)
         {

@@ -52,7 +52,7 @@ public class OnOffDashSwitch : DashSwitch, IToggleable
         foreach (var toggle in _toggleablesOn)
         {
             // Linked components can be destroyed at runtime, and Unity's null check catches that.
-            if (toggle != null)
+            if (toggle as Object != null)
             {
                 if (IsOn)
                     toggle.ToggleOn();
@@ -63,7 +63,7 @@ public class OnOffDashSwitch : DashSwitch, IToggleable
 
         foreach (var toggle in _toggleablesOff)
         {
-            if (toggle != null)
+            if (toggle as Object != null)
             {
                 if (IsOn)
                     toggle.ToggleOff();
