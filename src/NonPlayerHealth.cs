@@ -265,7 +265,7 @@ public class NonPlayerHealth : Health
         {
             yield return new WaitForSeconds(_respawnCooldownTime);
         }
-        // Respawns with max health 1 through the base full heal.
+        // Respawns at its own max health through the base full heal.
         FullyHealBetweenRounds();
         OnRespawnAfterCooldown?.Invoke();
         BulletDestroyedEffectManager.Instance.PlayRegularEffect(transform.position); // second effect
