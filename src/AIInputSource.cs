@@ -5,9 +5,9 @@ using System.Collections.Generic;
 /// <summary>
 /// Bot input source: repaths toward a goal chosen by the level's win condition every
 /// _repathInterval seconds, follows the returned waypoints each tick, and drives dash charging
-/// itself.
+/// itself. Must be disposed to detach from the pause event and remove its Seeker.
 /// </summary>
-public class AIInputSource : IPlayerInputSource
+public class AIInputSource : IPlayerInputSource, System.IDisposable
 {
     private Vector2 _currentMovementInput = Vector2.zero;
 
@@ -45,9 +45,14 @@ public class AIInputSource : IPlayerInputSource
         // own path requests.
         _seeker = _playerMovement.gameObject.AddComponent<Seeker>();
         _lastPosition = _playerMovement.transform.position;
-        // Subscribed for the lifetime of the instance; nothing here unsubscribes, so the handler
-        // keeps running while this object is referenced by the event.
+        // Subscribed until Dispose, which PlayerMovement calls when the player is destroyed.
         PauseManager.UnpauseCooldownEnded += ReconcileDashState;
+    }
+
+    public void Dispose()
+    {
+        PauseManager.UnpauseCooldownEnded -= ReconcileDashState;
+        Object.Destroy(_seeker);
     }
 
     private void ReconcileDashState()

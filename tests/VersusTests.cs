@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using E7.Introloop;
 using TMPro;
 using UnityEngine;
@@ -198,6 +199,12 @@ public class VersusTests : TestGame
         Until(() => bot.IsFullyChargedDash, 8f, "the bot dashes");
         Assert.True(ToP1().magnitude < distance - 2f, "the bot closes in");
         Assert.True(Vector2.Dot(bot.FacingDirection, ToP1().normalized) > 0.9f, "the bot dashes at player 1");
+
+        // The bot leaves: nothing keeps its input source hooked to the unpause event.
+        PlayerManager.Instance.RemovePlayer(1);
+        Engine.Step();
+        var unpause = (System.Delegate)typeof(PauseManager).GetField("UnpauseCooldownEnded", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Assert.DoesNotContain(unpause.GetInvocationList(), d => d.Target is AIInputSource);
     }
 
     [Fact]
