@@ -86,6 +86,10 @@ public class FlameTrailPUPInstance : DamageSource
             
             yield return null; 
         }
+
+        // A follow target destroyed mid-expansion ends the loop above; the trail still lingers,
+        // shrinks and goes.
+        StopExpanding();
     }
 
     public void StopExpanding()

@@ -177,6 +177,13 @@ public class ArenaTests : TestGame
         Engine.RunSeconds(0.2f);
         Assert.Equal(1f, p1.transform.localScale.x);
         Assert.Equal(0.5f, p2.transform.localScale.x);
+
+        // A trail whose dasher is gone mid-dash (the player left) still lingers, shrinks and goes.
+        Transform dasher = new GameObject("Dasher").transform;
+        var trail = UnityEngine.Object.Instantiate(GameManager.Instance.PowerUpManager.FlameTrailPrefab, Vector3.zero, Quaternion.identity);
+        trail.Initialize(dasher, Color.red);
+        UnityEngine.Object.Destroy(dasher.gameObject);
+        Until(() => trail == null, 5f, "the trail gone");
     }
 
     [Fact]
