@@ -271,7 +271,7 @@ public class TerrainPlacementComponent : MonoBehaviour
                         continue;
                     }
                     
-                    if (IsPositionAvailableForPlacement(testPosition))
+                    if (IsPositionAvailableForPlacement(testPosition, validPositions.Count))
                     {
                         validPositions.Add(testPosition);
                         
@@ -293,13 +293,13 @@ public class TerrainPlacementComponent : MonoBehaviour
     /// <summary>
     /// Checks if a position is available for placement considering tile priority.
     /// </summary>
-    private bool IsPositionAvailableForPlacement(Vector3Int position)
+    private bool IsPositionAvailableForPlacement(Vector3Int position, int positionsFoundBefore)
     {
         // First check tile priority - can't replace higher priority tiles
         var existingTile = _activeTilemap.GetTile<TerrainTile>(position);
-        // In sequential mode this preview advances the index, so the tile checked can differ from
-        // the tile later placed.
-        var newTile = GetNextTile(); // Preview the tile we'd place
+        // In sequential mode the preview is the tile this position will get, read without
+        // advancing the index.
+        var newTile = useRandomSelection ? GetNextTile() : availableTiles[(_currentTileIndex + positionsFoundBefore) % availableTiles.Length]; // Preview the tile we'd place
         
         // With no priority manager present, every cell counts as free, including ones already
         // holding tiles.
@@ -336,7 +336,7 @@ public class TerrainPlacementComponent : MonoBehaviour
         // Handle timed removal if enabled
         if (enableTimedRemoval)
         {
-            StartCoroutine(TimedTileRemoval(tilePosition));
+            StartCoroutine(TimedTileRemoval(tilePosition, tileToPlace));
         }
     }
 
@@ -391,14 +391,16 @@ public class TerrainPlacementComponent : MonoBehaviour
     /// <summary>
     /// Handles timed removal of placed tiles.
     /// </summary>
-    private System.Collections.IEnumerator TimedTileRemoval(Vector3Int tilePosition)
+    private System.Collections.IEnumerator TimedTileRemoval(Vector3Int tilePosition, TerrainTile placedTile)
     {
         // Wait for random lifetime duration
         float randomLifetime = Random.Range(tileLifetimeMinSeconds, tileLifetimeMaxSeconds);
         yield return new WaitForSeconds(randomLifetime);
         
-        // Remove the tile if it still exists and was placed by this component
-        if (_placedTiles.ContainsKey(tilePosition) && _activeTilemap != null)
+        // Remove the tile only if this placement is still this component's newest at the cell and
+        // nothing has overwritten it since
+        if (_placedTiles.TryGetValue(tilePosition, out TerrainTile trackedTile) && trackedTile == placedTile && _activeTilemap != null
+            && _activeTilemap.GetTile<TerrainTile>(tilePosition) == placedTile)
         {
             // Spawn despawn effects at the tile position
             TriggerDespawnEffects(tilePosition, true);
