@@ -132,6 +132,25 @@ public class TerrainPlacementComponent : MonoBehaviour
         StartPlacementCoroutine();
     }
 
+    private void OnEnable()
+    {
+        // Deactivation stopped the removal timers with every other coroutine here; the tiles
+        // still placed get theirs again.
+        if (enableTimedRemoval)
+        {
+            foreach (var kvp in _placedTiles)
+            {
+                StartCoroutine(TimedTileRemoval(kvp.Key, kvp.Value));
+            }
+        }
+    }
+
+    private void OnDisable()
+    {
+        // Deactivation stops the placement loop; cleared so ResumePlacement can start it again.
+        _placementCoroutine = null;
+    }
+
     /// <summary>
     /// Starts the tile placement coroutine.
     /// </summary>

@@ -201,6 +201,21 @@ public class ArenaTests : TestGame
         Until(() => Mathf.Approximately(skater.linearDamping, 0.6f), 6f, "the skater on ice"); // base drag 3 x 0.2
         Until(() => Mathf.Approximately(skater.linearDamping, 3f), 3f, "the skater off the ice");
 
+        // Deactivated and back, the layer places again once resumed, and tiles it times still go.
+        var layer = Find<TerrainPlacementComponent>("Tile layer");
+        layer.gameObject.SetActive(false);
+        layer.gameObject.SetActive(true);
+        layer.ResumePlacement();
+        int placed = layer.GetPlacedTileCount();
+        Until(() => layer.GetPlacedTileCount() > placed, 3f, "placing again");
+        GameObject mudLayer = new GameObject("Mud layer");
+        var timed = Make.Add<TerrainPlacementComponent>(mudLayer, "availableTiles", new[] { Data.Current.MudTile }, "placementIntervalMin", 0.5f,
+            "placementIntervalMax", 0.5f, "enableTimedRemoval", true, "tileLifetimeMinSeconds", 1f, "tileLifetimeMaxSeconds", 1f);
+        Until(() => timed.GetPlacedTileCount() > 0, 2f, "timed tiles placed");
+        mudLayer.SetActive(false);
+        mudLayer.SetActive(true);
+        Until(() => timed.GetPlacedTileCount() == 0, 2f, "the timed tiles gone");
+
         PlayerMovement p1 = Player(1);
         Vector3Int ice = mud + new Vector3Int(1, 1, 0);
         Steer(1, ground.CellToWorld(ice) + ground.tileAnchor, () => p1.TileEffectHandler.BaseSpeedMultiplier == 1.5f, 3f);
