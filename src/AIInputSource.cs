@@ -31,7 +31,7 @@ public class AIInputSource : IPlayerInputSource, System.IDisposable
     private Vector2 _lastPosition;
     private float _stuckTimer = 0f;
 
-    private const float StuckThreshold = 0.1f;
+    private const float StuckThreshold = 6f; // units per second
     private const float StuckTimeLimit = 0.5f;
 
     private static readonly float DashFacingDotThreshold = 0.9f;
@@ -131,9 +131,9 @@ public class AIInputSource : IPlayerInputSource, System.IDisposable
 
         // if they are stuck, charge a dash sometimes to try to unstick them
         float distanceMovedThisFrame = Vector2.Distance(_playerMovement.transform.position, _lastPosition);
-        // A per-frame distance, so with 60 fps anything under 6 units per second counts as stuck;
-        // after 0.5 s of that a ready dash starts charging.
-        if (distanceMovedThisFrame < StuckThreshold)
+        // Scaled by the frame time, so anything under 6 units per second counts as stuck at any
+        // frame rate; after 0.5 s of that a ready dash starts charging.
+        if (distanceMovedThisFrame < StuckThreshold * Time.deltaTime)
         {
             _stuckTimer += Time.deltaTime;
             if (_stuckTimer >= StuckTimeLimit && _playerMovement.IsDashReady())
