@@ -690,6 +690,8 @@ public class PlayerMovement : MonoBehaviour
         transform.localScale = new Vector3(1f, 1f, 1f);
     }
 
+	private bool _velocityScaledForBulletTime;
+
 	private void BulletTimeStartedForPlayer(PlayerPowerUpHandler powerUpHandler, bool isEnabled)
 	{
 		// These bullet-time events are static, so the handler is compared to this player's own.
@@ -702,6 +704,7 @@ public class PlayerMovement : MonoBehaviour
 			// Velocity is scaled down on start and divided by the same multiplier on removal. A
 			// multiplier of zero would make that division blow up.
 			Rigidbody.linearVelocity *= PowerUpHandler.BulletTimeBaseMultiplier;
+			_velocityScaledForBulletTime = true;
 		}
 	}
 
@@ -713,7 +716,7 @@ public class PlayerMovement : MonoBehaviour
 
 			if (!IsDashing)
 			{
-            	Rigidbody.linearVelocity /= previousBulletTimeMultiplier;
+				if (_velocityScaledForBulletTime) Rigidbody.linearVelocity /= previousBulletTimeMultiplier;
 			}
 			else
 			{
@@ -721,6 +724,7 @@ public class PlayerMovement : MonoBehaviour
 				// dash speed isn't inflated.
 				_dashMechanics.ClampDashBulletTimeEnded();
 			}
+			_velocityScaledForBulletTime = false;
         }
     }
 
