@@ -31,6 +31,7 @@ public class MusicLoopingManager : MonoBehaviour
     [SerializeField]
     private ActiveMusicPlayers[] _activeMusicPlayers = new ActiveMusicPlayers[2];
     private AsyncOperationHandle LoadMusicAsyncHandler;
+    private bool _musicChangeInProgress;
 
     private MusicName SongCurrentlyPlaying => _activeMusicPlayers[_activeMusicIndexCurrentlyPlaying].MusicCurrentlyLoaded;
     
@@ -96,6 +97,13 @@ public class MusicLoopingManager : MonoBehaviour
     
     private IEnumerator PlayMusicBasedOnEnumCoroutine(MusicName newMusicEnum, float smoothTransitionTime)
     {
+        // A change still loading or fading finishes first, so two changes never share the load
+        // handle or the next player.
+        while (_musicChangeInProgress)
+        {
+            yield return null;
+        }
+
         // check that the introloop audio file reference exists and that the index is within bounds
         if (newMusicEnum == MusicName.None
             || (int)newMusicEnum >= _introloopMusicFileReferences.Length
@@ -113,16 +121,13 @@ public class MusicLoopingManager : MonoBehaviour
             yield break;
         }
         
+        _musicChangeInProgress = true;
         // Next player index wraps around; with two players it alternates 0, 1, 0, 1.
         var newMusicIndexCurrentlyPlaying = _activeMusicIndexCurrentlyPlaying + 1 >= _activeMusicPlayers.Length ? 0 : _activeMusicIndexCurrentlyPlaying + 1;
         
-        // The handle from the previous load is released before a new load starts, and a frame is
-        // yielded before loading again.
-        if (LoadMusicAsyncHandler.IsValid())
-        {
-            Addressables.Release(LoadMusicAsyncHandler);
-            yield return null;
-        }
+        // The handle from the previous load holds the song now playing; it is released once that
+        // song has faded out.
+        AsyncOperationHandle previousLoad = LoadMusicAsyncHandler;
         
         IntroloopAudio outputAudioFile;
         // A reference that has already finished loading is reused rather than loaded a second
@@ -153,5 +158,12 @@ public class MusicLoopingManager : MonoBehaviour
         // The index flips only after both players are updated, so SongCurrentlyPlaying reports the
         // new song from here on.
         _activeMusicIndexCurrentlyPlaying = newMusicIndexCurrentlyPlaying;
+
+        if (previousLoad.IsValid())
+        {
+            yield return new WaitForSecondsRealtime(smoothTransitionTime);
+            Addressables.Release(previousLoad);
+        }
+        _musicChangeInProgress = false;
     }
 }
