@@ -5,9 +5,9 @@ using System.Collections.Generic;
 /// <summary>
 /// Bot input source: repaths toward a goal chosen by the level's win condition every
 /// _repathInterval seconds, follows the returned waypoints each tick, and drives dash charging
-/// itself.
+/// itself. Must be disposed to detach from the pause event and remove its Seeker.
 /// </summary>
-public class AIInputSource : IPlayerInputSource
+public class AIInputSource : IPlayerInputSource, System.IDisposable
 {
     private Vector2 _currentMovementInput = Vector2.zero;
 
@@ -31,7 +31,7 @@ public class AIInputSource : IPlayerInputSource
     private Vector2 _lastPosition;
     private float _stuckTimer = 0f;
 
-    private const float StuckThreshold = 0.1f;
+    private const float StuckThreshold = 6f; // units per second
     private const float StuckTimeLimit = 0.5f;
 
     private static readonly float DashFacingDotThreshold = 0.9f;
@@ -45,9 +45,14 @@ public class AIInputSource : IPlayerInputSource
         // own path requests.
         _seeker = _playerMovement.gameObject.AddComponent<Seeker>();
         _lastPosition = _playerMovement.transform.position;
-        // Subscribed for the lifetime of the instance; nothing here unsubscribes, so the handler
-        // keeps running while this object is referenced by the event.
+        // Subscribed until Dispose, which PlayerMovement calls when the player is destroyed.
         PauseManager.UnpauseCooldownEnded += ReconcileDashState;
+    }
+
+    public void Dispose()
+    {
+        PauseManager.UnpauseCooldownEnded -= ReconcileDashState;
+        Object.Destroy(_seeker);
     }
 
     private void ReconcileDashState()
@@ -126,9 +131,9 @@ public class AIInputSource : IPlayerInputSource
 
         // if they are stuck, charge a dash sometimes to try to unstick them
         float distanceMovedThisFrame = Vector2.Distance(_playerMovement.transform.position, _lastPosition);
-        // A per-frame distance, so with 60 fps anything under 6 units per second counts as stuck;
-        // after 0.5 s of that a ready dash starts charging.
-        if (distanceMovedThisFrame < StuckThreshold)
+        // Scaled by the frame time, so anything under 6 units per second counts as stuck at any
+        // frame rate; after 0.5 s of that a ready dash starts charging.
+        if (distanceMovedThisFrame < StuckThreshold * Time.deltaTime)
         {
             _stuckTimer += Time.deltaTime;
             if (_stuckTimer >= StuckTimeLimit && _playerMovement.IsDashReady())
