@@ -331,9 +331,7 @@ public abstract class Health : MonoBehaviour
 
     public virtual void FullyHealBetweenRounds() // useful usually if someone beats a level, or a miniboss, or a boss, etc.
     {
-        // Players go back to the rulesets' base max health of 1, which ends a health boost; other
-        // sources keep their own max health.
-        if (this is PlayerHealth) { _maxHealth = 1; }
+        // Keeps the max health; PlayerHealth first puts a player's back to the rulesets' base of 1.
         _currentHealth = _maxHealth;
         ForceStopInvincibility(); // force stop invincibility if they've won
     }

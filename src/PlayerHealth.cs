@@ -151,6 +151,7 @@ public class PlayerHealth : Health
 
     public override void FullyHealBetweenRounds()
     {
+        _maxHealth = 1; // the rulesets' base max health, which ends a health boost
         base.FullyHealBetweenRounds();
         _isStandingInHealthChangeOverTimeRegion = false;
         _healthChangeOverTimeCurrentTimer = 0f;
