@@ -236,7 +236,7 @@ public class AIInputSource : IPlayerInputSource, System.IDisposable
         dashTarget = null;
         // Weight for chasing players rises with mass: 0.8 or below gives 0, 1.0 gives 0.4, 1.3 or
         // above gives 1.
-        float w = Mathf.Clamp01(((_playerMovement.PowerUpHandler?.MassModifier ?? 1f) - 0.8f) * 2);
+        float playerChaseWeight = Mathf.Clamp01(((_playerMovement.PowerUpHandler?.MassModifier ?? 1f) - 0.8f) * 2);
         GameObject[] powerUps = GameObject.FindGameObjectsWithTag("PowerUp");
         GameObject closest = null;
         float bestDist = float.MaxValue;
@@ -288,7 +288,7 @@ public class AIInputSource : IPlayerInputSource, System.IDisposable
 
         // Bullet avoidance is weighted 1.5 against the unit power-up vector, so it dominates when
         // both point apart.
-        return (toPU + toPlayer * w + fleeFromBullets * 1.5f).normalized;
+        return (toPU + toPlayer * playerChaseWeight + fleeFromBullets * 1.5f).normalized;
     }
 
     private Vector2 ComputePointObjectiveDirection(out Vector3? dashTarget)

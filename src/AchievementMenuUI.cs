@@ -421,7 +421,7 @@ public class AchievementMenuUI : MenuController
 
         Vector2 viewportLocalPosition = scrollRect.viewport.rect.center;
         Vector2 childLocalPosition = scrollRect.viewport.InverseTransformPoint(selectedRect.position);
-        Vector2 result = (Vector2)childLocalPosition - (Vector2)viewportLocalPosition;
+        Vector2 offsetFromCenter = childLocalPosition - viewportLocalPosition;
 
         // Get the content size and container size
         Vector2 contentSize = scrollRect.content.rect.size;
@@ -436,7 +436,7 @@ public class AchievementMenuUI : MenuController
             // Calculate normalized scroll position; an item below the centre (negative offset)
             // moves the position toward 0, the bottom
             // Small adjustment to make scrolling feel more natural
-            float scrollDeltaY = result.y / extraHeight;
+            float scrollDeltaY = offsetFromCenter.y / extraHeight;
             float newVerticalPosition = Mathf.Clamp01(scrollRect.verticalNormalizedPosition + (scrollDeltaY * 0.1f));
 
             // Apply smooth scrolling

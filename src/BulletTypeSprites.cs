@@ -34,15 +34,15 @@ public class BulletTypeSprites : ScriptableObject
     /// </summary>
     private void EnsureCorrectRegionListSize()
     {
-        var regionCount = System.Enum.GetValues(typeof(PlanetRegionName));
-        while (regionSprites.Count < regionCount.Length)
+        var regionValues = System.Enum.GetValues(typeof(PlanetRegionName));
+        while (regionSprites.Count < regionValues.Length)
         {
             // Pads with entries whose region is the enum value at that position, which assumes the
             // enum values run 0, 1, 2 and so on without gaps.
             regionSprites.Add(new RegionSpriteMapping { region = (PlanetRegionName)regionSprites.Count});
         }
 
-        while (regionSprites.Count > regionCount.Length)
+        while (regionSprites.Count > regionValues.Length)
         {
             regionSprites.RemoveAt(regionSprites.Count - 1);
         }

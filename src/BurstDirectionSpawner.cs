@@ -30,11 +30,11 @@ public class BurstDirectionSpawner : BulletSpawner<BurstDirectionExternalFirePar
     {
         if (_maxRandomAngle < _minRandomAngle)
         {
-            float temp = _minRandomAngle;
-            float temp2 = _maxRandomAngle;
+            float oldMin = _minRandomAngle;
+            float oldMax = _maxRandomAngle;
 
-            _maxRandomAngle = temp;
-            _minRandomAngle = temp2;
+            _maxRandomAngle = oldMin;
+            _minRandomAngle = oldMax;
         }
     }
 

@@ -263,9 +263,9 @@ public class DashMechanics : MonoBehaviour
     {
         // The sprite faces +90° from the rotation's z angle. movementInput is not used here.
         float angle = (rotation.eulerAngles.z + 90) * Mathf.Deg2Rad;
-        Vector2 unalteredMovementInput = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
+        Vector2 facingDirection = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
 
-        return unalteredMovementInput.normalized;
+        return facingDirection.normalized;
     }
 
     private void ResetVeloictyBasedOnMostRecentDash(int playerNumber)
@@ -293,11 +293,11 @@ public class DashMechanics : MonoBehaviour
         // Static bodies get no push. They fall through to the reflection branch.
         if(IsDashing && collision.rigidbody != null && collision.rigidbody.bodyType != RigidbodyType2D.Static)
         {
-            Vector2 dashDirection = collision.transform.position - transform.position;
-            dashDirection.Normalize();
+            Vector2 pushDirection = collision.transform.position - transform.position;
+            pushDirection.Normalize();
 
             // Collision knockback is 30% of the full dash impulse.
-            collision.rigidbody.AddForce((TotalDashSpeedIncludingMostRecentDashHeldTimeMultiplier * _playerMovement.Rigidbody.mass * 0.3f) * dashDirection, ForceMode2D.Impulse);
+            collision.rigidbody.AddForce((TotalDashSpeedIncludingMostRecentDashHeldTimeMultiplier * _playerMovement.Rigidbody.mass * 0.3f) * pushDirection, ForceMode2D.Impulse);
 
             if(PlayerManager.Instance.IsPlayingVersusTeamMode && IsFullyChargedDash && collision.rigidbody.gameObject.TryGetComponent(out PlayerMovement otherPlayerMovement))
             {

@@ -229,14 +229,14 @@ public abstract class Health : MonoBehaviour
             return;
         }
 
-        int pointsToAwardForDefeatOnDuration = 0;
+        int pointsToAwardOnDefeat = 0;
         if (PlayerEarnPointsForAnyDamageDealt)
         {
             // A finishing blow awards only the health that was left, not the full amount. For
             // example, 2 health hit for 5 earns 2 points, passed on to HandleDeath.
             if (_currentHealth <= amount)
             {
-                pointsToAwardForDefeatOnDuration = _currentHealth;
+                pointsToAwardOnDefeat = _currentHealth;
             }
             else if (playerMovement != null && amount > 0)
             {
@@ -259,7 +259,7 @@ public abstract class Health : MonoBehaviour
 
         if (isNowDefeated)
         {
-            HandleDeath(playerMovement, pointsToAwardForDefeatOnDuration, playerDirectlyCausedDamageViaDash);
+            HandleDeath(playerMovement, pointsToAwardOnDefeat, playerDirectlyCausedDamageViaDash);
         }
         else
         {

@@ -110,17 +110,17 @@ public class HowToPlayMenuController : MenuController
         screenshotRect.sizeDelta = sizeToUse;
         
         // Configure aspect ratio preservation
-        var aspectRatio = _detailScreenshotImage.GetComponent<AspectRatioFitter>();
-        if (aspectRatio != null)
+        var aspectRatioFitter = _detailScreenshotImage.GetComponent<AspectRatioFitter>();
+        if (aspectRatioFitter != null)
         {
             // When an AspectRatioFitter is present it can override the size set above.
-            aspectRatio.enabled = _preserveAspectRatio;
+            aspectRatioFitter.enabled = _preserveAspectRatio;
             if (_preserveAspectRatio && tipCard.ScreenshotSprite != null)
             {
-                aspectRatio.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
+                aspectRatioFitter.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
                 // Calculate the aspect ratio from the sprite
                 float spriteAspect = (float)tipCard.ScreenshotSprite.rect.width / tipCard.ScreenshotSprite.rect.height;
-                aspectRatio.aspectRatio = spriteAspect;
+                aspectRatioFitter.aspectRatio = spriteAspect;
             }
         }
     }

@@ -843,17 +843,17 @@ public class LevelManager : MonoBehaviour
     {
         //IMPORTANT -- Tilemap should be the last step of any level workup -- so that certain behaviors (ground reset) get a chance to trigger off of it
         //using events instead of specifically getting a refernce to the tilemap is recommended...
-        var _gridTilemapHolder = FindAnyObjectByType<GridTilemapHolder>();
-        if (_gridTilemapHolder == null)
+        var gridTilemapHolder = FindAnyObjectByType<GridTilemapHolder>();
+        if (gridTilemapHolder == null)
         {
             Debug.LogError("No GridTilemapHolder found in the current scene.");
         }
         else
         {
-            _activeTilemap = _gridTilemapHolder.GroundTilemapForSpecialEffects;
+            _activeTilemap = gridTilemapHolder.GroundTilemapForSpecialEffects;
             if (_activeTilemap == null)
             {
-                Debug.LogError($"GridTilemapHolder found and but no ground tilemap specified. GridTilemapHolder is: {_gridTilemapHolder}");
+                Debug.LogError($"GridTilemapHolder found and but no ground tilemap specified. GridTilemapHolder is: {gridTilemapHolder}");
             }
         }
 

@@ -15,7 +15,7 @@ public class NonPlayerObjectSpawner : GenericSpawner<NonPlayerObjectSpawningCust
     {
         // The arguments reach Configure in this order: the custom data first, then the lifetime.
         // Configure rejects any other order.
-        GameObject spawnedBulletObject = _nonPlayerObjectPool.GetObject(selectedObject, spawnedObjectLifetime);
-        spawnedBulletObject.transform.position = spawnPosition;
+        GameObject spawnedObject = _nonPlayerObjectPool.GetObject(selectedObject, spawnedObjectLifetime);
+        spawnedObject.transform.position = spawnPosition;
     }
 }

@@ -157,10 +157,10 @@ public class ObjectVisualsHandler
         if (brightenssForDisabledToUse < 1f)
         {
             Task lerpTask = null;
-            var redValue = turnOn ? brightenssForDisabledToUse : 2f;
-            var blueValue = turnOn ? 1f : brightenssForDisabledToUse;
+            var startBrightness = turnOn ? brightenssForDisabledToUse : 2f;
+            var endBrightness = turnOn ? 1f : brightenssForDisabledToUse;
             var lerpTime = turnOn ? 0.1f : 0.2f;
-            SharedMaterial.SetupTaskToLerpBrightnessToPointHueShift(ref lerpTask, 1f, redValue, blueValue, lerpTime);
+            SharedMaterial.SetupTaskToLerpBrightnessToPointHueShift(ref lerpTask, 1f, startBrightness, endBrightness, lerpTime);
         
             // The task is only set up this frame, so one frame passes before its end is awaited.
             yield return null;
@@ -168,8 +168,8 @@ public class ObjectVisualsHandler
 
             if (turnOn)
             {
-                // Turning on ends with a second lerp to red 2, the same value that turning off
-                // targets.
+                // Turning on ends with a second lerp of the brightness from 2 back to 1; 2 is
+                // also where turning off starts.
                 SharedMaterial.SetupTaskToLerpBrightnessToPointHueShift(ref lerpTask, 1f, 2f, 1f, 0.1f);
         
                 yield return null;

@@ -83,9 +83,9 @@ public class PlayerHealthContainer : MonoBehaviour
         _playerOutOverlayGameObject.SetActive(false);
         // The copy gives this text its own material, so changing the outline colour does not
         // affect other text sharing the original material.
-        Material piestPointsMat = new Material(_earnedPointsPopupText.fontMaterial);
-        _earnedPointsPopupText.fontMaterial = piestPointsMat;
-        piestPointsMat.SetColor("_OutlineColor", Color.black);
+        Material earnedPointsPopupMaterial = new Material(_earnedPointsPopupText.fontMaterial);
+        _earnedPointsPopupText.fontMaterial = earnedPointsPopupMaterial;
+        earnedPointsPopupMaterial.SetColor("_OutlineColor", Color.black);
 
         
         // Set default values

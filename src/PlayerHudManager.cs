@@ -317,7 +317,7 @@ public class PlayerHudManager : MonoBehaviour
         {
             for (int rank = maxRank; rank >= minRank; rank--)
             {
-                bool playerDisplayedRankingInhrankingUp = false;
+                bool playerDisplayedRankingUpThisRank = false;
                 List<int> allPlayersInHigherPlaces = new();
                 
                 for (int i = 0; i < playerCount; i++)
@@ -335,7 +335,7 @@ public class PlayerHudManager : MonoBehaviour
                     if (currentRankings[i] == rank)
                     {
                         _playerHealthContainers[i].TriggerDisplayingRanking(rank);
-                        playerDisplayedRankingInhrankingUp = true;
+                        playerDisplayedRankingUpThisRank = true;
                         
                         if (rank == 1)
                         {
@@ -344,21 +344,21 @@ public class PlayerHudManager : MonoBehaviour
                         }
                         else
                         {
-                            var normalGrowVal = rank switch
+                            var scaleModifier = rank switch
                             {
                                 2 => 2.5f,
                                 3 => 2f,
                                 _ => 1.5f
                             };
                             
-                            OnGrowPlayersInHigherPlaces?.Invoke(allPlayersInHigherPlaces, normalGrowVal);
+                            OnGrowPlayersInHigherPlaces?.Invoke(allPlayersInHigherPlaces, scaleModifier);
                         }
                     }
                 }
                 
                 
                 
-                if (playerDisplayedRankingInhrankingUp)
+                if (playerDisplayedRankingUpThisRank)
                 {
                     SoundManager.PlaySound(SoundType.EarnPoints);
                     // There is no pause after ranks 2 and 1, so the top two land together at the

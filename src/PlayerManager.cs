@@ -520,19 +520,19 @@ public class PlayerManager : MonoBehaviour {
     }
     private void ResetPlayerDefeatStates() {
         //Reset the defeat timestamp between rounds.
-        foreach (int playerModelIndex in _playerData.Keys) {
-            _playerData[playerModelIndex].DefeatTimestamp = -1;
+        foreach (int playerNumber in _playerData.Keys) {
+            _playerData[playerNumber].DefeatTimestamp = -1;
         }
     }
 
     private void HandlePlayerDefeated(PlayerMovement playerInstance, bool willBeRevived) {
         if (willBeRevived) { return; }
 
-        int characterModelIndex = playerInstance.PlayerNumber;
+        int playerNumber = playerInstance.PlayerNumber;
         // Only records the first defeat in a round. A timestamp of -1 or 0 passes this check,
         // while a real Time.time above 1 second blocks repeats.
-        if (_playerData.ContainsKey(characterModelIndex) && _playerData[characterModelIndex].DefeatTimestamp <= 1.0f) {
-            _playerData[characterModelIndex].DefeatTimestamp = Time.time;
+        if (_playerData.ContainsKey(playerNumber) && _playerData[playerNumber].DefeatTimestamp <= 1.0f) {
+            _playerData[playerNumber].DefeatTimestamp = Time.time;
             CheckForRoundEnd();
         }
     }

@@ -54,7 +54,7 @@ public class PowerUpComponent : MonoBehaviour, IPoolable
 
     /// <summary>
     /// Expects PowerUpData and a float lifetime in seconds; an optional bool plus two floats at
-    /// indexes 2 to 4 control jitter movement. Any other shape sends the object straight back.
+    /// indexes 2 to 4 (move or not, speed, direction change interval) control its movement. Any other shape sends the object straight back.
     /// </summary>
     public void Configure(params object[] parameters)
     {
@@ -73,11 +73,11 @@ public class PowerUpComponent : MonoBehaviour, IPoolable
             
             // Handle the movement toggle
             if (parameters.Length >= 5 && parameters[2] is bool enableMovement && 
-                parameters[3] is float horizontalJitterRange && parameters[4] is float verticalJitterRange)
+                parameters[3] is float movementSpeed && parameters[4] is float directionChangeInterval)
             {
                 if (enableMovement && _powerUpMovement != null)
                 {
-                    _powerUpMovement.Initialize(horizontalJitterRange, verticalJitterRange);
+                    _powerUpMovement.Initialize(movementSpeed, directionChangeInterval);
                 }
                 else if (_powerUpMovement != null)
                 {

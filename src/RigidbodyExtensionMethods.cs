@@ -7,8 +7,8 @@ public static class RigidbodyExtensionMethods
         // The force scales with the gap between desired and current velocity, times mass, so
         // bodies of any mass converge alike. E.g. desired (5,0), current (3,0), mass 2 gives force
         // (4,0).
-        Vector2 targetVelocity = (inputDirection * speed) - rigidbody.linearVelocity;
-        rigidbody.AddForce(targetVelocity * rigidbody.mass, ForceMode2D.Force);
+        Vector2 velocityDifference = (inputDirection * speed) - rigidbody.linearVelocity;
+        rigidbody.AddForce(velocityDifference * rigidbody.mass, ForceMode2D.Force);
     }
 
     public static void RotateInDirectionOfInput(this Rigidbody2D rigidbody, Vector2 inputDirection)
@@ -60,13 +60,13 @@ public static class RigidbodyExtensionMethods
         }
     }
 
-    public static void MaintainConstantSpeed(this Rigidbody2D rigidbody, float forceMultiplier)
+    public static void MaintainConstantSpeed(this Rigidbody2D rigidbody, float speed)
     {
         if (rigidbody.linearVelocity.magnitude > 0)
         {
-            // Keeps the current direction but forces the speed to exactly forceMultiplier; a body
+            // Keeps the current direction but sets the speed to exactly the given speed; a body
             // at rest is left alone.
-            rigidbody.linearVelocity = rigidbody.linearVelocity.normalized * forceMultiplier;
+            rigidbody.linearVelocity = rigidbody.linearVelocity.normalized * speed;
         }
     }
 

@@ -77,18 +77,18 @@ public class SettingsMenuController : MenuController
     protected override void OnEnable()
     {
         base.OnEnable();
-        OverallGameSettings gameSettingsManager = GameManager.Instance.GameSettingsManager.OverallGameSettings;
+        OverallGameSettings settings = GameManager.Instance.GameSettingsManager.OverallGameSettings;
 
         // Plain value assignment fires the slider callbacks, which also save the settings.
-        _masterVolumeSlider.value = gameSettingsManager.masterVolume;
-        _musicVolumeSlider.value = gameSettingsManager.musicVolume;
-        _sfxVolumeSlider.value = gameSettingsManager.sfxVolume;
-        _uiVolumeSlider.value = gameSettingsManager.uiVolume;
-        gameSettingsManager.ApplyVolumeSettings();
+        _masterVolumeSlider.value = settings.masterVolume;
+        _musicVolumeSlider.value = settings.musicVolume;
+        _sfxVolumeSlider.value = settings.sfxVolume;
+        _uiVolumeSlider.value = settings.uiVolume;
+        settings.ApplyVolumeSettings();
 
-        _fullscreenToggle.SetIsOnWithoutNotify(gameSettingsManager.fullscreen);
-        _allowDuplicatePlayerColorsToggle.SetIsOnWithoutNotify(gameSettingsManager.allowDuplicatePlayerColors);
-        _nameTagsEnabledToggle.SetIsOnWithoutNotify(gameSettingsManager.nameTagsEnabled);
+        _fullscreenToggle.SetIsOnWithoutNotify(settings.fullscreen);
+        _allowDuplicatePlayerColorsToggle.SetIsOnWithoutNotify(settings.allowDuplicatePlayerColors);
+        _nameTagsEnabledToggle.SetIsOnWithoutNotify(settings.nameTagsEnabled);
 
         InitializeResolutionSelector();
     }

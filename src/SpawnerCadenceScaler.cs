@@ -25,10 +25,8 @@ public class SpawnerCadenceScaler
         // the larger.
         if (minMultiplier > maxMultiplier)
         {
-            float temp = maxMultiplier;
-            float temp2 = minMultiplier;
-            _minMultiplier = temp;
-            _maxMultiplier = temp2;
+            _minMultiplier = maxMultiplier;
+            _maxMultiplier = minMultiplier;
         }
         else
         {

@@ -20,7 +20,7 @@ public class Task
 
     /// <summary>
     /// Constructor for the Task. Encapsulates a Coroutine for controllable execution.
-    /// MAY ONLY CONTAIN OR BUT ALSO CONTAIN STEPS FROM THE FOLLOWING LIST:
+    /// The coroutine may yield any of the following:
     //      null
     //      
     //      WaitForEndOfFrame
@@ -33,11 +33,11 @@ public class Task
     //      Task, which is actually a wrapper around TaskState,
     //      Another Coroutine by the function call method
     /// </summary>
-    /// <param name="c">An instance of a Coroutine. Its works with either or both of IEnumerator and yield statement.</param>
+    /// <param name="coroutine">The coroutine to run: an IEnumerator, usually from a method with yield statements.</param>
     /// <param name="autoStart">Boolean that indicates when the coroutine will start.</param>
-    public Task(IEnumerator c, bool autoStart = true)
+    public Task(IEnumerator coroutine, bool autoStart = true)
     {
-        task = TaskManager.CreateTask(c);
+        task = TaskManager.CreateTask(coroutine);
         // Finished is hooked up before Start, so the wrapper's event is wired before the coroutine
         // can run.
         task.Finished += TaskFinished;

@@ -43,35 +43,35 @@ public class WinConditionContainerAnimator : MonoBehaviour
     {
         // Keys into the win-condition localization table; unhandled conditions fall back to the
         // Survive key.
-        var messageText = "Survive";
-        object[] messageTextValues = null;
+        var messageKey = "Survive";
+        object[] messageArgs = null;
         
         switch (levelWinCondition)
         {
             case LevelWinCondition.Survive:
                 break;
             case LevelWinCondition.ReachPointTotal:
-                messageText = "ReachPointTotal";
-                messageTextValues = new object[] { LevelManager.Instance.PointsNeededToWinCurrentLevel };
+                messageKey = "ReachPointTotal";
+                messageArgs = new object[] { LevelManager.Instance.PointsNeededToWinCurrentLevel };
                 break;
             case LevelWinCondition.EarnMostPointsTimed:
                 if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.FullCoop)
                 {
-                    messageText = "EarnMostPointsTimed_Coop";
-                    messageTextValues = new object[] { LevelManager.Instance.PointsNeededToWinCurrentLevel };
+                    messageKey = "EarnMostPointsTimed_Coop";
+                    messageArgs = new object[] { LevelManager.Instance.PointsNeededToWinCurrentLevel };
                 }
                 else
                 {
-                    messageText = "EarnMostPointsTimed_Versus";
+                    messageKey = "EarnMostPointsTimed_Versus";
                 }
                 break;
             case LevelWinCondition.DefeatNonPlayerHealths:
-                messageText = "DefeatNonPlayerHealths";
+                messageKey = "DefeatNonPlayerHealths";
                 break;
         }
         
         // Only keys that carry a value, like the point target, are formatted with arguments.
-        _winConditionText.text = messageTextValues != null ? messageText.Localize(LocalizedTable.WinConditionText, messageTextValues) : messageText.Localize(LocalizedTable.WinConditionText);
+        _winConditionText.text = messageArgs != null ? messageKey.Localize(LocalizedTable.WinConditionText, messageArgs) : messageKey.Localize(LocalizedTable.WinConditionText);
 
         _winConditionContainer.SetActive(true);
         StartCoroutine(AnimateToHUD());
