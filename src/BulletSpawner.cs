@@ -105,7 +105,7 @@ public abstract class BulletSpawner<ExternalFireParamsChildClass> : NonPlayerObj
     /// <summary>
     /// Set in Start and on difficulty change; without difficulty it equals _fireIntervalMs.
     /// </summary>
-    private float FireIntervalMs_DifficultyScaled;
+    private float _fireIntervalMs_DifficultyScaled;
     
     /// <summary>
     /// Counts down in milliseconds and is reset to the scaled interval after each shot, so the
@@ -160,8 +160,8 @@ public abstract class BulletSpawner<ExternalFireParamsChildClass> : NonPlayerObj
             RotateSpawnerInstant(TargetFireAngle - 90f);
         
         // Uses the same formula as ReapplyDifficultyAdjustments; change both together.
-        FireIntervalMs_DifficultyScaled = _ignoreDifficulty ? _fireIntervalMs : DifficultyScaler.InvertedScaleWithDampen(_fireIntervalMs, 0.75f, 0.5f, 1.5f);
-        _timeBeforeNextFireMs = FireIntervalMs_DifficultyScaled;
+        _fireIntervalMs_DifficultyScaled = _ignoreDifficulty ? _fireIntervalMs : DifficultyScaler.InvertedScaleWithDampen(_fireIntervalMs, 0.75f, 0.5f, 1.5f);
+        _timeBeforeNextFireMs = _fireIntervalMs_DifficultyScaled;
         
         ApplyDifficultyScaledDamage();
         
@@ -261,7 +261,7 @@ public abstract class BulletSpawner<ExternalFireParamsChildClass> : NonPlayerObj
             // Holds off smooth rotation for 0.1 seconds so the sprite does not visibly swing
             // straight after the instant snap.
             _bulletSpawnedVisualDelayTimer = BulletSpawnedVisualDelayMaxTime;
-            _timeBeforeNextFireMs = FireIntervalMs_DifficultyScaled;
+            _timeBeforeNextFireMs = _fireIntervalMs_DifficultyScaled;
         }
         
         if (_allowRotationForFireDirection && _bulletSpawnedVisualDelayTimer <= 0f) // bug seems (visually) after firing bullets, we can use a delayed rotation lerp cooldown to reduce bug. We use cooldown vs. delaying the rotation here to keep rotation snappy. Now issue of instantly rotating to target angle on fire but lerping to target angle visually for cosmetic purposes/issue
@@ -276,7 +276,7 @@ public abstract class BulletSpawner<ExternalFireParamsChildClass> : NonPlayerObj
     /// </summary>
     private void ReapplyDifficultyAdjustments()
     {
-        FireIntervalMs_DifficultyScaled = _ignoreDifficulty ? _fireIntervalMs : DifficultyScaler.InvertedScaleWithDampen(_fireIntervalMs, 0.75f, 0.5f, 1.5f);
+        _fireIntervalMs_DifficultyScaled = _ignoreDifficulty ? _fireIntervalMs : DifficultyScaler.InvertedScaleWithDampen(_fireIntervalMs, 0.75f, 0.5f, 1.5f);
         ApplyDifficultyScaledDamage();
         // Cadence is worked out again from the scaler's stored base, not from the already scaled
         // count, so repeated changes do not build on each other.

@@ -60,7 +60,7 @@ public abstract class GenericSpawner<T> : MonoBehaviour
     /// </summary>
     protected virtual void Start()
     {
-        StartCoroutine(SpawnPowerUps());
+        StartCoroutine(SpawnObjects());
         InitializeSpawnRegionsHelper();
         FilterSpawnOptions();
     }
@@ -87,8 +87,7 @@ public abstract class GenericSpawner<T> : MonoBehaviour
     /// </summary>
     protected virtual void FilterSpawnOptions()
     {
-        // Create a method that will be called during the Start phase to filter the available
-        // objects that can be spawned.
+        // The base class spawns from the full lists.
     }
 
     private void InitializeSpawnRegionsHelper()
@@ -112,16 +111,16 @@ public abstract class GenericSpawner<T> : MonoBehaviour
     /// Runs for the lifetime of this component; stopping coroutines or disabling the object is the
     /// only way to end it.
     /// </summary>
-    private IEnumerator SpawnPowerUps()
+    private IEnumerator SpawnObjects()
     {
         while (true)
         {
             yield return new WaitForSeconds(_timeBetweenSpawnsSeconds);
-            TrySpawnPowerUp();
+            TrySpawnObject();
         }
     }
 
-    private void TrySpawnPowerUp()
+    private void TrySpawnObject()
     {
         // Items still in their warning delay have not been handed to the subclass yet, so they may
         // not be counted here.
@@ -264,8 +263,8 @@ public abstract class GenericSpawner<T> : MonoBehaviour
         public bool IsUsingSinglePlayerOverride => _useSinglePlayerList && HasSinglePlayerOverrideConfigured;
 
         /// <summary>
-        /// Cache layer index in GenericSpawner and set here
-        /// Call the method in the generic spawner
+        /// Makes the region's collider a trigger on the given layer; GenericSpawner looks the
+        /// layer up once for all its regions.
         /// </summary>
         public void InitializeCollider(int ignoreRaycastLayerIndex)
         {

@@ -64,14 +64,14 @@ public class LevelManager : MonoBehaviour
     List<PlanetRegionName> _planetPlayOrder = new List<PlanetRegionName>();
     HashSet<PlanetRegionName> _playedPlanets = new HashSet<PlanetRegionName>();
     List<int> _levelIndicesInCurrentRegion = new List<int>();
-    bool _versusRougeTransitionToNewPlanet = false;
+    bool _coopRougeTransitionToNewPlanet = false;
 
     /// <summary>
     /// Maps the position in the play order to the actual level index; with RandomizeLevelOrder off
     /// this is the identity, e.g. position 2 gives level 2, while shuffled [3,0,2,1] gives level 2
     /// for position 2 and level 3 for position 0.
     /// </summary>
-    int _currentLevelIndexRandomOrderAdjusted
+    int CurrentLevelIndexRandomOrderAdjusted
     {
         get
         {
@@ -86,7 +86,7 @@ public class LevelManager : MonoBehaviour
         {
             // The debug loop bypasses the shuffled mapping because _currentLevelIndex then already
             // holds a raw level index.
-            return ReplaySameLevelEndlesslyDEBUG ? _currentLevelIndex : _currentLevelIndexRandomOrderAdjusted;
+            return ReplaySameLevelEndlesslyDEBUG ? _currentLevelIndex : CurrentLevelIndexRandomOrderAdjusted;
         }
     }
 
@@ -368,7 +368,7 @@ public class LevelManager : MonoBehaviour
         _currentPlanetIndex = 0;
         _currentRegion = _planetPlayOrder[_currentPlanetIndex];
         OnPlanetRegionChanged?.Invoke(_currentRegion, true);
-        _versusRougeTransitionToNewPlanet = false;
+        _coopRougeTransitionToNewPlanet = false;
         SetLevelOrderForCurrentRegion();
 
         // Goes through the same fade-out path as a finished round, so the first level loads
@@ -488,8 +488,8 @@ public class LevelManager : MonoBehaviour
         // FullCoop stays on the same scene between rounds and hands control to coop listeners
         // instead of loading a level; the planet-change flag, set at game start and after a
         // planet's final round, forces the normal scene-loading path.
-        _versusRougeTransitionToNewPlanet = PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.FullCoop && IsFinalCoopRoundOnPlanet;
-        if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.FullCoop && !_versusRougeTransitionToNewPlanet)
+        _coopRougeTransitionToNewPlanet = PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.FullCoop && IsFinalCoopRoundOnPlanet;
+        if (PlayerManager.Instance.PlayerTeamMode == PlayerTeamMode.FullCoop && !_coopRougeTransitionToNewPlanet)
         {
             Debug.Log($"FullCoop mode detected - using coop round transition (NOT calling LoadNextLevel!)");
 
@@ -592,7 +592,7 @@ public class LevelManager : MonoBehaviour
 
             // After the last level of a planet, or a co-op planet's final round, the next planet in
             // the play order is used, wrapping to the first so play never runs out of levels.
-            if (_currentLevelIndex >= _levelIndicesInCurrentRegion.Count || (_versusRougeTransitionToNewPlanet && _currentLevelIndex > 0))
+            if (_currentLevelIndex >= _levelIndicesInCurrentRegion.Count || (_coopRougeTransitionToNewPlanet && _currentLevelIndex > 0))
             {
                 // Mark this planet as played
                 _playedPlanets.Add(_currentRegion);
@@ -749,7 +749,7 @@ public class LevelManager : MonoBehaviour
         _currentLevelIndex = 0;
         _roundsPlayed = 0;
         _currentPlanetIndex = 0;
-        _versusRougeTransitionToNewPlanet = false;
+        _coopRougeTransitionToNewPlanet = false;
         _playedPlanets = new HashSet<PlanetRegionName>();
         _levelIndicesInCurrentRegion = new List<int>();
         _activeTilemap = null;

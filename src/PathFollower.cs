@@ -14,7 +14,7 @@ public class PathFollower : MonoBehaviour, IPausable
 
     private int _currentIndex = 0;  // Tracks the current target point
     private bool _isReversing = false; // For Ping-Pong movement
-    private bool _isPaused = false;    // For pausing at points
+    private bool _isPausedAtPoint = false;    // For pausing at points
     public bool IsPaused { get; private set; }
 
     private NonPlayerHealth _nonPlayerHealth;
@@ -37,7 +37,7 @@ public class PathFollower : MonoBehaviour, IPausable
         if (_nonPlayerHealth != null && _nonPlayerHealth.IsDefeated) return;
         // The external pause and the point pause are separate flags, so a Resume call does not cut
         // a point pause short.
-        if (IsPaused || _isPaused || pathPoints.Length == 0 || LevelManager.Instance.MovementIsFrozen) return;
+        if (IsPaused || _isPausedAtPoint || pathPoints.Length == 0 || LevelManager.Instance.MovementIsFrozen) return;
 
         MoveAlongPath();
     }
@@ -76,7 +76,7 @@ public class PathFollower : MonoBehaviour, IPausable
         // Optional pause
         if (pauseAtPoints > 0f)
         {
-            _isPaused = true;
+            _isPausedAtPoint = true;
             // The index still advances below, so the object heads to the next point once the pause
             // ends.
             Invoke(nameof(ResumePointPause), pauseAtPoints);
@@ -119,7 +119,7 @@ public class PathFollower : MonoBehaviour, IPausable
 
     private void ResumePointPause()
     {
-        _isPaused = false;
+        _isPausedAtPoint = false;
     }
 
     public enum MovementType

@@ -27,7 +27,7 @@ public class SteamAchievementWrapper : MonoBehaviour
 
     #region Private State
 
-    private bool _steamInitialized = false;
+    private bool _statsReceived = false;
     /// <summary>
     /// Callback handles are kept in fields so they stay referenced while the component lives.
     /// </summary>
@@ -123,7 +123,7 @@ public class SteamAchievementWrapper : MonoBehaviour
                 // Only set here and never cleared; every public method except unlock's debug gate
                 // relies on it, so nothing reaches the stats API until stats for this app arrive
                 // with OK.
-                _steamInitialized = true;
+                _statsReceived = true;
                 Log("Successfully received user stats from Steam.");
             }
             else
@@ -187,7 +187,7 @@ public class SteamAchievementWrapper : MonoBehaviour
             return;
         }
 
-        if (!_steamInitialized)
+        if (!_statsReceived)
         {
             LogWarning($"Cannot unlock Steam achievement '{achievementID}': Waiting for Steam stats to be received.");
             return;
@@ -233,7 +233,7 @@ public class SteamAchievementWrapper : MonoBehaviour
     /// <returns>True if the achievement is unlocked on Steam</returns>
     public bool IsSteamAchievementUnlocked(string achievementID)
     {
-        if (!SteamManager.Initialized || !_steamInitialized)
+        if (!SteamManager.Initialized || !_statsReceived)
         {
             // False means locked or unavailable; use IsSteamAvailable to tell them apart.
             return false;
@@ -257,7 +257,7 @@ public class SteamAchievementWrapper : MonoBehaviour
     public void ClearSteamAchievement(string achievementID)
     {
         // Unlike unlock, this is not gated by DebugGlobals.EnableAchievementsAndStatTracking.
-        if (!SteamManager.Initialized || !_steamInitialized)
+        if (!SteamManager.Initialized || !_statsReceived)
         {
             LogWarning($"Cannot clear Steam achievement '{achievementID}': Steam is not initialized.");
             return;
@@ -281,7 +281,7 @@ public class SteamAchievementWrapper : MonoBehaviour
     /// </summary>
     public void ResetAllSteamAchievements()
     {
-        if (!SteamManager.Initialized || !_steamInitialized)
+        if (!SteamManager.Initialized || !_statsReceived)
         {
             LogWarning("Cannot reset Steam achievements: Steam is not initialized.");
             return;
@@ -306,7 +306,7 @@ public class SteamAchievementWrapper : MonoBehaviour
     /// <returns>True if Steam achievements can be used</returns>
     public bool IsSteamAvailable()
     {
-        return SteamManager.Initialized && _steamInitialized;
+        return SteamManager.Initialized && _statsReceived;
     }
 
     #endregion

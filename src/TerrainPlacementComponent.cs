@@ -554,9 +554,9 @@ public class TerrainPlacementComponent : MonoBehaviour
     }
 
     /// <summary>
-    /// Gets the current placement quantity range.
+    /// Rolls how many tiles a placement lays, within the placement quantity range.
     /// </summary>
-    public int GetPlacementQuantityRange()
+    public int GetRandomPlacementQuantity()
     {
         // Returns one random sample from the range, not the range bounds.
         return Random.Range(minTilesToPlace, maxTilesToPlace + 1);
@@ -579,6 +579,6 @@ public class TerrainPlacementComponent : MonoBehaviour
     [ContextMenu("Test Placement Quantity")]
     private void DebugTestPlacementQuantity()
     {
-        Debug.Log($"Placement quantity range: {minTilesToPlace}-{maxTilesToPlace}, Next would place: {GetPlacementQuantityRange()}");
+        Debug.Log($"Placement quantity range: {minTilesToPlace}-{maxTilesToPlace}, Next would place: {GetRandomPlacementQuantity()}");
     }
 }
