@@ -456,7 +456,7 @@ public abstract class BulletSpawner<ExternalFireParamsChildClass> : NonPlayerObj
         // Rotation is reset because a boss-controlled spawner rotates the boss transform, not its
         // own.
         transform.rotation = Quaternion.identity; // to avoid issues when adding the child spawner to the multi spawner
-        StartCoroutine(DelayAssignExternalMultiSpawnerVisuals()); // start a coroutine so we can wait for the next frame to do visual assignment with mutator spawner
+        StartCoroutine(DelayAssignExternalMultiSpawnerVisuals()); // start a coroutine so we can wait for the next frame to do visual assignment with the multi spawner
     }
 
     /// <summary>

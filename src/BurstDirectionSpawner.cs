@@ -42,7 +42,7 @@ public class BurstDirectionSpawner : BulletSpawner<BurstDirectionExternalFirePar
     {
         // Adds one bullet before base.Start so cadence scaling starts from the raised count;
         // single-shot spawners are left alone.
-        if (!IgnoreDifficulty && bulletsPerBurst > 1 && PlayerManager.Instance.PlayerCount <= 2) // C4P1 & SP
+        if (!IgnoreDifficulty && bulletsPerBurst > 1 && PlayerManager.Instance.PlayerCount <= 2) // one or two players
             bulletsPerBurst += 1;
         
         // Set before base.Start, which rotates toward TargetFireAngle.

@@ -783,7 +783,7 @@ public class LevelManager : MonoBehaviour
 
         yield return null;
 
-        // Force return all bullets before scene transition to prevent destroyed BulletControllers warnings
+        // Force return all bullets before scene transition to prevent warnings about destroyed bullets
         if (GameManager.Instance?.BulletPoolManager != null)
         {
             GameManager.Instance.BulletPoolManager.ForceReturnAllBullets();
@@ -913,8 +913,8 @@ public class LevelManager : MonoBehaviour
 
 
         // Show level display name intro on first round of a newly loaded level scene.
-        // Must run AFTER OnWinConditionInitialized.Invoke so LevelDisplayPanel always sees the correct
-        // win condition when it receives the OnLevelIntroTextDisplayed event.
+        // Must run AFTER OnWinConditionInitialized.Invoke so the win condition is set up before the
+        // level's name is shown.
         ShowLevelIntroText();
 
         StartCoroutine(HandleLevelStartUI(firstRoundInNewScene));

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 public class ObjectPool : MonoBehaviour
 {
     [SerializeField]
-    private int _initialSize = 6; // Initial size of the pool, used to determine for how many activeObjects should be instantiate in advance.
+    private int _initialSize = 6; // Initial size of the pool, used to determine how many objects should be instantiated in advance.
     
     [SerializeField]
     private GameObject _prefab; // Prefab to be instantiated and stored in the pool, assigned in the inspector.
@@ -25,7 +25,7 @@ public class ObjectPool : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        // Pre-instantiate activeObjects up to the initial size and add them to the pool.
+        // Pre-instantiate objects up to the initial size and add them to the pool.
         for (int i = 0; i < _initialSize; i++)
         {
             GameObject obj = Instantiate(_prefab, transform);

@@ -99,8 +99,8 @@ public class PlayerCustomizationUIMenuManager : UIMenusManager
         }
         else if (newMenu == _accessoriesMenuController)
         {
-            // FaceSet must not be null here, or the property access throws. It is set only by a
-            // randomise or an accessories confirm.
+            // FaceSet is set only by a randomise or an accessories confirm; before that it is the
+            // default face set.
             _playerPreviewManager.AccessoriesSelectMenuOpened((int)_selectedData.Eyes, (int)_selectedData.Hat, (int)_selectedData.FaceSet.characterName); // it would actually just start at position 0 for this anyway...
         }
     }

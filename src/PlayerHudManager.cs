@@ -20,7 +20,7 @@ public class PlayerHudManager : MonoBehaviour
     /// </summary>
     public static readonly float WaitTimeBetweenShowingRankings = 0.6f;
     
-    #region On Non-Player Health Destroyed Transform Exchange Events
+    #region Ranking Display Events
     
     public delegate void VersusEndedFinishedDisplayingRankings();
     public static event VersusEndedFinishedDisplayingRankings OnVersusEndedFinishedDisplayingRankings;

@@ -6,10 +6,6 @@ using UnityEngine;
 /// </summary>
 public class PowerUpMovement : MonoBehaviour
 {
-    /// <summary>
-    /// Moves a pickup in a straight line, picking a new random heading on an interval and
-    /// reflecting off the bounds edges.
-    /// </summary>
     [Header("Movement Settings")]
     [SerializeField] private Vector2 _currentDirection = Vector2.zero;
     [SerializeField] private float _currentSpeed = 0f;

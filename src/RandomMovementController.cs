@@ -649,8 +649,8 @@ public class RandomMovementController : MonoBehaviour, IPausable
     /// </summary>
     private void HandlePathCompleted()
     {
-        // Check if we should stop randomly when reaching destination (a stop leaves none, so the
-        // path missing right after it is no new arrival)
+        // Check if we should stop randomly when reaching destination (a stop clears the last
+        // destination, so the empty path right after it is not a new arrival)
         if (enableRandomStopping && !float.IsInfinity(_lastDestination.x) && UnityEngine.Random.Range(0f, 1f) < stopChance)
         {
             _isStopped = true;
@@ -1822,8 +1822,8 @@ public class RandomMovementController : MonoBehaviour, IPausable
         Vector2 currentPos = transform.position;
         if (!IsWithinPatrolBounds(currentPos))
         {
-            // Outside the box the target is always the exact centre. That centre is not zero, so a
-            // patrol centred on the origin returns zero and no path is requested.
+            // Outside the box the target is always the exact centre, so a patrol centred on the
+            // origin returns zero and no path is requested.
             return patrolCenter; // Return to patrol center
         }
 

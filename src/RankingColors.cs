@@ -1,11 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Static class that defines colors for ranking best individual paths and city infra in debug visualization.
+/// Colours for a player's ranking on the HUD: gold, silver and bronze for the first three places.
 /// </summary>
 public static class RankingColors
 {
-    // Individual path color (for initial squad paths)
     public static readonly Color Gold = new Color(1f, 0.84f, 0f);
     public static readonly Color Silver = new Color(0.75f, 0.75f, 0.75f);
     public static readonly Color Bronze = new Color(0.8f, 0.5f, 0.2f);

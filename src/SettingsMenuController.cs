@@ -238,7 +238,7 @@ public class SettingsMenuController : MenuController
     {
         if (ParentUIMenusManager != null)
         {
-            // Check if we're in MainMenuSys
+            // Check if we're in the main menu
             MainMenuUIManager mainMenuManager = ParentUIMenusManager as MainMenuUIManager;
             if (mainMenuManager != null)
             {

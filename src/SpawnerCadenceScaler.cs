@@ -56,8 +56,7 @@ public class SpawnerCadenceScaler
         int scaledBulletCount = Mathf.RoundToInt(_originalBulletCount * multiplier);
         
         // Example: base 10 with multipliers 0.5 to 2 at difficulty 1 gives t 0.5, multiplier 1.25
-        // and a result of 13, since 12.5 rounds to even 12? No: Mathf.RoundToInt rounds halves to
-        // even, so the result is 12.
+        // and 12.5, which Mathf.RoundToInt rounds to even, so the result is 12.
         return Mathf.Max(_minimumBulletCount, scaledBulletCount);
     }
 }

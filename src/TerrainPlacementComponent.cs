@@ -58,7 +58,7 @@ public class TerrainPlacementComponent : MonoBehaviour
     // Visual effects
     private ParticleSystem _instantiatedParticleEffect;
     /// <summary>
-    /// Nothing in the shown code reads or writes this list.
+    /// Nothing reads or writes this list.
     /// </summary>
     private System.Collections.Generic.List<Vector3Int> _tilesToRemove = new System.Collections.Generic.List<Vector3Int>();
 
