@@ -147,8 +147,7 @@ public abstract class Bullet : DamageSource, IPoolable, IPausable
     private void ResetVisuals()
     {
         _nearingSelfDestructEffectsTriggered = false;
-        Material material = _spriteRenderer.material;
-        material.ToggleFlickerEffect(false, 0.5f, 0.5f, 0.5f);
+        _spriteRenderer.material.ToggleFlickerEffect(false, 0.5f, 0.5f, 0.5f);
         // The sprite is hidden for one frame so the flicker reset shows before it becomes visible
         // again.
         _spriteRenderer.enabled = false;
@@ -180,8 +179,7 @@ public abstract class Bullet : DamageSource, IPoolable, IPausable
         if (_timeSecondsBeforeSelfDestruct <= _nearingSelfDestructTimeRemainingForEffectsToTrigger && !_nearingSelfDestructEffectsTriggered)
         {
             _nearingSelfDestructEffectsTriggered = true;
-            Material material = _spriteRenderer.material;
-            material.ToggleFlickerEffect(true, 0.5f, 0.85f, 0.5f);
+            _spriteRenderer.material.ToggleFlickerEffect(true, 0.5f, 0.85f, 0.5f);
         }
         
         if (_timeSecondsBeforeSelfDestruct <= 0)

@@ -119,7 +119,7 @@ public class HowToPlayMenuController : MenuController
             {
                 aspectRatioFitter.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
                 // Calculate the aspect ratio from the sprite
-                float spriteAspect = (float)tipCard.ScreenshotSprite.rect.width / tipCard.ScreenshotSprite.rect.height;
+                float spriteAspect = tipCard.ScreenshotSprite.rect.width / tipCard.ScreenshotSprite.rect.height;
                 aspectRatioFitter.aspectRatio = spriteAspect;
             }
         }

@@ -37,8 +37,7 @@ public class LevelRegionSO : ScriptableObject
             return null;
         }
 
-        var level = _levels[index];
-        return level;
+        return _levels[index];
     }
 
     /// <summary>

@@ -209,7 +209,7 @@ public class LevelTimer : MonoBehaviour
         if (PlayerManager.Instance.PlayerTeamMode != PlayerTeamMode.FullCoop
             && LevelManager.Instance.CurrentLevelWinCondition != LevelWinCondition.EarnMostPointsTimed) // Check "time elapsed" only matters for Survive and DefeatNonPlayerHealths levels
         {
-            float secondsElapsed = _totalTimeEllapsed.GetMillisecondsForDisplay / (float)1000;
+            float secondsElapsed = _totalTimeEllapsed.GetMillisecondsForDisplay / 1000f;
             if (secondsElapsed >= _startDifficultyChangeAfterSeconds)
             {
                 int thresholdIndex = Mathf.FloorToInt((secondsElapsed - _startDifficultyChangeAfterSeconds) / _difficultyChangeTimeIntervalSeconds);

@@ -112,8 +112,7 @@ public class NonPlayerObject : MonoBehaviour, IToggleable, IPoolable
             return;
         }
         // The force flag only keeps the collider on. It never stops a turn-on from enabling it.
-        bool enableCollider = enable || _forceColliderActiveWhenTurnedOff;
-        _collider.enabled = enableCollider;
+        _collider.enabled = enable || _forceColliderActiveWhenTurnedOff;
     }
 
     private void StopMovement()

@@ -33,15 +33,15 @@ public class OverallGameSettings
     public void Load()
     {
         // Load settings from PlayerPrefs
-        masterVolume = PlayerPrefs.GetFloat("MasterVolume", 1f);
-        musicVolume = PlayerPrefs.GetFloat("MusicVolume", 1f);
+        masterVolume = PlayerPrefs.GetFloat("MasterVolume", DefaultMasterVolume);
+        musicVolume = PlayerPrefs.GetFloat("MusicVolume", DefaultMusicVolume);
         // PlayerPrefs keys use "SFXVolume" and "UIVolume", while the mixer parameters use
         // "SfxVolume" and "UiVolume"; the two sets are matched separately.
-        sfxVolume = PlayerPrefs.GetFloat("SFXVolume", 1f);
-        uiVolume = PlayerPrefs.GetFloat("UIVolume", 1f);
+        sfxVolume = PlayerPrefs.GetFloat("SFXVolume", DefaultSfxVolume);
+        uiVolume = PlayerPrefs.GetFloat("UIVolume", DefaultUiVolume);
         fullscreen = PlayerPrefs.GetInt("Fullscreen", 1) == 1;
-        resolutionWidth = PlayerPrefs.GetInt("ResolutionWidth", 2560);
-        resolutionHeight = PlayerPrefs.GetInt("ResolutionHeight", 1440);
+        resolutionWidth = PlayerPrefs.GetInt("ResolutionWidth", DefaultResolutionWidth);
+        resolutionHeight = PlayerPrefs.GetInt("ResolutionHeight", DefaultResolutionHeight);
         
         // Apply resolution and fullscreen mode
         Screen.SetResolution(resolutionWidth, resolutionHeight, fullscreen);

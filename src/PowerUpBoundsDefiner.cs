@@ -7,8 +7,8 @@ using UnityEngine;
 public class PowerUpBoundsDefiner : MonoBehaviour
 {
     [Header("Bounds Configuration")]
-    [SerializeField] private Vector2 boundsMin = new Vector2(-16f, -8f);
-    [SerializeField] private Vector2 boundsMax = new Vector2(16f, 8f);
+    [SerializeField] private Vector2 boundsMin = DEFAULT_BOUNDS_MIN;
+    [SerializeField] private Vector2 boundsMax = DEFAULT_BOUNDS_MAX;
     [SerializeField] private bool showBoundsInEditor = true;
 
     [Header("Debug")]
