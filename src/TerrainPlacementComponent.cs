@@ -317,8 +317,8 @@ public class TerrainPlacementComponent : MonoBehaviour
         // First check tile priority - can't replace higher priority tiles
         var existingTile = _activeTilemap.GetTile<TerrainTile>(position);
         // In sequential mode the preview is the tile this position will get, read without
-        // advancing the index.
-        var newTile = useRandomSelection ? GetNextTile() : availableTiles[(_currentTileIndex + positionsFoundBefore) % availableTiles.Length]; // Preview the tile we'd place
+        // advancing the index; with no tiles GetNextTile previews none, as it always did.
+        var newTile = useRandomSelection || availableTiles.Length == 0 ? GetNextTile() : availableTiles[(_currentTileIndex + positionsFoundBefore) % availableTiles.Length]; // Preview the tile we'd place
         
         // With no priority manager present, every cell counts as free, including ones already
         // holding tiles.
